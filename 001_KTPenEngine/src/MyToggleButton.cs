@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using System.Windows;
+using System.Windows.Input;
+
+namespace KTPenEngine
+{
+    public class MyToggleButton : System.Windows.Controls.Primitives.ToggleButton
+    {
+        protected override void OnTouchDown(TouchEventArgs e)
+        {
+            base.OnTouchDown(e);
+            if (Command != null)
+                Command.Execute(null);
+        }
+    }
+}

@@ -1,0 +1,208 @@
+using LeNoteApi;
+using TelveRia.SoundClass;
+using System;
+using System.Collections.Generic;
+
+namespace TelveRia.NotePage
+{
+    public class reciredddd
+    {
+        public List<LeNoteApi.BookClass.PageInfo> m_gpages;
+        
+        public long MPageid = -1;
+        private System.Windows.Threading.DispatcherTimer _recordtimer;
+        private int _mtimetext = 0;
+        private int _m_reid = -1;
+        private SoundRecord m_record;
+        public static SuondTc m_tc;
+        public void ClearPage(long pageid)
+        {
+            long a = pageid;
+            long b = this.MPageid;
+        }
+        public int geti()
+        {
+            return _mtimetext;
+        }
+        public void StartRecodrTimerText(object sender, EventArgs e)
+        {
+            _mtimetext++;
+        }
+        public bool isrecord()
+        {
+            if (this.MPageid >= 0 && this._m_reid >= 0)
+            {
+
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+        }
+        public bool isrec(long pageid, int recid, SuondTc _tc)
+        {
+            if (pageid >= 0 && recid >= 0 && pageid == this.MPageid && recid == this._m_reid)
+            {
+                m_tc = _tc;
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+
+        }
+        public void start(string recordpath, long pageid, int reid, SuondTc _tc)
+        {
+
+            m_tc = _tc;
+            this._mtimetext = 0;
+            try
+            {
+                this.m_record = new SoundRecord(recordpath);
+            }
+            catch (Exception e)
+            {
+                LeNoteApi.EvritraLogUtil.Log(e.ToString(), false);
+            }
+            if (m_record != null)
+            {
+                m_record.DoInitData();
+
+                if (this._recordtimer == null)
+                {
+                    this._recordtimer = new System.Windows.Threading.DispatcherTimer();
+                    this._recordtimer.Interval = TimeSpan.FromSeconds(1);
+                    this._recordtimer.Tick += new EventHandler(StartRecodrTimerText);
+                }
+                else
+                {
+                    this._recordtimer.Stop();
+                }
+                this._recordtimer.Start();
+                this.MPageid = pageid;
+                this._m_reid = reid;
+            }
+
+        }
+
+        public void StopSelfRecord(SuondTc _tc)
+        {
+            if (m_tc == _tc)
+            {
+                if (Window1.s_notePageWin != null&&Window1.s_notePageWin._vm.recordtime!=null)
+                {
+                    Window1.s_notePageWin._vm.recordtime.Stop();
+                }
+                if (this._recordtimer != null)
+                {
+                    this._recordtimer.Stop();
+                }
+                if (this.m_gpages != null)
+                {
+                    for (int n = 0; n <= m_gpages.Count - 1; n++)
+                    {
+                        if (m_gpages[n].pageid == this.MPageid)
+                        {
+                            BookClass.PageInfo pageinfo = m_gpages[n];
+                            for (int j = 0; j < pageinfo.PRecInfo.Count; j++)
+                            {
+                                if (pageinfo.PRecInfo[j].RecIndex == this._m_reid)
+                                {
+                                    BookClass.PageRecInfo rinfo = pageinfo.PRecInfo[j];
+                                    rinfo.RecLenth = GetAllTime(this._mtimetext);
+                                    pageinfo.PRecInfo[j] = rinfo;
+                                    m_gpages[n] = pageinfo;
+                                    BookshelfUtilitis.bookshelfInfo.SavePage(pageinfo);
+                                    break;
+                                }
+                            }
+                            break;
+                        }
+                    }
+                }
+                _mtimetext = 0;
+                this.MPageid = -1;
+                this._m_reid = -1;
+                if (this.m_record != null)
+                {
+                    this.m_record.stoprec();
+                }
+                this.m_record = null;
+                LeNoteApi.RecordTurnPageFlag.IsRecordingFlag = false;
+                if (Window1.s_notePageWin != null)
+                {
+                    Window1.s_notePageWin.SetVoiceStatus();
+                }
+                m_tc = null;
+            }
+        }
+        public void Stop()
+        {
+            bool sucess = true;
+            try
+            {
+                if (m_tc != null)
+                {
+                    m_tc.StopRecording();
+                }
+                else
+                {
+                    this.StopSelfRecord(m_tc);
+                }
+            }
+            catch
+            {
+                sucess = false;
+               
+            }
+            if (!sucess)
+            {
+                this.StopSelfRecord(m_tc);
+            }
+        }
+        /// <summary>
+        /// 把时间itoa
+        /// </summary>
+        /// <param name="time"></param>
+        /// <returns></returns>
+        public static string GetAllTime(int time)
+        {
+            string shour, smin, ssec;
+            int rtime = time;
+            int ptime = 0;
+            int rtimehour = 0;
+            rtimehour = (time) / 3600;
+            ptime = (time - rtimehour * 3600) / 60;
+            rtime = time - rtimehour * 3600 - ptime * 60;
+            if (rtime < 10)
+            {
+                ssec = "0" + rtime.ToString();
+            }
+            else
+            {
+                ssec = rtime.ToString();
+
+            }
+            if (ptime < 10)
+            {
+                smin = "0" + ptime.ToString();
+            }
+            else
+            {
+                smin = ptime.ToString();
+            }
+            if (rtimehour < 10)
+            {
+                shour = "0" + rtimehour.ToString();
+            }
+            else
+            {
+                shour = rtimehour.ToString();
+            }
+            return shour + ":" + smin + ":" + ssec;
+
+        }
+    }
+}

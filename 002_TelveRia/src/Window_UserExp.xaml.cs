@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Threading;
+using LeNoteApi;
+using Window = System.Windows.Window;
+using MessageBox = System.Windows.MessageBox;
+using System.Windows.Forms;
+using System.Windows.Interop;
+using Image = System.Windows.Controls.Image;
+using ContextMenu = System.Windows.Controls.ContextMenu;
+using MenuItem = System.Windows.Controls.MenuItem;
+
+namespace TelveRia
+{
+    /// <summary>
+    /// WinUserExp.xaml 的交互逻辑
+    /// </summary>
+    public partial class WinUserExp : Window
+    {
+        KTPenEngine.Configs.Config g_con = new KTPenEngine.Configs.Config();
+         private LeNoteApi.TRACKEVENT_CALLBACK _trackEventCallback;
+         TelveRia.Setting.WinSettingViewModel _setviw;
+        public WinUserExp(TelveRia.Setting.WinSettingViewModel setviw)
+        {
+            InitializeComponent();
+            g_con = KTPenEngine.Configs.Config.Load(null);
+            App.UserExpApproved = g_con.config_UserExpApproved;
+            _setviw = setviw;
+            TelveRia.Setting.WindowEx.RegisterRotation(this);
+        }
+        public WinUserExp()
+        {
+            InitializeComponent();
+            g_con = KTPenEngine.Configs.Config.Load(null);
+            App.UserExpApproved = g_con.config_UserExpApproved;
+            TelveRia.Setting.WindowEx.RegisterRotation(this);
+        }
+
+        private void BtnRefuse_OnClick(object sender, RoutedEventArgs e)
+        {
+            List<Tuple<string, string>> _params = new List<Tuple<string, string>>();
+            g_con.config_UserExpApproved = false;
+            KTPenEngine.Configs.Config.Save(g_con, null);
+
+            App.GUseludp = false;
+            if (_setviw != null)
+            {
+                _setviw.IsUserCheck = false;
+            }
+            if (!App.UserExpApproved)
+            {
+                string path = LeNoteApi.NativeMethods.ConfigPath;
+                DirectoryInfo di = new DirectoryInfo(path);
+                if (!di.Exists)
+                    di.Create();
+
+                LUDP_CONFIG config = new LUDP_CONFIG()
+                {
+                    AppToken = "YOUR_APP_TOKEN",
+                    AppVersionName = "1.5",
+                    AppVersionCode = 100,
+                    CustomProxy = false,
+                    LogLevel = 2,
+                    CacheMaxSize = 0,
+                    CacheDir = path
+                };
+                LeNoteApi.NativeMethods.Initialize2(IntPtr.Zero, config);
+
+            }
+            _params.Add(new Tuple<string, string>("disagree", "no"));
+            LeNoteApi.NativeMethods.TrackEventWithCallback("Category", "Action", "", 2, _params, _trackEventCallback);
+
+            App.UserExpApproved = false;
+            User_Exp.Close();
+        }
+
+        private void BtnApprove_OnClick(object sender, RoutedEventArgs e)
+        {
+           
+            List<Tuple<string, string>> _params = new List<Tuple<string, string>>();
+            App.UserExpApproved = true;
+            g_con.config_UserExpApproved = true;
+            KTPenEngine.Configs.Config.Save(g_con, null);
+            App.GUseludp = true;
+            if (_setviw != null)
+            {
+                _setviw.IsUserCheck = true;
+            }
+            string path = LeNoteApi.NativeMethods.ConfigPath;
+
+            DirectoryInfo di = new DirectoryInfo(path);
+            if (!di.Exists)
+                di.Create();
+
+            LUDP_CONFIG config = new LUDP_CONFIG()
+            {
+                AppToken = "YOUR_APP_TOKEN",
+                AppVersionName = "1.5",
+                AppVersionCode = 100,
+                CustomProxy = false,
+                LogLevel = 2,
+                CacheMaxSize = 0,
+                CacheDir = path
+            };
+
+            LeNoteApi.NativeMethods.Initialize2(IntPtr.Zero, config);
+
+            _params.Add(new Tuple<string, string>("agree", "yes"));
+            LeNoteApi.NativeMethods.TrackEventWithCallback("Category", "Action", "", 2, _params, _trackEventCallback);
+
+            User_Exp.Close();
+        }
+
+        private void WinUserExp_OnLoaded(object sender, RoutedEventArgs e)
+        {
+
+
+        }
+
+        private void BtnClose_OnClick(object sender, RoutedEventArgs e)
+        {
+            List<Tuple<string, string>> _params = new List<Tuple<string, string>>();
+            g_con.config_UserExpApproved = false;
+            KTPenEngine.Configs.Config.Save(g_con, null);
+            App.GUseludp = false;
+            if (_setviw != null)
+            {
+                _setviw.IsUserCheck = false;
+            }
+            if (!App.UserExpApproved)
+            {
+                string path = LeNoteApi.NativeMethods.ConfigPath;
+                DirectoryInfo di = new DirectoryInfo(path);
+                if (!di.Exists)
+                    di.Create();
+
+                LUDP_CONFIG config = new LUDP_CONFIG()
+                {
+                    AppToken = "YOUR_APP_TOKEN",
+                    AppVersionName = "1.5",
+                    AppVersionCode = 100,
+                    CustomProxy = false,
+                    LogLevel = 2,
+                    CacheMaxSize = 0,
+                    CacheDir = path
+                };
+                LeNoteApi.NativeMethods.Initialize2(IntPtr.Zero, config);
+
+            }
+            _params.Add(new Tuple<string, string>("disagree", "no"));
+            LeNoteApi.NativeMethods.TrackEventWithCallback("Category", "Action", "", 2, _params, _trackEventCallback);
+
+            App.UserExpApproved = false;
+            User_Exp.Close();
+        }
+
+        private void WinUserExp_OnMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                DragMove();
+            }
+            catch
+            {
+            }
+        }
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            if (App.SLangname == "EN-US")
+            {
+                Process.Start("http://www.privacy-notice.example/privacy/software/us/en/");
+            }
+            else
+            {
+                Process.Start("http://appserver.privacy-notice.example/Public/public_bottom/cookies.shtml");
+            }
+        }
+    }
+}
