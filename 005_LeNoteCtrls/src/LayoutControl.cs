@@ -4,7 +4,6 @@
  * calls and do nothing.
  */
 using KTCore;
-using KTCore.Plugs;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,11 +1,11 @@
 using System;
 
-namespace TelveRia
+namespace KTCore
 {
     /// <summary>
     /// 和其他进程通讯，发送消息。
     /// </summary>
-    public class Window1MessageHelper
+    public class MessageHelper
     {
         #region API用到的方法的一些常量。
         public const Int32 WM_DOWNLOAD_COMPLETED = 170;

@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+
+namespace KTCore
+{
+    /// <summary>
+    /// Appends errors to the application's log file, in the style of LeNoteApi.EvritraLogUtil
+    /// (CommonDocuments\Evritra\Le-Note). Logging never throws.
+    /// </summary>
+    public static class Log
+    {
+        private static readonly object _lock = new object();
+
+        public static string LogPath { get; set; } = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Evritra", "Le-Note", "Le-Note.log");
+
+        public static void Error(Exception ex)
+        {
+            Error((object)ex);
+        }
+
+        public static void Error(object o)
+        {
+            try
+            {
+                if (o is UnhandledExceptionEventArgs args) { o = args.ExceptionObject; }
+                lock (_lock)
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(LogPath));
+                    File.AppendAllText(LogPath, "[" + DateTime.Now + "] ERROR\n" + o + "\n");
+                }
+            }
+            catch (Exception) { }
+        }
+    }
+}
