@@ -1,8 +1,17 @@
 using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Security.Cryptography;
 using System.Security.Principal;
+using System.Text;
 using System.Threading;
 using System.Windows;
+using System.Windows.Markup;
 using KTCore;
+using KTPenEngine.Configs;
+using LeNoteApi;
 
 namespace TelveRia
 {
@@ -15,7 +24,120 @@ namespace TelveRia
     {
         /// <summary>wParam carries the low, lParam the high 32 bits of the value; a zero wParam with a non-zero lParam opens the shelf.</summary>
         public const int WM_SHOW_WIN = 0x4567;
+        /// <summary>Posted to Window1 when an update check has finished (GCanUpdate tells the result).</summary>
+        public const int WM_UPDATE_CHECKED = 18468;
         private static Mutex _mutex;
+
+        /// <summary>Set from Config.IsFirstStart; Window1._CheckFirstStartup clears it and shows the guide.</summary>
+        public static bool g_bFirstRun;
+        /// <summary>UI culture name in upper case, e.g. "EN-US".</summary>
+        public static string SLangname;
+        /// <summary>Name of the loaded language file Lang\&lt;GLangName&gt;.xaml.</summary>
+        public static string GLangName;
+        public static bool UserExpApproved;
+        public static bool GUseludp;
+
+        public static bool GCanUpdate;
+        public static string _newBuildVersion;
+        public static string _remoteAppURL;
+        public static string RemoteAppSha256;
+        /// <summary>Where the installer is downloaded to, and where it is moved once complete.</summary>
+        public static string GNewcxfilnameSave;
+        public static string GNewcxfilname;
+        /// <summary>False after a downloaded installer failed its signature or checksum test.</summary>
+        public static bool GJiaoyan = true;
+
+        public static string GetResString(string key)
+        {
+            return Current.Resources[key] as string;
+        }
+
+        /// <summary>
+        /// Asks the update server (Config.UpdateServerUrl) for the newest build and posts
+        /// WM_UPDATE_CHECKED to Window1. Runs on a timer thread, so it touches no WPF object.
+        /// </summary>
+        public static void CheckUpdate()
+        {
+            try
+            {
+                var config = Config.Load();
+                UpdateInfo info = UpdateCheck.Query(config.UpdateServerUrl);
+                if (info != null && !string.IsNullOrEmpty(info.Url))
+                {
+                    _newBuildVersion = info.BuildNum;
+                    _remoteAppURL = info.Url;
+                    RemoteAppSha256 = info.Sha256 ?? string.Empty;
+                    string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Le-Note");
+                    Directory.CreateDirectory(dir);
+                    GNewcxfilname = Path.Combine(dir, Path.GetFileName(new Uri(info.Url).LocalPath));
+                    GNewcxfilnameSave = GNewcxfilname + ".download";
+                    GCanUpdate = IsNewerBuild(info.BuildNum,
+                        FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().Location).FileVersion);
+                }
+                else
+                {
+                    GCanUpdate = false;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
+                GCanUpdate = false;
+            }
+
+            IntPtr handle = MessageHelper.FindWindow(null, "LeNote");
+            if (handle != IntPtr.Zero)
+            {
+                MessageHelper.PostMessage(handle, WM_UPDATE_CHECKED, IntPtr.Zero, IntPtr.Zero);
+            }
+        }
+
+        private static bool IsNewerBuild(string remote, string local)
+        {
+            if (Version.TryParse(remote, out Version r) && Version.TryParse(local, out Version l))
+            {
+                return r > l;
+            }
+            return !string.IsNullOrEmpty(remote) && remote != local;
+        }
+
+        /// <summary>Upper-case hex SHA-256 of the file.</summary>
+        public static string GetSha256HashFromFile(string fileName)
+        {
+            using (var file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var sha256 = SHA256.Create())
+            {
+                byte[] hash = sha256.ComputeHash(file);
+                var sb = new StringBuilder();
+                foreach (byte b in hash)
+                {
+                    sb.Append(b.ToString("X2"));
+                }
+                return sb.ToString();
+            }
+        }
+
+        /// <summary>
+        /// Merges Lang\&lt;name&gt;.xaml beside the exe into the application resources: Zh-cn for a
+        /// Chinese UI culture, else En-us.
+        /// </summary>
+        private void LoadLang()
+        {
+            SLangname = CultureInfo.CurrentUICulture.Name.ToUpper();
+            GLangName = SLangname.StartsWith("ZH") ? "Zh-cn" : "En-us";
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Lang", GLangName + ".xaml");
+            try
+            {
+                using (var stream = File.OpenRead(file))
+                {
+                    Resources.MergedDictionaries.Add((ResourceDictionary)XamlReader.Load(stream));
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
+            }
+        }
 
         protected override void OnStartup(StartupEventArgs e)
         {
@@ -34,6 +156,11 @@ namespace TelveRia
                 Shutdown();
                 return;
             }
+            LoadLang();
+            var config = Config.Load();
+            g_bFirstRun = config.IsFirstStart;
+            UserExpApproved = config.config_UserExpApproved;
+            GUseludp = UserExpApproved;
             base.OnStartup(e);
         }
     }

@@ -1,9 +1,6 @@
 using KTCore;
 using KTCore.MVVM;
 using KTPenEngine.Configs;
-using KTPenEngine.Models;
-using KTPenEngine.UI;
-using LeNote.Resources;
 using LeNoteApi;
 using System;
 using System.Collections.ObjectModel;
@@ -14,8 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Animation;
 using System.Windows;
-using KTPen;
-using KTPenEngine.Tools;
 
 namespace TelveRia
 {

@@ -6,7 +6,6 @@ using TelveRia.Helpers;
 using TelveRia.MyUserControl;
 using TelveRia.NotePage;
 using TelveRia.PopupWindows;
-using TelveRia.PopupWindows.RackSetting;
 using TelveRia.SoundClass;
 using System;
 using System.CodeDom.Compiler;

@@ -7,7 +7,7 @@ using TelveRia.Helpers;
 using TelveRia.NotePage;
 using TelveRia.Setting;
 using Microsoft.Win32;
-using NotifyIconWpf;
+using H.NotifyIcon.Core;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -637,7 +637,7 @@ namespace TelveRia
             }
             cg.BluetoothNoticeLastTime = System.DateTime.Now;
             cg.ExitCount++;
-            cg.ExitStatus = Config.EnumExitStatus.canExit;
+            cg.ExitStatus = Config.EnumExitStatus.TrayiconQuit;
             Config.Save(cg);
             NotePage.PageCacheLoader.Instance.Stop();
 
@@ -863,11 +863,11 @@ namespace TelveRia
 
 			if (_notificationIcon != null)
 			{
-				TaskbarIcon1.ShowBalloonTip(sTitle, strNotice, _notificationIcon, true);
+				TaskbarIcon1.ShowNotification(sTitle, strNotice, NotificationIcon.None, _notificationIcon.Handle, true);
 			}
 			else
 			{
-				TaskbarIcon1.ShowBalloonTip(sTitle, strNotice, BalloonIcon.Info);
+				TaskbarIcon1.ShowNotification(sTitle, strNotice, NotificationIcon.Info);
 			}
 		}
 

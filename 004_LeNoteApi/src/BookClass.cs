@@ -92,7 +92,7 @@ namespace LeNoteApi
         }
 
         //LoadPage 加载一页信息
-        public static PageInfo LoadPage(int bookid, int pageid)
+        public static PageInfo LoadPage(long bookid, long pageid)
         {
             BookInfoN book = BookshelfUtilitis.bookshelfInfo.LoadBook(bookid);
             if (book == null) { return null; }

@@ -579,7 +579,7 @@ namespace LeNoteApi
             this.editdata();
         }
 
-        public void MovePage(int id, int aindex, int bindex)
+        public void MovePage(long id, int aindex, int bindex)
         {
             MoveSub(id, aindex, bindex);
         }

@@ -73,12 +73,12 @@ namespace LeNoteApi
             }
         }
 
-        public static string GetBookPath(int bookid)
+        public static string GetBookPath(long bookid)
         {
             return bookshelfInfo.GetSubPath(bookid);
         }
 
-        public static void SetLastBookId(int bookid)
+        public static void SetLastBookId(long bookid)
         {
             var infox = Path.Combine(BookSaveDir, "info.bin");
 
@@ -94,7 +94,7 @@ namespace LeNoteApi
             catch { }
         }
 
-        public static int GetLastBookId()
+        public static long GetLastBookId()
         {
             var infox = Path.Combine(BookSaveDir, "info.bin");
 
@@ -105,8 +105,8 @@ namespace LeNoteApi
 
                 using FileStream stream = new FileStream(infox, FileMode.Open);
 
-                int bookid;
-                try { bookid = (int)formatter.Deserialize(stream); } catch { bookid = 0; }
+                long bookid;
+                try { bookid = (long)formatter.Deserialize(stream); } catch { bookid = 0; }
                 return bookid;
             }
             return 0;

@@ -12,6 +12,7 @@ using System.Windows.Interop;
 using KTCore;
 using LeNoteSetting.ViewModels;
 using Microsoft.Win32;
+using TelveRia.Setting;
 
 namespace LeNoteSetting.Views
 {
@@ -93,6 +94,7 @@ namespace LeNoteSetting.Views
             {
                 if (m_winsetting != null)
                 {
+                    m_winsetting.Show();
                     m_winsetting.Activate();
                     WindowEx.ShowCenter(m_winsetting, true);
                     // Registry.GetValue returns null when the key is missing and the default 0

@@ -3,6 +3,7 @@ using System.Windows.Input;
 using LeNoteSetting.ViewModels;
 using KTPenEngine.Configs;
 using System;
+using TelveRia.Setting;
 
 namespace LeNoteSetting.Views
 {

@@ -15,6 +15,7 @@ namespace LeNoteSetting.Views
     using System.Windows.Controls.Primitives;
     using System.Windows.Input;
     using LeNoteSetting.ViewModels;
+    using TelveRia.Setting;
 
     /// <summary>
     /// WinSetting.xaml 的交互逻辑
@@ -156,8 +157,16 @@ namespace LeNoteSetting.Views
             /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
         private void TipButton_OnClick(object sender, RoutedEventArgs e)
         {
-            var guidewin1 = new guidewin();
+            var guidewin1 = new GuideWindow();
             guidewin1.ShowDialog();
+        }
+
+        /// <summary>
+        /// Runs the view model's first-load step (hide unless started with "show", first-run balloon).
+        /// </summary>
+        private void WinSetting_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            ViewModel.Load();
         }
 
         /// <summary>
@@ -228,7 +237,7 @@ namespace LeNoteSetting.Views
                 var md5check = GetMD5HashFromFile(patholdr);
                 if (md5check == md5CN)
                 {
-                    Process.Start(patholdr);//直接使用文档名，系统会去搜注册表
+                    Process.Start(new ProcessStartInfo(patholdr) { UseShellExecute = true });//直接使用文档名，系统会去搜注册表
                 }
             }
             catch (Exception ex)
@@ -389,7 +398,7 @@ namespace LeNoteSetting.Views
         /// Gets or sets the task bar icon.
         /// </summary>
         /// <value>The task bar icon.</value>
-        public NotifyIconWpf.TaskbarIcon TaskbarIcon { get; set; }
+        public H.NotifyIcon.TaskbarIcon TaskbarIcon { get; set; }
         #endregion
     }
 }

@@ -6,6 +6,7 @@ using System.Security.Principal;
 using System.Windows;
 using System.Windows.Media;
 using LeNoteSetting.ViewModels;
+using TelveRia.Setting;
 using System.Windows.Forms;
 using MessageBox = System.Windows.MessageBox;
 

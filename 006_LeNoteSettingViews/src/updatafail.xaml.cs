@@ -11,6 +11,7 @@ using KTCore;
 using KTPenEngine;
 using LeNoteSetting.Converters;
 using LeNoteSetting.ViewModels;
+using TelveRia.Setting;
 using Log = KTCore.Log;
 namespace LeNoteSetting.Views
 {

@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using LeNoteSetting.ViewModels;
+using TelveRia.Setting;
 
 namespace LeNoteSetting.Views
 {
@@ -117,7 +118,7 @@ namespace LeNoteSetting.Views
                         m_wClient.Dispose();
                         try
                         {
-                            File.Delete(App.g_newcxfilname);
+                            File.Delete(App.g_newcxfilnameSave);
                         }
                         catch (Exception ex)
                         {
@@ -296,7 +297,7 @@ namespace LeNoteSetting.Views
                     m_wClient.Dispose();
                     try
                     {
-                        File.Delete(App.g_newcxfilname);
+                        File.Delete(App.g_newcxfilnameSave);
                     }
                     catch (Exception ex)
                     {
@@ -376,7 +377,7 @@ namespace LeNoteSetting.Views
                         m_wClient.Dispose();
                         try
                         {
-                            File.Delete(App.g_newcxfilname);
+                            File.Delete(App.g_newcxfilnameSave);
                         }
                         catch (Exception ex)
                         {
@@ -396,6 +397,32 @@ namespace LeNoteSetting.Views
         public void AsyncCompletedEventHandler(object sender, AsyncCompletedEventArgs e)
         {
             IsDownloadCompleted = true;
+            // A cancelled download is closed by whoever cancelled it; a failed one is a network
+            // failure, not a file that failed verification.
+            if (e.Cancelled)
+            {
+                return;
+            }
+            if (e.Error != null)
+            {
+                KTCore.Log.Error(e.Error);
+                timerl.Stop();
+                try
+                {
+                    File.Delete(App.g_newcxfilnameSave);
+                }
+                catch (Exception ex)
+                {
+                    KTCore.Log.Error(ex);
+                }
+                if (m_coumt == 0 && !m_canclebyuser)
+                {
+                    _action.Invoke();
+                    m_coumt++;
+                }
+                Close();
+                return;
+            }
             if (m_canclebyuser)
             {
                 return;

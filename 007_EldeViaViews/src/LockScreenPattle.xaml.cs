@@ -137,6 +137,8 @@ namespace EldeVia.Views
             win._vm.PenColor = new SolidColorBrush(Colors.White);
 
             win._vm.InkCanvas.DefaultDrawingAttributes.Color = Colors.White;
+            win._vm.PenColorIndex = 1;
+            win._vm.Config.PenColorIndex = 1;
         }
 
         private void thridColorChange(object sender, RoutedEventArgs e)//151   灰色
@@ -161,6 +163,8 @@ namespace EldeVia.Views
             win._vm.PenColor = new SolidColorBrush(Color.FromRgb(151, 151, 151));
 
             win._vm.InkCanvas.DefaultDrawingAttributes.Color = Color.FromRgb(151, 151, 151);
+            win._vm.PenColorIndex = 2;
+            win._vm.Config.PenColorIndex = 2;
         }
 
         private void forthColorChange(object sender, RoutedEventArgs e)//237 8 0  红色
@@ -184,6 +188,8 @@ namespace EldeVia.Views
 
             win._vm.PenColor = new SolidColorBrush(Color.FromRgb(237, 8, 0));
             win._vm.InkCanvas.DefaultDrawingAttributes.Color = Color.FromRgb(237, 8, 0);
+            win._vm.PenColorIndex = 3;
+            win._vm.Config.PenColorIndex = 3;
         }
 
         private void fifthColorChange(object sender, RoutedEventArgs e)//橘色  255  175 31
@@ -208,6 +214,8 @@ namespace EldeVia.Views
 
             win._vm.PenColor = new SolidColorBrush(Color.FromRgb(255, 175, 31));
             win._vm.InkCanvas.DefaultDrawingAttributes.Color = Color.FromRgb(255, 175, 31);
+            win._vm.PenColorIndex = 4;
+            win._vm.Config.PenColorIndex = 4;
         }
 
         private void sixthColorChange(object sender, RoutedEventArgs e)// 255 253 23 亮黄色
@@ -232,6 +240,8 @@ namespace EldeVia.Views
 
             win._vm.PenColor = new SolidColorBrush(Color.FromRgb(255, 253, 23));
             win._vm.InkCanvas.DefaultDrawingAttributes.Color = Color.FromRgb(255, 253, 23);
+            win._vm.PenColorIndex = 5;
+            win._vm.Config.PenColorIndex = 5;
         }
 
         private void seventhColorChange(object sender, RoutedEventArgs e)//0 255 104 绿
@@ -255,6 +265,8 @@ namespace EldeVia.Views
 
             win._vm.PenColor = new SolidColorBrush(Color.FromRgb(0, 255, 104));
             win._vm.InkCanvas.DefaultDrawingAttributes.Color = Color.FromRgb(0, 255, 104);
+            win._vm.PenColorIndex = 6;
+            win._vm.Config.PenColorIndex = 6;
         }
 
         private void eighthColorChange(object sender, RoutedEventArgs e)// 67 64 254 蓝色
@@ -279,6 +291,8 @@ namespace EldeVia.Views
 
             win._vm.PenColor = new SolidColorBrush(Color.FromRgb(67, 64, 254));
             win._vm.InkCanvas.DefaultDrawingAttributes.Color = Color.FromRgb(67, 64, 254);
+            win._vm.PenColorIndex = 7;
+            win._vm.Config.PenColorIndex = 7;
         }
 
         private void ningthColorChange(object sender, RoutedEventArgs e)//91 185 255 浅蓝色
@@ -303,6 +317,8 @@ namespace EldeVia.Views
 
             win._vm.PenColor = new SolidColorBrush(Color.FromRgb(91, 185, 255));
             win._vm.InkCanvas.DefaultDrawingAttributes.Color = Color.FromRgb(91, 185, 255);
+            win._vm.PenColorIndex = 8;
+            win._vm.Config.PenColorIndex = 8;
         }
 
         private void tenthColorChange(object sender, RoutedEventArgs e)//175 2 255 紫色
@@ -327,6 +343,8 @@ namespace EldeVia.Views
 
             win._vm.PenColor = new SolidColorBrush(Color.FromRgb(175, 2, 255));
             win._vm.InkCanvas.DefaultDrawingAttributes.Color = Color.FromRgb(175, 2, 255);
+            win._vm.PenColorIndex = 9;
+            win._vm.Config.PenColorIndex = 9;
         }
     }
 }

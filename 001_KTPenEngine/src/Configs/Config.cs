@@ -234,6 +234,7 @@ namespace KTPenEngine.Configs
 
             this.config_UserExpApproved = true;
             this.VerNum = null;
+            this.UpdateServerUrl = "http://localhost:8765/";
 
             this.IsFristSaveToast = true;
             this.HasAppOpened = false;
@@ -389,6 +390,24 @@ namespace KTPenEngine.Configs
                 }
                 this._verNum = value;
                 this.NotifyPropertyChanged("VerNum");
+            }
+        }
+
+        private string _updateServerUrl;
+        /// <summary>
+        /// Address of the update server that LeNoteSetting asks for the newest build
+        /// </summary>
+        public string UpdateServerUrl
+        {
+            get { return this._updateServerUrl; }
+            set
+            {
+                if (this._updateServerUrl == value)
+                {
+                    return;
+                }
+                this._updateServerUrl = value;
+                this.NotifyPropertyChanged("UpdateServerUrl");
             }
         }
 
@@ -648,7 +667,7 @@ namespace KTPenEngine.Configs
                 sBookRackXmlFilePath = System.IO.Path.Combine(sBookRackXmlFilePath, "Evritra");
                 sBookRackXmlFilePath = System.IO.Path.Combine(sBookRackXmlFilePath, "Le-Note");
                 sBookRackXmlFilePath = System.IO.Path.Combine(sBookRackXmlFilePath, "TelveRia");
-                sBookRackXmlFilePath = System.IO.Path.Combine(sBookRackXmlFilePath, @"setting.ini");
+                sBookRackXmlFilePath = System.IO.Path.Combine(sBookRackXmlFilePath, @"Setting.cfg");
                 if (!File.Exists(sBookRackXmlFilePath))
                 {
                     if (File.Exists(sLeftBarXmlFilePath))
@@ -862,7 +881,7 @@ namespace KTPenEngine.Configs
             get { return this._savePicPath; }
             set
             {
-                if (this._savePicPath != null && this._savePicPath != value)
+                if (this._savePicPath != value)
                 {
                     this._savePicPath = value;
                 }

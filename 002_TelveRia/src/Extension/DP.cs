@@ -1,6 +1,4 @@
 using System.Windows;
-using PropertyTools.DataAnnotations;
-using LeNote.Model;
 
 namespace TelveRia.Extension
 {

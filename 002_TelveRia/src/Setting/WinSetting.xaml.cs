@@ -14,12 +14,8 @@ using KTCore;
 using KTPenEngine.Configs;
 using TelveRia.Helpers;
 using TelveRia.NotePage;
-using TelveRia.Setting.updata;
 
-using LeNoteApi.Helper.Struct;
-using LeNoteApi.Helper;
 using LeNoteApi;
-using LeNoteApi.KeyOpration;
 using System.IO.Compression;
 using System.Threading;
 
@@ -31,7 +27,6 @@ using System.Windows.Controls;
 
 using System.Windows.Shapes;
 
-using Evritra.Note;
 
 namespace TelveRia.Setting
 {

@@ -15,7 +15,7 @@ using KTCore.MVVM;
 using KTPenEngine;
 using KTPenEngine.Configs;
 using KTPenEngine.Extension;
-using EldeViaApi;
+using LeNoteApi;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

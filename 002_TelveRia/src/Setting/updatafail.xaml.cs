@@ -1,6 +1,6 @@
 using System.Windows;
 using System;
-using TelveRia.Converters;
+using LeNoteSetting.Converters;
 using System.Windows.Media;
 using Microsoft.Win32;
 using System.Windows.Forms;

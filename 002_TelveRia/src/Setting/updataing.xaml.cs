@@ -9,7 +9,6 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows;
-using Evritra.CertificateValidation;
 using TelveRia.Helpers;
 using System.Windows.Threading;
 using KTCore;
@@ -319,7 +318,7 @@ namespace TelveRia.Setting
         internal bool IsDownloadCompleted { get; set; }
         internal void OnDownloadCompleted()
         {
-            if(FileValidator.GetTrustStatus(App.GNewcxfilnameSave) != TrustStatus.None)
+            if(FileValidator.GetTrustStatus(App.GNewcxfilnameSave) != FileValidator.TrustStatus.FileTrusted)
             {
                 if (timerl != null)
                 {

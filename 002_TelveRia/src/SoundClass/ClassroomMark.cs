@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using LeNoteApi;
-using LeNoteApi.BookClass;
+using static LeNoteApi.BookClass;
 using TelveRia.Helpers;
 using TelveRia.NotePage;
 

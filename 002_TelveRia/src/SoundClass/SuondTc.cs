@@ -6,7 +6,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using LeNoteApi;
-using LeNoteApi.BookClass;
+using static LeNoteApi.BookClass;
 using System.Collections.Generic;
 using System.Linq;
 using KTPenEngine;

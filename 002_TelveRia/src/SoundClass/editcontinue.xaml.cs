@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using LeNoteApi;
-using LeNoteApi.BookClass;
+using static LeNoteApi.BookClass;
 using Application = System.Windows.Application;
 
 namespace TelveRia.SoundClass

@@ -1,0 +1,46 @@
+/*
+ * "Cancel the download?" overlay of the updating window. Yes ends the download through
+ * updataing.CloseWin; No hides the overlay, clears the cancel flag and finishes whatever arrived
+ * while it was shown: an install that was held back, or a download that completed.
+ */
+using System.Windows;
+using System.Windows.Controls;
+
+namespace LeNoteSetting.Views
+{
+    public partial class confirmwin : UserControl
+    {
+        private updataing _owner;
+
+        public confirmwin()
+        {
+            InitializeComponent();
+        }
+
+        public void myonload(updataing owner)
+        {
+            _owner = owner;
+        }
+
+        private void Yes_OnClick(object sender, RoutedEventArgs e)
+        {
+            _owner.CloseWin();
+        }
+
+        private void No_OnClick(object sender, RoutedEventArgs e)
+        {
+            Visibility = Visibility.Collapsed;
+            _owner.m_canclebyuser = false;
+            if (_owner.m_updatingisok)
+            {
+                _owner.BeginInstall();
+                _owner.m_updatingisok = false;
+                _owner.Close();
+            }
+            else if (_owner.IsDownloadCompleted)
+            {
+                _owner.OnDownloadCompleted();
+            }
+        }
+    }
+}

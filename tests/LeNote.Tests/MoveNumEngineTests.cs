@@ -1,0 +1,34 @@
+using KTPenEngine;
+using Xunit;
+
+namespace LeNote.Tests
+{
+    public class MoveNumEngineTests
+    {
+        // Pushes counts of 3, 2 and 1 touch points, then asks whether three-point moves dominate.
+        [Theory]
+        [InlineData(1, 0, 9, false, true)]    // 10% of pushes are 3s: enough
+        [InlineData(1, 0, 10, false, false)]  // just under 10%
+        [InlineData(1, 9, 1, true, true)]     // some 3s and >= 80% 2s, when 2s count
+        [InlineData(1, 9, 1, false, false)]   // same data, 2s not counted
+        [InlineData(0, 10, 0, true, false)]   // 2s alone never make it
+        public void Is3Thresholds(int threes, int twos, int ones, bool use2, bool expected)
+        {
+            var engine = new MoveNumEngine();
+            for (int i = 0; i < threes; i++) engine.pushdata(3);
+            for (int i = 0; i < twos; i++) engine.pushdata(2);
+            for (int i = 0; i < ones; i++) engine.pushdata(1);
+            Assert.Equal(expected, engine.is3(10, use2, 80));
+        }
+
+        [Fact]
+        public void CleardataStartsACountAfresh()
+        {
+            var engine = new MoveNumEngine();
+            engine.pushdata(3);
+            engine.cleardata();
+            for (int i = 0; i < 10; i++) engine.pushdata(1);
+            Assert.False(engine.is3());
+        }
+    }
+}
