@@ -1182,7 +1182,7 @@ namespace TelveRia
 			}
 		}
 
-        private void PenWriteRegistry(string mpath) //注册机写注册表实现路由
+        internal void PenWriteRegistry(string mpath) //注册机写注册表实现路由
         {
 
             RegistryKey CurrentUserKey = Registry.CurrentUser;
@@ -1207,7 +1207,7 @@ namespace TelveRia
             }
         }
 
-        private void PenWriteRegistry1(string mpath)
+        internal void PenWriteRegistry1(string mpath)
         {
             RegistryKey CurrentUserKey11 = Registry.CurrentUser;
             string KeyPath_singleF19 = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\ClickNote\\UserCustomization\\DoubleClickBelowLock";
@@ -1225,7 +1225,7 @@ namespace TelveRia
             }
         }
 
-        private string M_RouteF20()  //home键没有捷径情况下关机后再把路由建起来
+        internal string M_RouteF20()  //home键没有捷径情况下关机后再把路由建起来
         {
             var strpath = Consts.PictureFolder;
             string[] filePaths = System.IO.Directory.GetFiles(strpath);
@@ -1281,7 +1281,7 @@ namespace TelveRia
             return filepath;
         }
 
-        private string M_RouteF19()
+        internal string M_RouteF19()
         {
             var strpath = Consts.PictureFolder;
             var filepath = System.IO.Path.Combine(strpath, "LeNote_F19.Lnk");

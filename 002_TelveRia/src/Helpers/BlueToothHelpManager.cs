@@ -43,34 +43,33 @@ namespace TelveRia.Helpers
         public static int OriginPenCount()
         {
             int count = 0;
-            if (BluetoothRadio.Default == null)
+            try
             {
-                return count;
-            }
-            using (var client = new BluetoothClient())
-            {
-                foreach (var device in client.PairedDevices)
+                if (BluetoothRadio.Default == null) //没有蓝牙
                 {
-                    if (IsPen(device))
+                    return count;
+                }
+                using (var client = new BluetoothClient())
+                {
+                    foreach (var device in client.PairedDevices)
                     {
-                        count++;
+                        if (IsPen(device))
+                        {
+                            count++;
+                        }
                     }
                 }
+            }
+            catch (Exception e)
+            {
+                Log.Error(e);
             }
             return count;
         }
 
         public static bool BlueToothHasPair()
         {
-            try
-            {
-                return OriginPenCount() > 0;
-            }
-            catch (Exception e)
-            {
-                Log.Error(e);
-                return false;
-            }
+            return OriginPenCount() > 0;
         }
 
         /// <summary>
@@ -117,19 +116,12 @@ namespace TelveRia.Helpers
             while (true)
             {
                 Thread.Sleep(2000);
-                try
+                int count = OriginPenCount();
+                if (count > OriginPenCountInt)
                 {
-                    int count = OriginPenCount();
-                    if (count > OriginPenCountInt)
-                    {
-                        BluetoothPenEnableWillShow = true;
-                    }
-                    OriginPenCountInt = count;
+                    BluetoothPenEnableWillShow = true;
                 }
-                catch (Exception e)
-                {
-                    Log.Error(e);
-                }
+                OriginPenCountInt = count;
             }
         }
 

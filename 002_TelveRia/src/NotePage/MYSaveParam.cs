@@ -1,4 +1,4 @@
-using LeNoteApi.BookClass;
+using static LeNoteApi.BookClass;
 
 namespace TelveRia.NotePage
 {

@@ -15,13 +15,10 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using DRALALOR.MyUI;
 using KTCore;
 using KTPenEngine;
 using KTPenEngine.Configs;
-using Evritra.SmartPen.LeNote.Common;
 using TelveRia.Extension;
-using TelveRia.rolecontrol;
 using TelveRia.SoundClass;
 
 namespace TelveRia.NotePage

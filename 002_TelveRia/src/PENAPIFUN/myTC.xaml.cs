@@ -14,13 +14,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using System.IO;
 using Path = System.IO.Path;
-using EldeViaApi;
-using EldeViaApi.Model;
+using LeNoteApi;
 using TelveRia.Helpers;
-using TelveRia.Win.PopMenu;
 using System.Windows.Ink;
-using EldeViaApi.DataHelper;
-using EldeViaApi.SqliteSQL;
 
 namespace PENAPIFUN
 {

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using TelveRia.Setting;
 using System.Windows.Interop;
-using KTPenEngine.Utils; 
 using KTControls;
 using KTPenEngine;
 
