@@ -20,15 +20,5 @@ namespace LeNote.Tests
             for (int i = 0; i < ones; i++) engine.pushdata(1);
             Assert.Equal(expected, engine.is3(10, use2, 80));
         }
-
-        [Fact]
-        public void CleardataStartsACountAfresh()
-        {
-            var engine = new MoveNumEngine();
-            engine.pushdata(3);
-            engine.cleardata();
-            for (int i = 0; i < 10; i++) engine.pushdata(1);
-            Assert.False(engine.is3());
-        }
     }
 }

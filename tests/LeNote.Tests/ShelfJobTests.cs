@@ -65,10 +65,12 @@ namespace LeNote.Tests
         }
 
         [Fact]
-        public void SavedPageLoadsBack()
+        public void SavedPageJoinsItsBookOnceAndLoadsBack()
         {
             long id = NewBook("B");
-            var page = BookClass.CreatPage(id);
+            var page = BookClass.CreatPage(id, false);
+            Assert.Empty(PageIds(id));
+            BookClass.SavePage(id, Dir, 1, page);
             page.pagebackgound = 3;
             page.PImgInfo.Add(new BookClass.PageImgInfo { ImgId = 7, ImgPath = "a.png" });
             page.PRecInfo.Add(new BookClass.PageRecInfo { RecId = 2, RecLenth = "00:05" });

@@ -239,8 +239,8 @@ namespace TelveRia.NotePage
             }
 
             double from = _dragTransform.X;
-            pagetu();
             ClearDrag();
+            pagetu();
             ShowPage(index);
 
             double width = this.ActualWidth;

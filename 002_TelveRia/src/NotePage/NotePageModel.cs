@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using KTCore.MVVM;
 using KTPenEngine;
 using KTPenEngine.Configs;
 using LeNoteApi;
@@ -16,7 +15,7 @@ namespace TelveRia.NotePage
     /// 笔记窗口的页面模型：建立本子的各页（NoteBookPage），通过翻页控件切换，离开页面时保存；
     /// 持有唯一的录音器 reciredddd、相机窗口和笔的设置
     /// </summary>
-    public class NotePageModel : PropertyChangedBase
+    public class NotePageModel
     {
         private readonly long _bookId;
         private readonly int _pagebkid;
