@@ -160,7 +160,6 @@ namespace TelveRia
             var config = Config.Load();
             g_bFirstRun = config.IsFirstStart;
             UserExpApproved = config.config_UserExpApproved;
-            GUseludp = UserExpApproved;
             base.OnStartup(e);
         }
     }

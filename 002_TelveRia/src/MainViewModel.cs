@@ -146,7 +146,7 @@ namespace TelveRia
             {
                 var shortcut = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), title + ".Lnk");
                 var target = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LeNote.exe");
-                string iconFile = AppDomain.CurrentDomain.BaseDirectory + "icon_book_" + config.coverid + ".ico";
+                string iconFile = AppDomain.CurrentDomain.BaseDirectory + "icon_book_3.ico";
                 Shortcut.CreateShortcut(shortcut, target, id.ToString(), Consts.PictureFolder, id.ToString(), iconFile);
             }
 
