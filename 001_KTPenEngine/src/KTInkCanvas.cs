@@ -151,7 +151,17 @@ namespace KTPenEngine
 
         public void SaveStrokes(string dlg)
         {
-      
+            try
+            {
+                using (FileStream fs = new FileStream(dlg, FileMode.Create, FileAccess.Write))
+                {
+                    Strokes.Save(fs);
+                }
+            }
+            catch (Exception e)
+            {
+
+            }
         }
 
         string GetDownTimeNow()

@@ -232,7 +232,7 @@ namespace TelveRia
                 if (_isDeletBookEnable != value)
                 {
                     _isDeletBookEnable = value;
-                    this.NotifyPropertyChanged("IsDeletBook");
+                    this.NotifyPropertyChanged("IsDeletBookEnable");
                 }
             }
         }
@@ -267,7 +267,8 @@ namespace TelveRia
                 if (_pageMun != value)
                 {
                     _pageMun = value;
-                    if (Convert.ToInt32(_pageMun) > 1)
+                    int pagecount;
+                    if (int.TryParse(_pageMun, out pagecount) && pagecount > 1)
                     {
                         PageMunPageS = true;
                         NPageMunPageS = false;

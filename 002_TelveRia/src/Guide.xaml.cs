@@ -170,7 +170,7 @@ namespace TelveRia
                 Lockscr.Visibility = Visibility.Collapsed;
                 Quickt.Visibility = Visibility.Collapsed;
                 Penman.Visibility = Visibility.Collapsed;
-                Penman.Visibility = Visibility.Collapsed;
+                Penman2.Visibility = Visibility.Collapsed;
                 Penman3.Visibility = Visibility.Visible;
                 num1.Visibility = Visibility.Collapsed;
                 num2.Visibility = Visibility.Visible;

@@ -219,11 +219,11 @@ namespace TelveRia
         }
         internal Grid PageDongHua
         {
-            get { return null; }
+            get { return PageDongHuaGrid; }
         }
         internal Grid BookDongHua
         {
-            get { return null; }
+            get { return BookDongHuaGrid; }
         }
         private void Booklistviewm_OnDragOver(object sender, DragEventArgs e)
         {
@@ -372,6 +372,152 @@ namespace TelveRia
                 return;
             }
         }
+        private void Booklistviewm_OnDrop(object sender, DragEventArgs e)
+        {
+            IList data = DragDropHelper.GetData(e.Data);
+            if (data == null || data.Count == 0)
+                return;
+            ListBoxItem lbi = ItemAt(BooksListBox, e.GetPosition(BooksListBox));
+            Book target = lbi == null ? null : lbi.Content as Book;
+            if (data[0] is Book) //移动书本到落点前后的空隙
+            {
+                int aindex = target == null ? BooksListBox.Items.Count
+                    : BooksListBox.Items.IndexOf(target) + (e.GetPosition(lbi).X > lbi.ActualWidth / 2 ? 1 : 0);
+                _view.MoveBook((Book)data[0], aindex);
+            }
+            else if (data[0] is PageListItem && target != null) //移动页面到落点的书本
+            {
+                _view.MovePagesToBook(data, target);
+            }
+        }
+
+        private void PageListBox_OnDrop(object sender, DragEventArgs e)
+        {
+            IList data = DragDropHelper.GetData(e.Data);
+            if (data == null || data.Count == 0 || !(data[0] is PageListItem))
+                return;
+            ListBoxItem lbi = ItemAt(PageListBox, e.GetPosition(PageListBox));
+            int aindex = lbi == null ? PageListBox.Items.Count
+                : PageListBox.Items.IndexOf(lbi.Content) + (e.GetPosition(lbi).X > lbi.ActualWidth / 2 ? 1 : 0);
+            _view.MovePages(data, aindex);
+        }
+
+        private Point? _bookDown;
+
+        private void BooksListBox_OnPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            //在标题框里按下是编辑标题，不拖动书本
+            var source = e.OriginalSource as Visual;
+            _bookDown = source != null && Utils.FindVisualParent<BookTitle>(source) != null ? (Point?)null : e.GetPosition(BooksListBox);
+        }
+
+        private void BooksListBox_OnPreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.LeftButton != MouseButtonState.Pressed || !_bookDown.HasValue || !IsDragMove(_bookDown.Value, e.GetPosition(BooksListBox)))
+                return;
+            ListBoxItem lbi = ItemAt(BooksListBox, _bookDown.Value);
+            _bookDown = null;
+            if (lbi == null || !(lbi.Content is Book))
+                return;
+            DragDrop.DoDragDrop(BooksListBox, new DataObject(typeof(Book), lbi.Content), DragDropEffects.Move);
+            EndDrag();
+        }
+
+        private void PageListBox_OnPreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            var start = PageListBox._startDown;
+            if (e.LeftButton != MouseButtonState.Pressed || !start.HasValue || !IsDragMove(start.Value, e.GetPosition(PageListBox)))
+                return;
+            PageListBox._startDown = null;
+            ListBoxItem lbi = ItemAt(PageListBox, start.Value);
+            if (lbi == null) //在空白处按下是框选
+                return;
+            lbi.IsSelected = true;
+            var pages = new ArrayList();
+            foreach (PageListItem item in PageListBox.SelectedItems)
+            {
+                pages.Add(new PageListItem(item.PageId, item.Number));
+            }
+            DragDrop.DoDragDrop(PageListBox, new DataObject(typeof(ArrayList), pages), DragDropEffects.Move);
+            EndDrag();
+        }
+
+        private static bool IsDragMove(Point start, Point pos)
+        {
+            return Math.Abs(pos.X - start.X) >= SystemParameters.MinimumHorizontalDragDistance
+                || Math.Abs(pos.Y - start.Y) >= SystemParameters.MinimumVerticalDragDistance;
+        }
+
+        private static ListBoxItem ItemAt(ListBox list, Point pos)
+        {
+            HitTestResult result = VisualTreeHelper.HitTest(list, pos);
+            return result == null ? null : Utils.FindVisualParent<ListBoxItem>(result.VisualHit);
+        }
+
+        //拖动结束（放下或取消）后收起拖动影像
+        private void EndDrag()
+        {
+            pageinbook.Visibility = Visibility.Hidden;
+            PageDongHua.Children.Clear();
+            PageDongHua.Visibility = Visibility.Hidden;
+            BookDongHua.Visibility = Visibility.Hidden;
+        }
+
+        private void PageListBox_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            ListBoxItem lbi = ItemAt(PageListBox, e.GetPosition(PageListBox));
+            var item = lbi == null ? null : lbi.Content as PageListItem;
+            if (item != null)
+            {
+                _view.OpenBook(_view.PagesBook, item.PageId);
+            }
+        }
+
+        private static Book BookOf(object sender)
+        {
+            return ((FrameworkElement)sender).DataContext as Book;
+        }
+
+        private void BookCover_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            _view.OpenBook(BookOf(sender), 0);
+        }
+
+        private void BookTitle_OnPreviewGotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            BookOf(sender).UIElementOnGotFocusCommand.Execute(null);
+        }
+
+        private void ButtonAddBook_OnClick(object sender, RoutedEventArgs e)
+        {
+            _view.OpenAddNewNoteBook(null);
+        }
+
+        private void ButtonChangeBook_OnClick(object sender, RoutedEventArgs e)
+        {
+            _view.OpenAddNewNoteBook(BookOf(sender));
+        }
+
+        private void ButtonDeleteBook_OnClick(object sender, RoutedEventArgs e)
+        {
+            _view.DeleteBook(BookOf(sender));
+        }
+
+        private void ButtonPages_OnClick(object sender, RoutedEventArgs e)
+        {
+            _view.ShowBookPages(BookOf(sender));
+        }
+
+        private void ButtonDeletePages_OnClick(object sender, RoutedEventArgs e)
+        {
+            _view.DeletePages(PageListBox.SelectedItems);
+        }
+
+        private void ButtonHidePages_OnClick(object sender, RoutedEventArgs e)
+        {
+            _view.HidePages();
+        }
+
         bool _bResizing = false;
         public bool isdragover;
         private double m_move;
@@ -514,6 +660,7 @@ namespace TelveRia
                     btdialog.Topmost = false;
                     btdialog.HelpOwnerWindow = this;
                     btdialog.ShowDialog();
+                    config = KTPenEngine.Configs.Config.Load(); //keep what the dialog saved (enabled, do not show again)
                 }
 
                 config.BluetoothNoticeLastTime = DateTime.Now;

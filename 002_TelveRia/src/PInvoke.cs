@@ -18,5 +18,13 @@ namespace TelveRia
 
         [DllImport("user32.dll")]
         public static extern Int16 FlashWindowEx(ref FLASHWINFO pwfi);
+
+        public const int NOTIFY_FOR_THIS_SESSION = 0; //Session change messages (0x02B1: lock, unlock) of this session only.
+
+        [DllImport("wtsapi32.dll")]
+        public static extern bool WTSRegisterSessionNotification(IntPtr hWnd, int dwFlags);
+
+        [DllImport("wtsapi32.dll")]
+        public static extern bool WTSUnRegisterSessionNotification(IntPtr hWnd);
     }
 }

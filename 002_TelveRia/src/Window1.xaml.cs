@@ -43,6 +43,7 @@ namespace TelveRia
 
 		private readonly DispatcherTimer m_timerEditingLSNCheck;
 		private readonly DispatcherTimer m_timerEditingLSNCheck_Loaded;
+		private readonly System.Timers.Timer m_timerCheckUpdate;
 
         public static Thread BlueToothCheckThread;
         public static Thread HaveNewBluetoothPairThread;
@@ -285,10 +286,6 @@ namespace TelveRia
 				// 避免_check重入.
 				App.g_bFirstRun = false;
 
-				// 避免无限递归
-				var cg = Config.Load();
-				cg.IsFirstStart = false;
-
 				if (s_UserGuideWindow == null)
 				{
 					s_UserGuideWindow = new Guide();
@@ -307,6 +304,10 @@ namespace TelveRia
 					s_UserExpWindow.Owner = this;
 					s_UserExpWindow.ShowDialog();
 				}
+
+				// 避免无限递归 (loaded after WinUserExp, which saves the consent itself)
+				var cg = Config.Load();
+				cg.IsFirstStart = false;
 
 				// 送完虚拟笔记本后，还没有第一次打开“笔记本”
 				// 那么，此时的友好性就是 直接进入书架。
@@ -618,17 +619,6 @@ namespace TelveRia
         {
             _CleanupAllWindows();
 
-            if (HaveNewBluetoothPairThread != null)
-            {
-                HaveNewBluetoothPairThread.Abort();
-            }
-
-            if (BlueToothCheckThread!=null)
-            {
-                BlueToothCheckThread.Abort();
-            }
-            
-
             s_HostWindow.TaskbarIcon1.Visibility = Visibility.Hidden;
             Config cg = Config.Load();
             if (cg.IsFirstSystemOut == 1 && !cg.IsFirstStart)
@@ -667,9 +657,9 @@ namespace TelveRia
             m_timerEditingLSNCheck_Loaded.Interval = TimeSpan.FromMilliseconds(100);
             m_timerEditingLSNCheck_Loaded.Tick+=OntimerShowSpload_Tick;
 
-			System.Timers.Timer timer = new System.Timers.Timer(10 * 1000);
-            timer.Elapsed += OnTimerCheckUpdate;
-            timer.Start();
+			m_timerCheckUpdate = new System.Timers.Timer(10 * 1000);
+            m_timerCheckUpdate.Elapsed += OnTimerCheckUpdate;
+            m_timerCheckUpdate.Start();
 
             BlueToothPenEnableConfig = Config.Load();
 
@@ -688,6 +678,7 @@ namespace TelveRia
         private void Window1_OnLoaded(object sender, RoutedEventArgs e)
         {
             (PresentationSource.FromVisual(this) as HwndSource)?.AddHook(WndProc);
+            PInvoke.WTSRegisterSessionNotification(new WindowInteropHelper(this).Handle, PInvoke.NOTIFY_FOR_THIS_SESSION); //锁屏时收到 0x02B1，停止录音
 
             m_timerEditingLSNCheck_Loaded?.Start();
 		}
@@ -696,6 +687,7 @@ namespace TelveRia
         {
             m_timerEditingLSNCheck_Loaded?.Stop();
             (PresentationSource.FromVisual(this) as HwndSource)?.RemoveHook(WndProc);
+            PInvoke.WTSUnRegisterSessionNotification(new WindowInteropHelper(this).Handle);
 		}
 
 
@@ -1565,6 +1557,7 @@ namespace TelveRia
 
                                     s_notePageWin.Visibility = Visibility.Visible;
                                 };
+                                _timer.Start();
                             }
                             
                         }

@@ -175,11 +175,11 @@ namespace TelveRia
         {
             if (App.SLangname == "EN-US")
             {
-                Process.Start("http://www.privacy-notice.example/privacy/software/us/en/");
+                Process.Start(new ProcessStartInfo("http://www.privacy-notice.example/privacy/software/us/en/") { UseShellExecute = true });
             }
             else
             {
-                Process.Start("http://appserver.privacy-notice.example/Public/public_bottom/cookies.shtml");
+                Process.Start(new ProcessStartInfo("http://appserver.privacy-notice.example/Public/public_bottom/cookies.shtml") { UseShellExecute = true });
             }
         }
     }

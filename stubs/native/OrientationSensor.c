@@ -2,18 +2,28 @@
  * Stand-in for OrientationSensor.dll!CreateDumpFileA (004 EvritraCrashUtil.CreateDump, 002 Program):
  * instead of a Windows minidump it writes a small text dump at the given path (process id, time,
  * exception-pointers address and command line). Returns 1 when the file was written, else 0.
+ * Windows (x64): cl /LD /Fe:stubs\native\bin\OrientationSensor.dll stubs\native\OrientationSensor.c
  */
 #include <stdio.h>
 #include <time.h>
+#ifdef _WIN32
+#include <windows.h>
+#define EXPORT __declspec(dllexport)
+#define getpid() ((int)GetCurrentProcessId())
+#else
 #include <unistd.h>
+#define EXPORT
+#endif
 
-int CreateDumpFileA(const char *path, void *exceptionPointers)
+EXPORT int CreateDumpFileA(const char *path, void *exceptionPointers)
 {
     FILE *dump;
+#ifndef _WIN32
     FILE *cmdline;
+    int c;
+#endif
     char now[32];
     time_t t = time(NULL);
-    int c;
 
     if (path == NULL || (dump = fopen(path, "w")) == NULL)
     {
@@ -21,6 +31,9 @@ int CreateDumpFileA(const char *path, void *exceptionPointers)
     }
     strftime(now, sizeof(now), "%Y-%m-%d %H:%M:%S", localtime(&t));
     fprintf(dump, "LeNote dump\npid: %d\ntime: %s\nexception pointers: %p\ncommand line:", (int)getpid(), now, exceptionPointers);
+#ifdef _WIN32
+    fprintf(dump, " %s", GetCommandLineA());
+#else
     cmdline = fopen("/proc/self/cmdline", "r");
     if (cmdline != NULL)
     {
@@ -30,6 +43,7 @@ int CreateDumpFileA(const char *path, void *exceptionPointers)
         }
         fclose(cmdline);
     }
+#endif
     fputc('\n', dump);
     return fclose(dump) == 0 ? 1 : 0;
 }

@@ -391,7 +391,7 @@ namespace TelveRia.Controls
             base.OnPreviewTextInput(e);
             try
             {
-                CheckInput(e.Text);
+                e.Handled = CheckInput(e.Text);
 
                 // IndexOf matches the whole input, so a single typed character is refused when it
                 // appears in disallowstr. Marking the event handled keeps the character from being

@@ -256,15 +256,18 @@ namespace TelveRia.Controls
                         if (win.BooksListBox.Items[i] == book)
                             lastIndex = i;
                     }
-                    // The right shadow shows the next book. On the last book it shows that same
-                    // book, and a book that is not found (-1) becomes index 0, so the shadow is
-                    // made visible whenever an item is hit.
+                    // The right shadow shows the next book; on the last book it is hidden. A book
+                    // that is not found (-1) becomes index 0.
                     if (lastIndex < win.BooksListBox.Items.Count - 1)
                     {
                         lastIndex++;
+                        win.img_rightshade.Visibility = Visibility.Visible;
+                        win.img_rightshade.Source = ((Book)win.BooksListBox.Items[lastIndex]).ImageSource;
                     }
-                    win.img_rightshade.Visibility = Visibility.Visible;
-                    win.img_rightshade.Source = ((Book)win.BooksListBox.Items[lastIndex]).ImageSource;
+                    else
+                    {
+                        win.img_rightshade.Visibility = Visibility.Hidden;
+                    }
                 }
             }
         }

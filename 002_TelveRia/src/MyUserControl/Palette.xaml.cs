@@ -124,6 +124,7 @@ namespace TelveRia.MyUserControl
             this.ellipse_9.Visibility = System.Windows.Visibility.Hidden;
             this.ellipse_10.Visibility = System.Windows.Visibility.Hidden;
             win.underLineColor.Fill = new SolidColorBrush(System.Windows.Media.Colors.Black);
+            win._vm.PenColor = System.Windows.Media.Colors.Black;
         }
         private void secondColorChange(object sender, RoutedEventArgs e)
         {
@@ -143,6 +144,7 @@ namespace TelveRia.MyUserControl
             this.ellipse_9.Visibility = System.Windows.Visibility.Hidden;
             this.ellipse_10.Visibility = System.Windows.Visibility.Hidden;
             win.underLineColor.Fill = new SolidColorBrush(System.Windows.Media.Colors.White);
+            win._vm.PenColor = System.Windows.Media.Colors.White;
         }
         private void thridColorChange(object sender, RoutedEventArgs e)
         {
@@ -162,6 +164,7 @@ namespace TelveRia.MyUserControl
             this.ellipse_9.Visibility = System.Windows.Visibility.Hidden;
             this.ellipse_10.Visibility = System.Windows.Visibility.Hidden;
             win.underLineColor.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(151, 151, 151));
+            win._vm.PenColor = System.Windows.Media.Color.FromRgb(151, 151, 151);
         }
         private void forthColorChange(object sender, RoutedEventArgs e)
         {
@@ -181,6 +184,7 @@ namespace TelveRia.MyUserControl
             this.ellipse_9.Visibility = System.Windows.Visibility.Hidden;
             this.ellipse_10.Visibility = System.Windows.Visibility.Hidden;
             win.underLineColor.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(237, 8, 0));
+            win._vm.PenColor = System.Windows.Media.Color.FromRgb(237, 8, 0);
         }
         private void fifthColorChange(object sender, RoutedEventArgs e)
         {
@@ -200,6 +204,7 @@ namespace TelveRia.MyUserControl
             this.ellipse_9.Visibility = System.Windows.Visibility.Hidden;
             this.ellipse_10.Visibility = System.Windows.Visibility.Hidden;
             win.underLineColor.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 175, 31));
+            win._vm.PenColor = System.Windows.Media.Color.FromRgb(255, 175, 31);
         }
         private void sixthColorChange(object sender, RoutedEventArgs e)
         {
@@ -219,6 +224,7 @@ namespace TelveRia.MyUserControl
             this.ellipse_9.Visibility = System.Windows.Visibility.Hidden;
             this.ellipse_10.Visibility = System.Windows.Visibility.Hidden;
             win.underLineColor.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 253, 23));
+            win._vm.PenColor = System.Windows.Media.Color.FromRgb(255, 253, 23);
         }
         private void seventhColorChange(object sender, RoutedEventArgs e)
         {
@@ -238,6 +244,7 @@ namespace TelveRia.MyUserControl
             this.ellipse_9.Visibility = System.Windows.Visibility.Hidden;
             this.ellipse_10.Visibility = System.Windows.Visibility.Hidden;
             win.underLineColor.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(0, 255, 104));
+            win._vm.PenColor = System.Windows.Media.Color.FromRgb(0, 255, 104);
         }
         private void eighthColorChange(object sender, RoutedEventArgs e)
         {
@@ -257,6 +264,7 @@ namespace TelveRia.MyUserControl
             this.ellipse_9.Visibility = System.Windows.Visibility.Hidden;
             this.ellipse_10.Visibility = System.Windows.Visibility.Hidden;
             win.underLineColor.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(67, 64, 254));
+            win._vm.PenColor = System.Windows.Media.Color.FromRgb(67, 64, 254);
         }
         private void ningthColorChange(object sender, RoutedEventArgs e)
         {
@@ -276,6 +284,7 @@ namespace TelveRia.MyUserControl
             this.ellipse_9.Visibility = System.Windows.Visibility.Visible;
             this.ellipse_10.Visibility = System.Windows.Visibility.Hidden;
             win.underLineColor.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(91, 185, 255));
+            win._vm.PenColor = System.Windows.Media.Color.FromRgb(91, 185, 255);
         }
         private void tenthColorChange(object sender, RoutedEventArgs e)
         {
@@ -295,6 +304,7 @@ namespace TelveRia.MyUserControl
             this.ellipse_9.Visibility = System.Windows.Visibility.Hidden;
             this.ellipse_10.Visibility = System.Windows.Visibility.Visible;
             win.underLineColor.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(175, 2, 255));
+            win._vm.PenColor = System.Windows.Media.Color.FromRgb(175, 2, 255);
         }
         #endregion
         #region 颜色改变事件响应

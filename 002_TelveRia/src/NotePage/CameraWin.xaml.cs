@@ -249,7 +249,9 @@ namespace TelveRia.NotePage
             var stream = new MemoryStream();
             encoder1.Save(stream);
 
+            stream.Position = 0;
             System.Drawing.Image img1 = System.Drawing.Image.FromStream(stream);
+            stream.Position = 0;
             System.Drawing.Image img2 = System.Drawing.Image.FromStream(stream);
             System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(img1);
   
@@ -258,6 +260,7 @@ namespace TelveRia.NotePage
             g.DrawImage(img2, new System.Drawing.PointF(0, 0));
             MemoryStream st = new MemoryStream();
             img1.Save(st, System.Drawing.Imaging.ImageFormat.Png);
+            st.Position = 0;
 
             ImageSourceConverter converter = new ImageSourceConverter();
             BitmapSource bitmapsource = (BitmapSource)converter.ConvertFrom(st);

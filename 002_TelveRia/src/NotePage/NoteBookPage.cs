@@ -442,10 +442,10 @@ namespace TelveRia.NotePage
             if (File.Exists(Bgpath))
                 File.Delete(Bgpath);
 
-            // 删除生成页面的预览图
-            string picPath = System.IO.Path.Combine(KTPenEngine.Consts.SavePictureFolder, page.pageid.ToString() + ".png");
-            if (File.Exists(picPath))
-                File.Delete(picPath);
+            // 删除生成页面的预览图（"{本子名} {页码} {pageid}.png"）
+            if (Directory.Exists(KTPenEngine.Consts.SavePictureFolder))
+                foreach (string picPath in Directory.GetFiles(KTPenEngine.Consts.SavePictureFolder, "* " + page.pageid.ToString() + ".png"))
+                    File.Delete(picPath);
         }
 
         private int countm = 0;
@@ -1006,7 +1006,14 @@ namespace TelveRia.NotePage
             {   
                 // 先停止正在播放的录音
                 this.HaveRecordPlaying();
-                this.m_soundindex = this.RecordTc.Children.Count;
+                // 新录音编号取本页已有录音的最大编号加一，删除录音后也不会重用在用的 LeNote{n}.wav
+                this.m_soundindex = 0;
+                foreach (var item in this.RecordTc.Children)
+                {
+                    var tc = item as SuondTc;
+                    if (tc != null && tc.m_recordid >= this.m_soundindex)
+                        this.m_soundindex = tc.m_recordid + 1;
+                }
                 
                 //新建SuondTc
                 var sd = new SuondTc(this.m_soundindex, this, soundtempindex,m_p, pageid);

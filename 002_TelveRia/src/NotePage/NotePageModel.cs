@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using KTPenEngine;
+using KTCore.MVVM;
 using KTPenEngine.Configs;
 using LeNoteApi;
 
@@ -25,6 +26,7 @@ namespace TelveRia.NotePage
         private readonly List<BookClass.PageInfo> _pageInfos;
         private readonly List<NoteBookPage> _pages = new List<NoteBookPage>();
         private int _penSize = 2;
+        private Color _penColor;
 
         public NotePageModel(NotePageWin win, long bookId, long pageId, int pagebkid, BookConfig config, int mode)
         {
@@ -40,7 +42,9 @@ namespace TelveRia.NotePage
             this.InkSize = _penSize;
             this.EraseSize = 20d;
             this.Selection = Selection.Pen;
+            this.PenColor = Config.PenColors[Config.nDefaultColorIndex];
             this._girdPenPopup = win.girdPenPopup;
+            this.ClearPageCommand = new DelegateCommand(OnClearPageCommand);
 
             this.recordtime = new DispatcherTimer();
             this.recordtime.Interval = TimeSpan.FromSeconds(1);
@@ -146,6 +150,22 @@ namespace TelveRia.NotePage
         }
 
         /// <summary>
+        /// 笔颜色，改变后作用于所有页的墨迹
+        /// </summary>
+        public Color PenColor
+        {
+            get { return _penColor; }
+            set
+            {
+                _penColor = value;
+                foreach (var page in this._pages)
+                {
+                    page.ktink.DefaultDrawingAttributes.Color = value;
+                }
+            }
+        }
+
+        /// <summary>
         /// 选择书写或擦除
         /// </summary>
         /// <param name="selection"></param>
@@ -186,6 +206,7 @@ namespace TelveRia.NotePage
 
             var page = new NoteBookPage(nbi, this, this._bookConfig.booklx, this._bookId, this._p);
             page.PageInfo = info;
+            page.ktink.DefaultDrawingAttributes.Color = this.PenColor;
             this._pageInfos.Add(info);
             this._pages.Add(page);
             this.SaveBookConfig();
@@ -226,6 +247,7 @@ namespace TelveRia.NotePage
 
             this.SaveCurrentPage(false);
             this.BookPage = page;
+            BookClass.SetPageState(this._bookId, page.PageInfo.pageid, false);//页面打开中，未正常关闭时 Window1 提示继续编辑
             int index = this._book.PageIndex;
             PageCacheLoader.Instance.Load(page);
             if (index + 1 < this._pages.Count)
@@ -310,6 +332,31 @@ namespace TelveRia.NotePage
                 this._win.Close();
             this.SaveCurrentPage(true);
             this.SaveBookConfig();
+            if (this.BookPage != null)
+                BookClass.SetPageState(this._bookId, this.BookPage.PageInfo.pageid, true);
+        }
+        #endregion
+
+        #region 清空页面
+        /// <summary>
+        /// 确认清空当前页（ClearMessBox 的确定按钮）
+        /// </summary>
+        public DelegateCommand ClearPageCommand { get; private set; }
+
+        /// <summary>
+        /// 询问是否清空当前页
+        /// </summary>
+        public void OnClearCommand()
+        {
+            new ClearMessBox(this, this.SetVoiceMainMenu).ShowDialog();
+        }
+
+        private void OnClearPageCommand()
+        {
+            if (this.BookPage == null)
+                return;
+            this.BookPage.StopRecording();
+            this.BookPage.DeletPageClear(this._bookId, this.BookPage.PageInfo);
         }
         #endregion
 
@@ -331,18 +378,16 @@ namespace TelveRia.NotePage
         public bool _IsCameraWin;
 
         /// <summary>
-        /// 打开相机窗口，照片存到当前页的文件夹
+        /// 打开相机窗口，照片按 ImageNameFormater 命名（LeNote日期 (n).jpg）存到笔记文件夹
         /// </summary>
         public void OnCameraCommand()
         {
             if (this._IsCameraWin || this.BookPage == null)
                 return;
 
-            string pagepath = BookClass.GetPagePath(this._bookId, this.BookPage.PageInfo.pageid);
-            Directory.CreateDirectory(pagepath);
-            string name = "LeNote" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".png";
+            string name = ImageNameFormater.GetFileName(ImageNameFormater.PageNum);
 
-            this._win = new CameraWin(Path.Combine(pagepath, name), name, this);
+            this._win = new CameraWin(Path.Combine(Consts.PictureFolder, name), name, this);
             this._IsCameraWin = true;
             this._win.Owner = this.SetVoiceMainMenu;
             this._win.Closed += (s, e) =>
@@ -356,12 +401,16 @@ namespace TelveRia.NotePage
         /// <summary>
         /// 把拍好的照片放到当前页（flag 2 后置相机，3 前置相机）
         /// </summary>
-        /// <param name="savepath">页面文件夹中的照片文件名</param>
+        /// <param name="savepath">笔记文件夹中的照片文件名，复制到页面文件夹</param>
         /// <param name="flag"></param>
         public void AddCaremTC(string savepath, int flag)
         {
+            ImageNameFormater.PageNum++;
             if (this.BookPage == null)
                 return;
+            string pagepath = BookClass.GetPagePath(this._bookId, this.BookPage.PageInfo.pageid);
+            Directory.CreateDirectory(pagepath);
+            File.Copy(Path.Combine(Consts.PictureFolder, savepath), Path.Combine(pagepath, savepath), true);
             var tc = new PENAPIFUN.MyTC(this.BookPage.getpicindex());
             tc.NewTC(this.BookPage.Tc, null, null, null, null, savepath, PENAPIFUN.MyTC.tctypeFile, this._bookId, this.BookPage.PageInfo.pageid, flag);
             this.BookPage.IsNeedSave = true;

@@ -8,7 +8,7 @@ using LeNoteApi;
 namespace TelveRia.NotePage
 {
     /// <summary>
-    /// 笔记窗口：翻页控件显示本子的各页，工具栏（书写/擦除/笔设置、录音、拍照、翻页、关闭）
+    /// 笔记窗口：翻页控件显示本子的各页，工具栏（书写/擦除/笔设置、录音、拍照、清空、翻页、关闭）
     /// </summary>
     public partial class NotePageWin : Window
     {
@@ -175,6 +175,12 @@ namespace TelveRia.NotePage
         {
             picunactive();
             _vm.OnCameraCommand();
+        }
+
+        private void BtnClear_OnClick(object sender, RoutedEventArgs e)
+        {
+            girdPenPopup.Visibility = Visibility.Collapsed;
+            _vm.OnClearCommand();
         }
 
         private void BtnShowMenu_OnClick(object sender, RoutedEventArgs e)

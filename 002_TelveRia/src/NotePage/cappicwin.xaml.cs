@@ -109,7 +109,7 @@ namespace TelveRia.NotePage
             bmp.CopyPixels(region, pixels, stride, 0);
 
             //Create Bitmap from array
-            bmp = BitmapSource.Create(region.Width, region.Height, 0, 0, PixelFormats.Bgr32, null, pixels, stride);
+            bmp = BitmapSource.Create(region.Width, region.Height, 96d, 96d, bmp.Format, bmp.Palette, pixels, stride);
 
             SaveImage(bmp,this._imagepath);
             return bmp;

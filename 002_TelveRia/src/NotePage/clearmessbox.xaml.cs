@@ -14,5 +14,10 @@ namespace TelveRia.NotePage
             Owner = ownerWindow;
             this.ShowInTaskbar = false;
         }
+
+        private void ButtonBase_OnClick(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
     }
 }

@@ -45,7 +45,7 @@ namespace TelveRia.NotePage
                     int v2;
                     if (!Int32.TryParse(s1.Substring(16, n2 - 16), out v2))
                         v2 = -1;
-                    return v1.CompareTo(v2);
+                    return string.CompareOrdinal(s, s1);
                 });
                 if (list.Count > 0)
                 {

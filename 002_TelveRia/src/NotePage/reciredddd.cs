@@ -106,7 +106,7 @@ namespace TelveRia.NotePage
                         if (m_gpages[n].pageid == this.MPageid)
                         {
                             BookClass.PageInfo pageinfo = m_gpages[n];
-                            for (int j = 0; j < pageinfo.PRecInfo.Count; j++)
+                            for (int j = 0; pageinfo.PRecInfo != null && j < pageinfo.PRecInfo.Count; j++)
                             {
                                 if (pageinfo.PRecInfo[j].RecIndex == this._m_reid)
                                 {

@@ -707,7 +707,7 @@ namespace PENAPIFUN
             {
                 foreach (object oChild in parentGrid.Children)
                 {
-                    UnActive();
+                    (oChild as MyTC)?.UnActive();
                 }
             }
         }

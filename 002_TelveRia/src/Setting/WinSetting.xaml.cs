@@ -171,6 +171,11 @@ namespace TelveRia.Setting
 
 
 
+        private void WinSetting_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            ViewModel.Load();
+        }
+
         private void WinSetting_OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (e.NewValue.Equals(true))
@@ -218,7 +223,7 @@ namespace TelveRia.Setting
             chmPath = System.IO.Path.Combine(chmPath, "Le-Note Help.chm");
             try
             {
-                Process.Start(new ProcessStartInfo(chmPath) { WindowStyle = ProcessWindowStyle.Maximized });
+                Process.Start(new ProcessStartInfo(chmPath) { WindowStyle = ProcessWindowStyle.Maximized, UseShellExecute = true });
 
             }
             catch (Exception ex)
@@ -230,6 +235,7 @@ namespace TelveRia.Setting
 
         public void ShowGuideWindow()
         {
+            TipButton_OnClick(this, null);
         }
         private void ImageButtonstartupdate_OnClick(object sender, RoutedEventArgs e)
         {
@@ -368,9 +374,9 @@ namespace TelveRia.Setting
         private void TextBlock_MouseDown(object sender, MouseButtonEventArgs e)
         {
             if (App.SLangname == "EN-US")
-                Process.Start("http://www.vendor.example/privacy/software/us/en/");
+                Process.Start(new ProcessStartInfo("http://www.vendor.example/privacy/software/us/en/") { UseShellExecute = true });
             else
-                Process.Start("http://appserver.vendor.example/Public/public_bottom/cookies.shtml");
+                Process.Start(new ProcessStartInfo("http://appserver.vendor.example/Public/public_bottom/cookies.shtml") { UseShellExecute = true });
         }
 
         private void Window_StateChanged(object sender, EventArgs e)
@@ -389,7 +395,8 @@ namespace TelveRia.Setting
 
         private void PenEnableButton_OnClick(object sender, RoutedEventArgs e)
         {
-            if (Window1.ShowBluetoothGuide(cfg, this))
+            cfg = KTPenEngine.Configs.Config.Load(); //the constructor's copy would undo settings saved since
+            if (Window1.ShowBluetoothGuide(cfg, this, clickEnableBtn: true))
             {
                 this.Resources["BluetoothPenEnable"] = this.BluetoothPenHaveEnabled.Text;
                 cfg.BluetoothPenHasEnableWin = true;

@@ -481,7 +481,7 @@ namespace TelveRia.Setting
                 {
                 }
             }
-            Process.Start(Consts.PictureFolder);
+            Process.Start(new ProcessStartInfo(Consts.PictureFolder) { UseShellExecute = true });
         }
         #endregion
 
@@ -902,9 +902,9 @@ namespace TelveRia.Setting
                 var width = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
 
 
-                // Converts the window's MinWidth and MinHeight into pixels via DP.Dpi / 96; with
-                // DP.Dpi at 192 a MinWidth of 400 becomes 800.
-                var power = DP.Dpi / 96;
+                // Converts the window's MinWidth and MinHeight into pixels via DP.Dpi / 96.0; with
+                // DP.Dpi at 144 a MinWidth of 400 becomes 600.
+                var power = DP.Dpi / 96.0;
 
                 mmi.ptMinTrackSize.x = (int)(_win.MinWidth * power);
                 mmi.ptMinTrackSize.y = (int)(_win.MinHeight * power);

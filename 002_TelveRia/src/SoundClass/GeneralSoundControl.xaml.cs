@@ -381,6 +381,7 @@ namespace TelveRia.SoundClass
                 {
                     num6 = -this._m_martop;
                 }
+                this.GeneralRecord.Margin = new Thickness((this._m_marleft + num5), (this._m_martop + num6), 0.0, 0.0);
             }
             e.Handled = true;
         }
@@ -391,6 +392,22 @@ namespace TelveRia.SoundClass
                 this._m_touchdown = false;
                 this.GeneralRecord.ReleaseTouchCapture(e.TouchDevice);
                 this.Cursor = System.Windows.Input.Cursors.Arrow;
+            }
+            e.Handled = true;
+        }
+        private void GeneralRecord_OnMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (!_m_mousedown && !_m_touchdown)
+            {
+                _m_mousedown = true;
+                var parent = this.Parent as FrameworkElement;
+                GeneralTransform transformToAncestor = this.GeneralRecord.TransformToAncestor(parent);
+                _mouseDownPoint = transformToAncestor.Transform(e.GetPosition(GeneralRecord));
+                _mouseDownCent = transformToAncestor.Transform(new Point(GeneralRecord.ActualWidth / 2, GeneralRecord.ActualHeight / 2));
+                _m_marleft = GeneralRecord.Margin.Left;
+                _m_martop = GeneralRecord.Margin.Top;
+                Cursor = Cursors.Hand;
+                GeneralRecord.CaptureMouse();
             }
             e.Handled = true;
         }
@@ -474,6 +491,10 @@ namespace TelveRia.SoundClass
         private void GeneralRecord_OnLoaded(object sender, RoutedEventArgs e)
         {
             _width = SliderParentGrid.ActualWidth;
+            // 播放条起始放在页面底部居中（页码处），之后可拖动
+            var parent = this.Parent as FrameworkElement;
+            if (parent != null)
+                GeneralRecord.Margin = new Thickness((parent.ActualWidth - GeneralRecord.Width) / 2, parent.ActualHeight - GeneralRecord.Height - _dmmar, 0, 0);
             _borderListVisual = Utils.EnumVisual<Border>(GeneralPlaySoundSlider, _type);
 
             LoadAllClassroomMarks();

@@ -16,7 +16,7 @@ namespace TelveRia.SoundClass
 {
     public partial class SuondTc : UserControl
     {
-        private int m_recordid;
+        internal int m_recordid;
         public string m_RecordPath { get; set; }
         private SoundRecord m_record;
         private DispatcherTimer _recordtimer;
@@ -198,6 +198,7 @@ namespace TelveRia.SoundClass
                             _noteBookPage.ClassroomMarkTc.Children.Remove(item);
                         }
                     }
+                    _noteBookPage.SoundClassroomMarksDictionary.TryRemove(m_RecordPath, out _);
                 }
                 (fe as Grid).Children.Remove(this);
                 if (System.IO.File.Exists(m_RecordPath))

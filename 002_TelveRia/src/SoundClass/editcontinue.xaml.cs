@@ -89,6 +89,8 @@ namespace TelveRia.SoundClass
             showWindowTimer.Tick += (o, e1) =>
             {
                 showWindowTimer.Stop();
+                if (Window1.s_notePageWin == null)
+                    return;
                 EvritraCommonUtil.SetForegroundWindow(Window1.s_notePageWin);
                 Window1.s_notePageWin.Activate();
             };
