@@ -11,7 +11,7 @@ namespace KTCore
     {
         private static readonly object _lock = new object();
 
-        public static string LogPath { get; set; } = Path.Combine(
+        private static readonly string LogPath = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Evritra", "Le-Note", "Le-Note.log");
 
         public static void Error(Exception ex)

@@ -1499,6 +1499,7 @@ namespace TelveRia
 
 
                         s_mainWindow = new MainWindow();
+                        s_mainWindow.IsEnabled = true;
                         s_mainWindow?.Show();    //主窗口没打开
                         ActiveWindow(s_mainWindow, null);
                     }

@@ -1,20 +1,11 @@
-using System.Windows.Input;
-
 namespace KTCore.MVVM
 {
     /// <summary>
-    /// View-model base whose view runs LoadCommand when it loads: OnLoad runs, then IsLoaded is set,
+    /// View-model base whose view calls Load when it loads: OnLoad runs, then IsLoaded is set,
     /// so OnLoad can tell the first load from later ones.
     /// </summary>
     public class LoadingViewModel : PropertyChangedBase
     {
-        public LoadingViewModel()
-        {
-            LoadCommand = new DelegateCommand(Load);
-        }
-
-        public ICommand LoadCommand { get; }
-
         public bool IsLoaded { get; private set; }
 
         public void Load()

@@ -15,7 +15,7 @@ namespace TelveRia.Helpers
         }
 
         /// <summary>
-        /// 设备型号：Win32_ComputerSystemProduct.Version（如 "MIIX 720-12IKB"），没有时取
+        /// 设备型号：Win32_ComputerSystemProduct.Version，没有时取
         /// Win32_ComputerSystem.Model；读不到时为空字符串
         /// </summary>
         public static string GetDeviceModuleName()

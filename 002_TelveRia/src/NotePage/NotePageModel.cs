@@ -5,8 +5,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using KTPenEngine;
 using KTCore.MVVM;
+using KTPenEngine;
 using KTPenEngine.Configs;
 using LeNoteApi;
 

@@ -45,7 +45,7 @@ namespace TelveRia.NotePage
                     int v2;
                     if (!Int32.TryParse(s1.Substring(16, n2 - 16), out v2))
                         v2 = -1;
-                    return string.CompareOrdinal(s, s1);
+                    return v1.CompareTo(v2);
                 });
                 if (list.Count > 0)
                 {

@@ -747,6 +747,11 @@ namespace PENAPIFUN
 
         private void image_ManipulationStarting(object sender, ManipulationStartingEventArgs e)
         {
+            //未选中或正在裁剪时交给页面（点选图片）
+            if (!Control.leimage.IsSelected || !Control.leimage.IsNormal)
+                return;
+            e.ManipulationContainer = Root;
+            e.Handled = true;
             if (e.Manipulators.Count() > 1)
             {
                 My_TouchSituation = false;
@@ -754,6 +759,25 @@ namespace PENAPIFUN
             }
             else
                 My_TouchSituation = true;
+        }
+
+        //选中的图片：单指移动，双指旋转
+        private void image_ManipulationDelta(object sender, ManipulationDeltaEventArgs e)
+        {
+            if (e.ManipulationContainer != Root)
+                return;
+            System.Windows.Controls.Canvas.SetLeft(Control.leimage, System.Windows.Controls.Canvas.GetLeft(Control.leimage) + e.DeltaManipulation.Translation.X);
+            System.Windows.Controls.Canvas.SetTop(Control.leimage, System.Windows.Controls.Canvas.GetTop(Control.leimage) + e.DeltaManipulation.Translation.Y);
+            m_angle = Control.leimage.RotateAngle + e.DeltaManipulation.Rotation;
+            Control.leimage.RotateAngle = m_angle;
+            m_issave = true;
+            e.Handled = true;
+        }
+
+        private void image_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
+        {
+            if (e.ManipulationContainer == Root)
+                e.Handled = true;
         }
 
         private void UIElement_OnTouchDown(object sender, TouchEventArgs e)

@@ -17,6 +17,7 @@ namespace TelveRia.SoundClass
         public static void myflash(int mode, PageState pageState)
         {
             Editcontinue ec = new Editcontinue(mode);
+            Window1.s_HostWindow._Sedit = ec;//打开书架、设置或笔记窗口时由 Window1 关闭
             ec.ShowInTaskbar = true;
             var tMode = Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Microsoft\Windows\CurrentVersion\ImmersiveShell", "TabletMode", 0) as int? ?? 0;
             if (tMode == 0)
