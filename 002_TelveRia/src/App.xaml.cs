@@ -1,11 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.Reflection;
-using System.Security.Cryptography;
 using System.Security.Principal;
-using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Markup;
@@ -67,12 +63,9 @@ namespace TelveRia
                     _newBuildVersion = info.BuildNum;
                     _remoteAppURL = info.Url;
                     RemoteAppSha256 = info.Sha256 ?? string.Empty;
-                    string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Le-Note");
-                    Directory.CreateDirectory(dir);
-                    GNewcxfilname = Path.Combine(dir, Path.GetFileName(new Uri(info.Url).LocalPath));
+                    GNewcxfilname = UpdateCheck.InstallerPath(info);
                     GNewcxfilnameSave = GNewcxfilname + ".download";
-                    GCanUpdate = IsNewerBuild(info.BuildNum,
-                        FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().Location).FileVersion);
+                    GCanUpdate = UpdateCheck.IsNewer(info.BuildNum);
                 }
                 else
                 {
@@ -92,29 +85,10 @@ namespace TelveRia
             }
         }
 
-        private static bool IsNewerBuild(string remote, string local)
-        {
-            if (Version.TryParse(remote, out Version r) && Version.TryParse(local, out Version l))
-            {
-                return r > l;
-            }
-            return !string.IsNullOrEmpty(remote) && remote != local;
-        }
-
-        /// <summary>Upper-case hex SHA-256 of the file.</summary>
+        /// <summary>Upper-case hex SHA-256 of the file; empty when it cannot be read.</summary>
         public static string GetSha256HashFromFile(string fileName)
         {
-            using (var file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            using (var sha256 = SHA256.Create())
-            {
-                byte[] hash = sha256.ComputeHash(file);
-                var sb = new StringBuilder();
-                foreach (byte b in hash)
-                {
-                    sb.Append(b.ToString("X2"));
-                }
-                return sb.ToString();
-            }
+            return UpdateCheck.Sha256OfFile(fileName);
         }
 
         /// <summary>

@@ -4,8 +4,11 @@
  * Shared by both programs; free of WPF.
  */
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
+using System.Reflection;
+using System.Security.Cryptography;
 using System.Text.Json;
 
 namespace LeNoteApi
@@ -57,6 +60,39 @@ namespace LeNoteApi
             {
                 // Unreachable server, bad JSON, a missing field or a SHA-256 that is not hex.
                 return null;
+            }
+        }
+
+        /// <summary>Where the installer of this build is kept for the updater: %AppData%\Le-Note\&lt;its file name&gt;.</summary>
+        public static string InstallerPath(UpdateInfo info)
+        {
+            string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Le-Note");
+            Directory.CreateDirectory(dir);
+            return Path.Combine(dir, Path.GetFileName(new Uri(info.Url).LocalPath));
+        }
+
+        /// <summary>True when the build number is newer than the running program's file version.</summary>
+        public static bool IsNewer(string buildNum)
+        {
+            Version current;
+            Version newest;
+            string local = FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().Location).FileVersion;
+            return Version.TryParse(local, out current) && Version.TryParse(buildNum, out newest) && newest > current;
+        }
+
+        /// <summary>SHA-256 of the file as upper-case hex; empty (matching no hash) when it cannot be read.</summary>
+        public static string Sha256OfFile(string fileName)
+        {
+            try
+            {
+                using (FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    return Convert.ToHexString(SHA256.HashData(file));
+                }
+            }
+            catch (Exception)
+            {
+                return string.Empty;
             }
         }
     }

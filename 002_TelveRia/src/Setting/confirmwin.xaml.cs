@@ -5,7 +5,7 @@ namespace TelveRia.Setting
 {
     /// <summary>
     /// updataing 上的“取消下载？”确认层：是 → 关闭下载窗口；否 → 隐藏自己，继续下载，
-    /// 若等待期间已下载完成则接着校验或安装
+    /// 先完成等待中的安装，否则若等待期间已下载完成则接着校验
     /// </summary>
     public partial class confirmwin : UserControl
     {
@@ -30,13 +30,15 @@ namespace TelveRia.Setting
         {
             Visibility = Visibility.Collapsed;
             _owner.m_canclebyuser = false;
-            if (_owner.IsDownloadCompleted)
-            {
-                _owner.OnDownloadCompleted();
-            }
-            else if (_owner.m_updatingisok)
+            if (_owner.m_updatingisok)
             {
                 _owner.BeginInstall();
+                _owner.m_updatingisok = false;
+                _owner.Close();
+            }
+            else if (_owner.IsDownloadCompleted)
+            {
+                _owner.OnDownloadCompleted();
             }
         }
     }

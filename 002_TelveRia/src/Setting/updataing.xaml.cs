@@ -141,7 +141,7 @@ namespace TelveRia.Setting
                         m_wClient.Dispose();
                         try
                         {
-                            File.Delete(App.GNewcxfilname);
+                            File.Delete(App.GNewcxfilnameSave);
                         }
                         catch (Exception ex)
                         {
@@ -331,7 +331,7 @@ namespace TelveRia.Setting
                     m_wClient.Dispose();
                     try
                     {
-                        File.Delete(App.GNewcxfilname);
+                        File.Delete(App.GNewcxfilnameSave);
                     }
                     catch (Exception ex)
                     {
@@ -424,7 +424,7 @@ namespace TelveRia.Setting
                                 m_wClient.Dispose();
                                 try
                                 {
-                                    File.Delete(App.GNewcxfilname);
+                                    File.Delete(App.GNewcxfilnameSave);
                                 }
                                 catch (Exception ex)
                                 {
@@ -460,6 +460,32 @@ namespace TelveRia.Setting
         public void AsyncCompletedEventHandler(object sender, AsyncCompletedEventArgs e)
         {
             IsDownloadCompleted = true;
+            // A cancelled download is closed by whoever cancelled it; a failed one is a network
+            // failure, not a file that failed verification.
+            if (e.Cancelled)
+            {
+                return;
+            }
+            if (e.Error != null)
+            {
+                Log.Error(e.Error);
+                timerl.Stop();
+                try
+                {
+                    File.Delete(App.GNewcxfilnameSave);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex);
+                }
+                if (m_coumt == 0 && !m_canclebyuser)
+                {
+                    _action.Invoke();
+                    m_coumt++;
+                }
+                this.Close();
+                return;
+            }
             // 用户取消下载还上报回调信息，此处将其过滤掉
             if (m_canclebyuser)
             {

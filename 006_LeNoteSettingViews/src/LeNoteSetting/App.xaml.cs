@@ -5,12 +5,9 @@
  * UpdateServerUrl setting, for the newest build, and holds what the update windows share.
  */
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
-using System.Security.Cryptography;
-using System.Text;
 using System.Windows;
 using KTCore;
 using KTPenEngine.Configs;
@@ -74,22 +71,12 @@ namespace LeNoteSetting
             {
                 return 0;
             }
-            string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Le-Note");
-            Directory.CreateDirectory(dir);
             g_newbuildnum = info.BuildNum;
             g_servefilname = info.Url;
             g_serverSHA256 = info.Sha256;
-            g_newcxfilname = Path.Combine(dir, Path.GetFileName(new Uri(info.Url).LocalPath));
+            g_newcxfilname = UpdateCheck.InstallerPath(info);
             g_newcxfilnameSave = g_newcxfilname + ".download";
-
-            Version current;
-            Version newest;
-            string buildnum = FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().Location).FileVersion;
-            if (Version.TryParse(buildnum, out current) && Version.TryParse(info.BuildNum, out newest) && newest > current)
-            {
-                return 1;
-            }
-            return 0;
+            return UpdateCheck.IsNewer(info.BuildNum) ? 1 : 0;
         }
 
         /// <summary>
@@ -97,25 +84,7 @@ namespace LeNoteSetting
         /// </summary>
         public static string GetSha256HashFromFile(string fileName)
         {
-            try
-            {
-                using (FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                using (SHA256 hash = SHA256.Create())
-                {
-                    byte[] retVal = hash.ComputeHash(file);
-                    var sb = new StringBuilder();
-                    for (var i = 0; i < retVal.Length; i++)
-                    {
-                        sb.Append(retVal[i].ToString("X2"));
-                    }
-                    return sb.ToString();
-                }
-            }
-            catch (Exception ex)
-            {
-                Log.Error(ex);
-                return string.Empty;
-            }
+            return UpdateCheck.Sha256OfFile(fileName);
         }
     }
 }
