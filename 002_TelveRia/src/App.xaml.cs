@@ -5,6 +5,7 @@ using System.Security.Principal;
 using System.Threading;
 using System.Windows;
 using System.Windows.Markup;
+using System.Windows.Threading;
 using KTCore;
 using KTPenEngine.Configs;
 using LeNoteApi;
@@ -113,22 +114,32 @@ namespace TelveRia
             }
         }
 
+        private static void PostShowWin(long value)
+        {
+            IntPtr handle = MessageHelper.FindWindow(null, "LeNote");
+            if (handle != IntPtr.Zero)
+            {
+                MessageHelper.PostMessage(handle, WM_SHOW_WIN, new IntPtr((int)(value & 0xFFFFFFFF)), new IntPtr((int)(value >> 32)));
+            }
+        }
+
         protected override void OnStartup(StartupEventArgs e)
         {
             string sid = WindowsIdentity.GetCurrent().User.ToString();
             _mutex = new Mutex(true, "LeNote_Mutex" + sid, out bool first);
+            long value = 1L << 32;
+            if (e.Args.Length > 0 && !long.TryParse(e.Args[0], out value)) { value = 1L << 32; }
             if (!first)
             {
-                long value = 1L << 32;
-                if (e.Args.Length > 0 && !long.TryParse(e.Args[0], out value)) { value = 1L << 32; }
-                IntPtr handle = MessageHelper.FindWindow(null, "LeNote");
-                if (handle != IntPtr.Zero)
-                {
-                    MessageHelper.PostMessage(handle, WM_SHOW_WIN, new IntPtr((int)(value & 0xFFFFFFFF)), new IntPtr((int)(value >> 32)));
-                }
+                PostShowWin(value);
                 StartupUri = null;
                 Shutdown();
                 return;
+            }
+            if (e.Args.Length > 0)
+            {
+                // Started by a shortcut: once Window1 is up, it opens the notebook as for a second start.
+                Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() => PostShowWin(value)));
             }
             LoadLang();
             var config = Config.Load();
