@@ -23,7 +23,6 @@ namespace KTCore
         {
             try
             {
-                if (o is UnhandledExceptionEventArgs args) { o = args.ExceptionObject; }
                 lock (_lock)
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(LogPath));

@@ -223,7 +223,7 @@ namespace TelveRia
 
             if (dialog.IsCreateShortcutChkBox.IsChecked == true)
             {
-                var shortcut = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), title + ".Lnk");
+                var shortcut = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), title.Replace("\n", string.Empty).Replace("\r", string.Empty) + ".Lnk");
                 var target = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LeNote.exe");
                 string iconFile = AppDomain.CurrentDomain.BaseDirectory + "icon_book_3.ico";
                 Shortcut.CreateShortcut(shortcut, target, id.ToString(), Consts.PictureFolder, id.ToString(), iconFile);

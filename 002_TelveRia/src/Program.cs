@@ -35,7 +35,7 @@ namespace TelveRia
         }
         static void AppDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            KTCore.Log.Error(e);
+            KTCore.Log.Error(e.ExceptionObject);
         }
         [UnmanagedFunctionPointer(CallingConvention.Winapi)]
         public delegate long ExceptionHandlerFunc(UIntPtr exceptionInfo);

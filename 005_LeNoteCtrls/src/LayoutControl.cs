@@ -10,7 +10,7 @@ using System.Windows.Controls;
 
 namespace LeNoteCtrls
 {
-    class LayoutControl
+    public class LayoutControl
     {
         static LayoutControl _instance = null;
 

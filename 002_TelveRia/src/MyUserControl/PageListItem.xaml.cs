@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using KTPenEngine;
@@ -27,7 +28,7 @@ namespace TelveRia.MyUserControl
         public int Number { get; private set; }
 
         /// <summary>
-        /// 保存页面时写下的预览图 SavePictureFolder\"标题 页码 页ID.png"；没有则为空
+        /// 保存页面时写下的预览图 SavePictureFolder\"标题 页码 页ID.png"（取最新的）；没有则为空
         /// </summary>
         private static BitmapImage LoadPreview(long pageId)
         {
@@ -35,7 +36,7 @@ namespace TelveRia.MyUserControl
             {
                 return null;
             }
-            foreach (string file in Directory.GetFiles(Consts.SavePictureFolder, "* " + pageId + ".png"))
+            foreach (string file in Directory.GetFiles(Consts.SavePictureFolder, "* " + pageId + ".png").OrderByDescending(File.GetLastWriteTime))
             {
                 try
                 {

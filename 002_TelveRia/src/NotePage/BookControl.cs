@@ -212,10 +212,7 @@ namespace TelveRia.NotePage
         /// </summary>
         public void ClearPageStatus()
         {
-            _isDragging = false;
-            _dragOffset = 0d;
-            _dragTransform.BeginAnimation(TranslateTransform.XProperty, null);
-            _dragTransform.X = 0d;
+            ClearDrag();
             _turnTransform.BeginAnimation(TranslateTransform.XProperty, null);
             _turnImage.Visibility = Visibility.Collapsed;
             _turnImage.Source = null;

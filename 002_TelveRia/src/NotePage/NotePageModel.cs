@@ -267,10 +267,11 @@ namespace TelveRia.NotePage
                 return;
             int index = this._pages.IndexOf(page);
             page.SaveRecordClassroomMark();
+            var title = this._bookConfig.title.Replace("\n", string.Empty).Replace("\r", string.Empty);//标题可有换行，文件名不可
             if (isclose)
-                page.SavepPage1(this._bookId, index, page.PageInfo, 1, true, this._bookConfig.title);
+                page.SavepPage1(this._bookId, index, page.PageInfo, 1, true, title);
             else
-                page.SavepPage(this._bookId, index, page.PageInfo, 0, false, this._bookConfig.title);
+                page.SavepPage(this._bookId, index, page.PageInfo, 0, false, title);
         }
 
         /// <summary>

@@ -103,7 +103,7 @@ namespace TelveRia.NotePage
             {
                 region.Height = bmp.PixelHeight - region.Y;
             }
-            int stride = bmp.Format.BitsPerPixel * region.Width / 8;
+            int stride = (bmp.Format.BitsPerPixel * region.Width + 7) / 8;
             byte[] pixels = new byte[region.Height * stride];
 
             bmp.CopyPixels(region, pixels, stride, 0);

@@ -766,8 +766,7 @@ namespace PENAPIFUN
         {
             if (e.ManipulationContainer != Root)
                 return;
-            System.Windows.Controls.Canvas.SetLeft(Control.leimage, System.Windows.Controls.Canvas.GetLeft(Control.leimage) + e.DeltaManipulation.Translation.X);
-            System.Windows.Controls.Canvas.SetTop(Control.leimage, System.Windows.Controls.Canvas.GetTop(Control.leimage) + e.DeltaManipulation.Translation.Y);
+            LeNoteCtrls.LayoutControl.Instance.Move(Control.leimage, e.DeltaManipulation.Translation.X, e.DeltaManipulation.Translation.Y, true);
             m_angle = Control.leimage.RotateAngle + e.DeltaManipulation.Rotation;
             Control.leimage.RotateAngle = m_angle;
             m_issave = true;

@@ -494,7 +494,7 @@ namespace TelveRia.SoundClass
             // 播放条起始放在页面底部居中（页码处），之后可拖动
             var parent = this.Parent as FrameworkElement;
             if (parent != null)
-                GeneralRecord.Margin = new Thickness((parent.ActualWidth - GeneralRecord.Width) / 2, parent.ActualHeight - GeneralRecord.Height - _dmmar, 0, 0);
+                GeneralRecord.Margin = new Thickness(Math.Max(0, (parent.ActualWidth - GeneralRecord.Width) / 2), Math.Max(0, parent.ActualHeight - GeneralRecord.Height - _dmmar), 0, 0);
             _borderListVisual = Utils.EnumVisual<Border>(GeneralPlaySoundSlider, _type);
 
             LoadAllClassroomMarks();

@@ -200,6 +200,7 @@ namespace TelveRia.SoundClass
                     }
                     _noteBookPage.SoundClassroomMarksDictionary.TryRemove(m_RecordPath, out _);
                 }
+                _noteBookPage.AllSoundList.Remove(this);
                 (fe as Grid).Children.Remove(this);
                 if (System.IO.File.Exists(m_RecordPath))
                 {
