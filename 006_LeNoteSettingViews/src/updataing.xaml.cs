@@ -369,29 +369,37 @@ namespace LeNoteSetting.Views
                 //指手动取消和网络异常
                 else
                 {
-                    timerl.Stop();
-                    if (m_wClient != null)
-                    {
-                        m_wClient.CancelAsync();
-                        Thread.Sleep(100);
-                        m_wClient.Dispose();
-                        try
-                        {
-                            File.Delete(App.g_newcxfilnameSave);
-                        }
-                        catch (Exception ex)
-                        {
-                            KTCore.Log.Error(ex);
-                        }
-                    }
-                    if (m_coumt == 0 && !m_canclebyuser)
-                    {
-                        _action.Invoke();
-                        m_coumt++;
-                    }
-                    Close();
+                    OnNetworkFailed();
                 }     
             }                       
+        }
+
+        /// <summary>
+        /// The download broke off: deletes the partial file, opens the failure notice, closes this window.
+        /// </summary>
+        private void OnNetworkFailed()
+        {
+            timerl.Stop();
+            if (m_wClient != null)
+            {
+                m_wClient.CancelAsync();
+                Thread.Sleep(100);
+                m_wClient.Dispose();
+                try
+                {
+                    File.Delete(App.g_newcxfilnameSave);
+                }
+                catch (Exception ex)
+                {
+                    KTCore.Log.Error(ex);
+                }
+            }
+            if (m_coumt == 0 && !m_canclebyuser)
+            {
+                _action.Invoke();
+                m_coumt++;
+            }
+            Close();
         }
 
         public void AsyncCompletedEventHandler(object sender, AsyncCompletedEventArgs e)
@@ -406,21 +414,7 @@ namespace LeNoteSetting.Views
             if (e.Error != null)
             {
                 KTCore.Log.Error(e.Error);
-                timerl.Stop();
-                try
-                {
-                    File.Delete(App.g_newcxfilnameSave);
-                }
-                catch (Exception ex)
-                {
-                    KTCore.Log.Error(ex);
-                }
-                if (m_coumt == 0 && !m_canclebyuser)
-                {
-                    _action.Invoke();
-                    m_coumt++;
-                }
-                Close();
+                OnNetworkFailed();
                 return;
             }
             if (m_canclebyuser)

@@ -412,38 +412,43 @@ namespace TelveRia.Setting
                         }
                         else
                         {
-
-                            timerl.Stop();
-
-
-
-                            if (m_wClient != null)
-                            {
-                                m_wClient.CancelAsync();
-                                Thread.Sleep(100);
-                                m_wClient.Dispose();
-                                try
-                                {
-                                    File.Delete(App.GNewcxfilnameSave);
-                                }
-                                catch (Exception ex)
-                                {
-                                    Log.Error(ex);
-                                }
-                            }
-                            if (m_coumt == 0 && !m_canclebyuser)
-                            {
-                                //网络连接失败的窗口打开
-                                _action.Invoke();
-                                m_coumt++;
-                            }
-                            this.Close();
+                            OnNetworkFailed();
                         }
 
                     }
                 
             }
 
+        }
+
+        /// <summary>
+        /// 下载中断（网络异常）：删除未下载完的文件，打开连接失败的窗口，关闭本窗口
+        /// </summary>
+        private void OnNetworkFailed()
+        {
+            timerl.Stop();
+
+            if (m_wClient != null)
+            {
+                m_wClient.CancelAsync();
+                Thread.Sleep(100);
+                m_wClient.Dispose();
+                try
+                {
+                    File.Delete(App.GNewcxfilnameSave);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex);
+                }
+            }
+            if (m_coumt == 0 && !m_canclebyuser)
+            {
+                //网络连接失败的窗口打开
+                _action.Invoke();
+                m_coumt++;
+            }
+            this.Close();
         }
 
         private void mtimerlChangests(object sender, EventArgs e)  //关闭更新
@@ -469,21 +474,7 @@ namespace TelveRia.Setting
             if (e.Error != null)
             {
                 Log.Error(e.Error);
-                timerl.Stop();
-                try
-                {
-                    File.Delete(App.GNewcxfilnameSave);
-                }
-                catch (Exception ex)
-                {
-                    Log.Error(ex);
-                }
-                if (m_coumt == 0 && !m_canclebyuser)
-                {
-                    _action.Invoke();
-                    m_coumt++;
-                }
-                this.Close();
+                OnNetworkFailed();
                 return;
             }
             // 用户取消下载还上报回调信息，此处将其过滤掉
