@@ -399,16 +399,16 @@ namespace LeNoteCtrls
                 }
                 else
                 {
-                    // Rotated, the centre moves to the new middle. The crop window's top-left
-                    // corner is mapped through the overlay's rotation onto the canvas. The control
-                    // is then offset so that its own rotated top-left, rotate.Transform of (0,0),
-                    // lands on that point.
-                    rotate.CenterY = Height / 2;
-                    rotate.CenterX = Width / 2;
-
+                    // Rotated, the crop window's top-left corner is mapped through the overlay's
+                    // rotation onto the canvas, before the centre (which the overlay may share)
+                    // moves to the new middle. The control is then offset so that its own rotated
+                    // top-left, rotate.Transform of (0,0), lands on that point.
                     var origin = _image.RenderTransform.Transform(new Point(_image.Col1.Width.Value, _image.Row1.Height.Value));
                     origin.X += x;
                     origin.Y += y;
+
+                    rotate.CenterY = Height / 2;
+                    rotate.CenterX = Width / 2;
 
                     var origin1 = rotate.Transform(new Point(0, 0));
                     Canvas.SetLeft(this, origin.X - origin1.X);

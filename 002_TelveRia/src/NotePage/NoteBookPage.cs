@@ -538,6 +538,7 @@ namespace TelveRia.NotePage
                 this.SaveStrokes(this.ktink, path);
 
                 this.PageInfo = savepageInfo;
+                IsNeedSave = false;
                 #endregion
             }
             catch
@@ -636,6 +637,7 @@ namespace TelveRia.NotePage
                     this.SaveStrokes(this.ktink, path);
 
                     this.PageInfo = savepageInfo;
+                    IsNeedSave = false;
                     #endregion
                 }
                 catch
@@ -651,6 +653,8 @@ namespace TelveRia.NotePage
         /// <returns></returns>
         private bool getisnendsave()
         {
+            if (IsNeedSave)
+                return true;
             foreach (var item in this.Tc.Children)
             {
                 var tc = item as PENAPIFUN.MyTC;

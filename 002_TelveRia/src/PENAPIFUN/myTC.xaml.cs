@@ -730,6 +730,10 @@ namespace PENAPIFUN
                 }
                 if (ct != null)
                 {
+                    //删除后页面须重新保存
+                    var page = TelveRia.Utils.FindVisualParent<TelveRia.NotePage.NoteBookPage>(parentGrid);
+                    if (page != null)
+                        page.IsNeedSave = true;
                     parentGrid.Children.Remove(ct);
                 }
             }
@@ -752,6 +756,12 @@ namespace PENAPIFUN
                 return;
             e.ManipulationContainer = Root;
             e.Handled = true;
+            //裁剪/关闭按钮上的手指：取消操作，触摸提升为点击
+            if (e.Manipulators.FirstOrDefault() is TouchDevice touch && TelveRia.Utils.FindVisualParent<ButtonBase>(touch.DirectlyOver as DependencyObject) != null)
+            {
+                e.Cancel();
+                return;
+            }
             if (e.Manipulators.Count() > 1)
             {
                 My_TouchSituation = false;
@@ -807,7 +817,6 @@ namespace PENAPIFUN
 
         private void Leimage_OnTouchDown(object sender, TouchEventArgs e)
         {
-            e.Handled = true;
         }
 
         private void Leimage_OnOnLostFocus(object sender, EventArgs e)
