@@ -31,6 +31,7 @@ namespace TelveRia
             _win = win;
             _vieWindow = win;
             Books = new ObservableCollection<Book>();
+            HasUpdate = App.GCanUpdate;
             LoadBooks();
         }
 
@@ -187,6 +188,10 @@ namespace TelveRia
             string title = dialog.NoteBookTitle.Text.Trim();
             if (IsText(title, _changeBook != null ? _changeBook.NoteBookId : 0))
             {
+                var notify = new LnNotifyBox(0) { Owner = dialog };
+                notify.TextBlockCreateShortcutDone.Visibility = Visibility.Hidden;
+                notify.Filenametoexist.Visibility = Visibility.Visible;
+                notify.ShowDialog();
                 return;
             }
 
@@ -227,6 +232,7 @@ namespace TelveRia
                 var target = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LeNote.exe");
                 string iconFile = AppDomain.CurrentDomain.BaseDirectory + "icon_book_3.ico";
                 Shortcut.CreateShortcut(shortcut, target, id.ToString(), Consts.PictureFolder, id.ToString(), iconFile);
+                new Shortcutbox1().Show();
             }
 
             Refresh();

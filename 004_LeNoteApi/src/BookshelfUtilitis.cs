@@ -62,6 +62,7 @@ namespace LeNoteApi
             if (bookshelfInfo != null)
             {
                 bookshelfInfo.SaveBook(book);
+                BookListNew = bookshelfInfo.GetBookConfigList();
             }
         }
 

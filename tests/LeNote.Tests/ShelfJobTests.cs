@@ -34,6 +34,8 @@ namespace LeNote.Tests
             long id = NewBook("Maths");
             var page = BookClass.CreatPage(id);
             BookshelfUtilitis.SaveBook(id, 3, new BookConfig { title = "Physics", coverid = 4 });
+            // The editor opens with the shelf's cached config and saves it back when it closes.
+            BookshelfUtilitis.SaveBook(id, 3, BookshelfUtilitis.BookListNew.Find(b => b.id == id));
             var books = Reopen();
             Assert.Equal(id, books[1].id);
             Assert.Equal("Physics", books[1].title);

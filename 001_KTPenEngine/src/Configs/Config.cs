@@ -235,6 +235,7 @@ namespace KTPenEngine.Configs
             this.config_UserExpApproved = true;
             this.VerNum = null;
             this.UpdateServerUrl = "http://localhost:8765/";
+            this.SavePicPath = Consts.PictureFolder;
 
             this.IsFristSaveToast = true;
             this.HasAppOpened = false;

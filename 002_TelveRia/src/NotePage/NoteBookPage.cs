@@ -414,6 +414,9 @@ namespace TelveRia.NotePage
             GeneralSounder.Recordclose_OnMouseDown(null, null);
             this.RecordTc.Children.Clear();
             this.ClassroomMarkTc.Children.Clear();
+            AllSoundList.Clear();
+            ClassroomMarkList.Clear();
+            SoundClassroomMarksDictionary.Clear();
 
             // 更新页面路径
             LeNoteApi.BookClass.PageInfo page = pageInfo;
@@ -1018,7 +1021,11 @@ namespace TelveRia.NotePage
                     if (tc != null && tc.m_recordid >= this.m_soundindex)
                         this.m_soundindex = tc.m_recordid + 1;
                 }
-                
+                // 已有文件的编号也跳过（没有录音控件的 wav 不被覆盖）
+                var pagepath = LeNoteApi.BookClass.GetPagePath(notebookid, pageid);
+                while (File.Exists(System.IO.Path.Combine(pagepath, string.Format("LeNote{0}.wav", this.m_soundindex))))
+                    this.m_soundindex++;
+
                 //新建SuondTc
                 var sd = new SuondTc(this.m_soundindex, this, soundtempindex,m_p, pageid);
                 LeNoteApi.RecordTurnPageFlag.IsRecordingFlag = true;
@@ -1029,7 +1036,6 @@ namespace TelveRia.NotePage
                     sd.recordcreattime.Foreground = Brushes.White;
                 }
 
-                var pagepath = LeNoteApi.BookClass.GetPagePath(notebookid, pageid);
                 sd.NewRecord(pagepath, this.RecordTc, notebookid, pageid, this.Width, this.Height);//录音关键
 
                 this._vm.SetVoiceMainMenu.SetVoiceStatus();

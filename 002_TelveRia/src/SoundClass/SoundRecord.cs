@@ -43,12 +43,11 @@ namespace TelveRia.SoundClass
         }
 
         /// <summary>
-        /// 停止录音并关闭文件
+        /// 停止录音；最后的数据交出后，RecordingStopped 关闭文件
         /// </summary>
         public void stoprec()
         {
             m_wavein.StopRecording();
-            CloseWriter();
         }
 
         private void CloseWriter()
