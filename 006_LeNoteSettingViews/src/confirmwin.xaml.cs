@@ -1,6 +1,7 @@
 /*
  * "Cancel the download?" overlay of the updating window. Yes ends the download through
- * updataing.CloseWin; No hides the overlay, clears the cancel flag and finishes whatever arrived
+ * updataing.CloseWin; No hides the overlay, clears the cancel flag, marks the download as going on
+ * again (Cancel had marked it stopped) and finishes whatever arrived
  * while it was shown: an install that was held back, or a download that completed.
  */
 using System.Windows;
@@ -31,6 +32,7 @@ namespace LeNoteSetting.Views
         {
             Visibility = Visibility.Collapsed;
             _owner.m_canclebyuser = false;
+            _owner.m_updataing = true;
             if (_owner.m_updatingisok)
             {
                 _owner.BeginInstall();

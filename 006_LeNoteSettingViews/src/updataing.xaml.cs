@@ -29,7 +29,7 @@ namespace LeNoteSetting.Views
         DispatcherTimer timerl;
         private bool m_changwanglou;
         private int m_coumt;
-        private bool m_updataing = false;
+        internal bool m_updataing = false;
         private double m_xzbfs;
         public updataing(Action action)
         {

@@ -30,6 +30,7 @@ namespace TelveRia.Setting
         {
             Visibility = Visibility.Collapsed;
             _owner.m_canclebyuser = false;
+            _owner.m_updataing = true;
             if (_owner.m_updatingisok)
             {
                 _owner.BeginInstall();

@@ -118,7 +118,7 @@ namespace TelveRia.Setting
         bool m_changwanglou = false;
 
         int m_coumt = 0;
-        bool m_updataing = false;
+        internal bool m_updataing = false;
         public void timers()
         {
             timerl = new DispatcherTimer();
