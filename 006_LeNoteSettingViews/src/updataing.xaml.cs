@@ -111,28 +111,8 @@ namespace LeNoteSetting.Views
             {
                 if (m_xzbfs < 100)
                 {
-                    if (m_wClient != null)
-                    {
-                        m_wClient.CancelAsync();
-                        Thread.Sleep(100);
-                        m_wClient.Dispose();
-                        try
-                        {
-                            File.Delete(App.g_newcxfilnameSave);
-                        }
-                        catch (Exception ex)
-                        {
-                            KTCore.Log.Error(ex);
-                        }
-                    }
-                    if (m_coumt == 0 && !m_canclebyuser)
-                    {
-                        _action.Invoke();
-                        m_coumt++;
-                    }
                     m_changwanglou = true;
-                    timerl.Stop();
-                    Close();
+                    OnNetworkFailed();
                 }
                 else if (m_xzbfs == 100)
                 {

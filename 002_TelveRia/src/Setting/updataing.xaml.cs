@@ -134,29 +134,8 @@ namespace TelveRia.Setting
             {
                 if (m_xzbfs < 100)
                 {
-                    if (m_wClient != null)
-                    {
-                        m_wClient.CancelAsync();
-                        Thread.Sleep(100);
-                        m_wClient.Dispose();
-                        try
-                        {
-                            File.Delete(App.GNewcxfilnameSave);
-                        }
-                        catch (Exception ex)
-                        {
-                            Log.Error(ex);
-                        }
-                    }
-                    if (m_coumt == 0 && !m_canclebyuser)
-                    {
-                        //网络连接失败的窗口打开
-                        _action.Invoke();
-                        m_coumt++;
-                    }
                     m_changwanglou = true;
-                    timerl.Stop();
-                    this.Close();
+                    OnNetworkFailed();
                 }
                 else if (m_xzbfs == 100)
                 {
