@@ -141,7 +141,7 @@ namespace KTPenEngine
             }
             catch(Exception e )
             {
-
+                return;
             }
 
             Strokes.Clear();

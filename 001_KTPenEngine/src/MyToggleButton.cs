@@ -10,7 +10,11 @@ namespace KTPenEngine
         {
             base.OnTouchDown(e);
             if (Command != null)
-                Command.Execute(null);
+            {
+                // One click here (toggle, CanExecute, CommandParameter); a handled touch is not promoted to a second.
+                OnClick();
+                e.Handled = true;
+            }
         }
     }
 }

@@ -216,7 +216,7 @@ namespace LeNoteCtrls
             if (IsNormal)
             {
                 // Normal mode: the overlay and backdrop are removed from the canvas, and the
-                // adorner is hidden and released.
+                // adorner is hidden, removed from its layer and released.
                 if (_image != null)
                 {
                     _image.Visibility = Visibility.Hidden;
@@ -239,6 +239,11 @@ namespace LeNoteCtrls
                 if (_adorner != null)
                 {
                     _adorner.Visibility = Visibility.Hidden;
+                    var layer = AdornerLayer.GetAdornerLayer(this);
+                    if (layer != null)
+                    {
+                        layer.Remove(_adorner);
+                    }
                 }
                 _adorner = null;
                 IsSelected = false;

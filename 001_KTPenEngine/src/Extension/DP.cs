@@ -92,7 +92,7 @@ namespace KTPenEngine.Extension
 
         public static bool IsPortrait()
         {
-            if (CurWidth > CurHeight)
+            if (SystemParameters.PrimaryScreenWidth > SystemParameters.PrimaryScreenHeight)
                 return false;
 
             return true;
