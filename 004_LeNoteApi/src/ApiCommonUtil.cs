@@ -101,6 +101,9 @@ namespace LeNoteApi
         [DllImport("Kernel32.dll", SetLastError = false, CharSet = CharSet.Unicode)]
         private static extern UInt32 GetLastError();
 
+        [DllImport("Kernel32.dll", SetLastError = false, CharSet = CharSet.Unicode)]
+        private static extern UInt32 GetCurrentThreadId();
+
         [DllImport("OrientationSensor.dll", SetLastError = false, CharSet = CharSet.Ansi)]
         private static extern int CreateDumpFileA(string lpstrDumpFilePathName, IntPtr pException);
 
@@ -135,7 +138,7 @@ namespace LeNoteApi
             using (FileStream fs = new FileStream(dmpPath, FileMode.Create))
             {
                 Process process = Process.GetCurrentProcess();
-                MinidumpExceptionInfo mei = new MinidumpExceptionInfo() { ThreadId = Thread.CurrentThread.ManagedThreadId, ExceptionPointers = Marshal.GetExceptionPointers(), ClientPointers = true };
+                MinidumpExceptionInfo mei = new MinidumpExceptionInfo() { ThreadId = (int)GetCurrentThreadId(), ExceptionPointers = Marshal.GetExceptionPointers(), ClientPointers = true };
                 IntPtr raw_handle = IntPtr.Zero;
                 if (fs.SafeFileHandle != null)
                 {
@@ -144,7 +147,7 @@ namespace LeNoteApi
                 var ret = MiniDumpWriteDump(process.Handle, process.Id, raw_handle, dmpType, ref mei, IntPtr.Zero, IntPtr.Zero);
                 if (ret == 0)
                 {
-                    var err = GetLastError();
+                    var err = (UInt32)Marshal.GetLastWin32Error();
                     EvritraLogUtil.Log(string.Format("MiniDumpWriteDump failed with {0}", err));
                 }
                 fs.Flush();

@@ -119,7 +119,7 @@ namespace LeNoteApi
 
         }
 
-        public static int AddPageImgOrRec(int bookid, int pageid, int m_type)
+        public static int AddPageImgOrRec(long bookid, long pageid, int m_type)
         {
 
             return -1;
@@ -165,6 +165,7 @@ namespace LeNoteApi
         {
             BookInfoN movebook = BookshelfUtilitis.bookshelfInfo.LoadBook(movebookid);
             BookInfoN movetobook = BookshelfUtilitis.bookshelfInfo.LoadBook(movetobookid);
+            if (movebook == null || movetobook == null) { return; }
             for (int i = 0; i < pageindex.Length; i++)
             {
                 movetobook.m_list.Add(pageindex[i]);

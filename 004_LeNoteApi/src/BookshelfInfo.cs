@@ -185,7 +185,7 @@ namespace LeNoteApi
                     formatter.Serialize(stream, m_list);
                 }
             }
-            catch { }
+            catch { throw; }//新数据没写成时不动旧数据
 
 
             if (File.Exists(GetDataPath()))

@@ -247,7 +247,7 @@ namespace LeNoteSetting.Views
                         FileName = fileName,
                         UseShellExecute = true
                     };
-                Process.Start(pWithStartInfo);
+                Process.Start(pWithStartInfo)?.Dispose();
                 ++m_coumt;
             }
             catch (Exception ex)

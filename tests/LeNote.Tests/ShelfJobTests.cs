@@ -107,6 +107,15 @@ namespace LeNote.Tests
         }
 
         [Fact]
+        public void BookMovePageTakesATimestampPageId()
+        {
+            long id = NewBook("B");
+            long p1 = BookClass.CreatPage(id).pageid, p2 = BookClass.CreatPage(id).pageid;
+            BookshelfUtilitis.bookshelfInfo.LoadBook(id).MovePage(p2, 0, 1);
+            Assert.Equal(new[] { p2, p1 }, PageIds(id));
+        }
+
+        [Fact]
         public void MovePageToBookMovesPagesWithContent()
         {
             long from = NewBook("From"), to = NewBook("To");

@@ -29,6 +29,19 @@ namespace LeNote.Tests
             Assert.Equal(new[] { pageid }, PageIds(id));
         }
 
+        // data_0.bin cannot be written (a folder stands there): the save fails and data.bin stays as it was.
+        [Fact]
+        public void FailedListWriteKeepsTheSavedList()
+        {
+            long id = NewBook("B");
+            long pageid = BookClass.CreatPage(id).pageid;
+            string data0 = Path.Combine(BookshelfUtilitis.GetBookPath(id), "data_0.bin");
+            Directory.CreateDirectory(data0);
+            Assert.ThrowsAny<System.Exception>(() => BookClass.CreatPage(id));
+            Directory.Delete(data0);
+            Assert.Equal(new[] { pageid }, PageIds(id));
+        }
+
         [Fact]
         public void MoveBookIgnoresAnIdNotAtTheGivenIndex()
         {

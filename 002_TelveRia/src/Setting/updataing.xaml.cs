@@ -277,7 +277,7 @@ namespace TelveRia.Setting
                 //不管文件是否存在，都强制拷贝一次。
                 CopyLenoteUpdate();
                 string str = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Le-Note", "LeNoteUpdate.exe");
-                Process pc = new Process();
+                using Process pc = new Process();
                 pc.StartInfo.FileName = str;
                 pc.StartInfo.UseShellExecute = true;//启动进程的时候外壳执行
                 pc.Start();
@@ -432,6 +432,7 @@ namespace TelveRia.Setting
 
         private void mtimerlChangests(object sender, EventArgs e)  //关闭更新
         {
+            mtimerl.Stop();
             this.Close();
         }
 
