@@ -69,10 +69,13 @@ namespace TelveRia.NotePage
 
             set
             {
-                if (this._pageBackgd != value)
+                if (this.PageBackgd != value)
                 {
                     this._pageBackgd = value;
-
+                    if (this.Booklx == 1 && this.PageInfo != null)
+                        this.PageInfo.pagebackgound = value;
+                    else
+                        this.Bookcofg = value;
 
                 }
             }
@@ -575,19 +578,19 @@ namespace TelveRia.NotePage
             LeNoteApi.BookClass.PageInfo savepageInfo = pageInfo;
             savepageInfo.pagepath = LeNoteApi.BookClass.GetPagePath(notebookid, pageInfo.pageid);
 
-            // 准备清理旧数据
-            if (savepageInfo.PImgInfo == null)
-                savepageInfo.PImgInfo = new List<LeNoteApi.BookClass.PageImgInfo>();
-            else
-                savepageInfo.PImgInfo.Clear();
-
-            if (savepageInfo.PRecInfo == null)
-                savepageInfo.PRecInfo = new List<LeNoteApi.BookClass.PageRecInfo>();
-            else
-                savepageInfo.PRecInfo.Clear();
-
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
+                // 准备清理旧数据
+                if (savepageInfo.PImgInfo == null)
+                    savepageInfo.PImgInfo = new List<LeNoteApi.BookClass.PageImgInfo>();
+                else
+                    savepageInfo.PImgInfo.Clear();
+
+                if (savepageInfo.PRecInfo == null)
+                    savepageInfo.PRecInfo = new List<LeNoteApi.BookClass.PageRecInfo>();
+                else
+                    savepageInfo.PRecInfo.Clear();
+
                 try
                 {
                     string topicname = pp.BookTitle + " " + ((pagelistindex + 1) + " " + savepageInfo.pageid) + ".png";
@@ -645,7 +648,7 @@ namespace TelveRia.NotePage
                 }
                 catch
                 {
-
+                    IsNeedSave = true;// 保存失败，下次保存再写
                 }
             }));
         }
@@ -1179,6 +1182,7 @@ namespace TelveRia.NotePage
                     Directory.CreateDirectory(savepath);
                 }
 
+                canvas.IsStylutDowmDraw = false;// 避免同样的墨迹又写了一遍；取快照前清除，快照后新写的墨迹仍算未保存
                 var ls = canvas.Strokes.ToList();
                 Thread thread = new Thread(() =>
                 {
@@ -1192,13 +1196,12 @@ namespace TelveRia.NotePage
                                 strokes.Save(stream);
                                 stream.Close();
                                 ls.Clear();
-                                canvas.IsStylutDowmDraw = false;// 避免同样的墨迹又写了一遍
                             }
                         }
                     }
                     catch
                     {
-
+                        canvas.IsStylutDowmDraw = true;// 写入失败，下次保存再写
                     }
                 });
                 thread.SetApartmentState(ApartmentState.STA);

@@ -94,7 +94,11 @@ namespace TelveRia.NotePage
         public static string GetFileName(long id)
         {
             if (DateTime.Now.Date != Now.Date)
+            {
+                id -= PageNum;// 按旧计数算的序号换成新一天计数上的同一位置
                 InitPageNum();
+                id += PageNum;
+            }
             return "LeNote" + Now.ToString("yyyyMMdd") + $" ({id}).jpg";
         }
     }

@@ -64,6 +64,7 @@ namespace TelveRia.NotePage
             }
             catch (Exception e)
             {
+                this.m_record = null;// 不沿用上一次的录音器
                 LeNoteApi.EvritraLogUtil.Log(e.ToString(), false);
             }
             if (m_record != null)
