@@ -246,17 +246,17 @@ namespace TelveRia.NotePage
 
             BitmapEncoder encoder1 = new PngBitmapEncoder();
             encoder1.Frames.Add(BitmapFrame.Create(bmp));
-            var stream = new MemoryStream();
+            using var stream = new MemoryStream();
             encoder1.Save(stream);
 
             stream.Position = 0;
-            System.Drawing.Image img1 = System.Drawing.Image.FromStream(stream);
+            using System.Drawing.Image img1 = System.Drawing.Image.FromStream(stream);
             stream.Position = 0;
-            System.Drawing.Image img2 = System.Drawing.Image.FromStream(stream);
-            System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(img1);
+            using System.Drawing.Image img2 = System.Drawing.Image.FromStream(stream);
+            using System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(img1);
   
 
-            g.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.Black), new System.Drawing.Rectangle(0, 0, img1.Width, img1.Height));
+            g.FillRectangle(System.Drawing.Brushes.Black, new System.Drawing.Rectangle(0, 0, img1.Width, img1.Height));
             g.DrawImage(img2, new System.Drawing.PointF(0, 0));
             MemoryStream st = new MemoryStream();
             img1.Save(st, System.Drawing.Imaging.ImageFormat.Png);
@@ -287,6 +287,7 @@ namespace TelveRia.NotePage
 
         private void CameraWin_OnClosed(object sender, EventArgs e)
         {
+            aTimer.Enabled = false;
             vce.Stop();
             vce.Close();
         }

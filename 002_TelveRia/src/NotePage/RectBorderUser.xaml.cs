@@ -194,6 +194,7 @@ namespace TelveRia.NotePage
                         break;
 
                 }
+                this.sletrect.UpdateLayout();
                 //四个方块
                 GeneralTransform gtf = this.sletrect.TransformToAncestor(this.picrq);
                 Point p = gtf.Transform(new Point(0, 0));

@@ -82,10 +82,9 @@ namespace TelveRia.NotePage
             if (!this.picnq.m_SeletSaveRect.IsEmpty)
             {
                 this._Tc.leimage.Image = cappicture(this.picnq.m_SeletSaveRect);
+                this._Tc.leimage.Width = this.picnq.m_SeletSaveRect.Width;
+                this._Tc.leimage.Height = this.picnq.m_SeletSaveRect.Height;
             }
-
-            this._Tc.leimage.Width = this.picnq.m_SeletSaveRect.Width;
-            this._Tc.leimage.Height = this.picnq.m_SeletSaveRect.Height;
             Close();
         }
         public BitmapSource cappicture(Int32Rect region)

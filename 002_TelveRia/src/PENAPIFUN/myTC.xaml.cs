@@ -379,6 +379,7 @@ namespace PENAPIFUN
                 string copypath = Path.Combine(BookClass.GetPagePath(notebookid, pageid), m_SaveImagePath);
                 if (!File.Exists(copypath))
                 {
+                    File.Copy(m_fileName, copypath);
                     m_fileName = copypath;
                 }
             }
