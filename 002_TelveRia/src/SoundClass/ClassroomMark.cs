@@ -178,8 +178,8 @@ namespace TelveRia.SoundClass
                     System.Windows.Media.Animation.Storyboard;
             if (SmallIconStoryboard != null)
             {
-                SmallIconStoryboard.Begin();
                 SmallIconStoryboard.AutoReverse = true;
+                SmallIconStoryboard.Begin();
 
             }
             BigIconStoryboard =
@@ -187,8 +187,8 @@ namespace TelveRia.SoundClass
                     System.Windows.Media.Animation.Storyboard;
             if (BigIconStoryboard != null)
             {
-                BigIconStoryboard.Begin();
                 BigIconStoryboard.AutoReverse = true;
+                BigIconStoryboard.Begin();
 
             }
 

@@ -240,7 +240,7 @@ namespace TelveRia.SoundClass
             _isplaysound = false;
             GeneralRecordClose.Visibility = Visibility.Hidden;
             generalRecordPlay.Visibility = Visibility.Visible;
-            generalRecordPlayingBtn.Visibility = Visibility.Visible;
+            generalRecordPlayingBtn.Visibility = Visibility.Collapsed;
             if (GeneralOriginSoundTc.SoundPlayer != null)
             {
                 GeneralOriginSoundTc.SoundPlayer.Stop();

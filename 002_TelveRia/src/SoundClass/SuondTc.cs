@@ -154,6 +154,8 @@ namespace TelveRia.SoundClass
                 if (SoundPlayer != null)
                 {
                     SoundPlayer.Stop();
+                    SoundPlayer.Close();
+                    SoundPlayer = null;
                     _soundplaytimer.Stop();
                 }
                 if(m_p != null)
@@ -176,7 +178,11 @@ namespace TelveRia.SoundClass
             try
             {
                 if (SoundPlayer != null)
+                {
                     SoundPlayer.Stop();
+                    SoundPlayer.Close();
+                    SoundPlayer = null;
+                }
                 if(m_p != null)
                     m_p.StopSelfRecord(this);
                 if (this == _noteBookPage.GeneralSounder.GeneralOriginSoundTc || this == _noteBookPage.CurrentRecordSound)
@@ -976,6 +982,7 @@ namespace TelveRia.SoundClass
                 {
                     if (!nonDuplicateMarkList.Exists(x => x.ClassroomRecordBeginLength == mark.ClassroomRecordBeginLength))
                     {
+                        nonDuplicateMarkList.Add(mark);
                         this._currentClassroomMarks.Add(mark);
                     }
                     else if (_noteBookPage.ClassroomMarkTc.Children.Contains(mark))
@@ -996,7 +1003,7 @@ namespace TelveRia.SoundClass
             }
             catch (Exception)
             {
-                
+                recordstop_Click(null, null);
             }
         }
 
@@ -1129,8 +1136,8 @@ namespace TelveRia.SoundClass
                 if (!MediaPlayerEndFlag)
                 {
                     _noteBookPage.GeneralSounder.Visibility = Visibility.Hidden;
-                    MediaPlayerEndFlag = false;
                 }
+                MediaPlayerEndFlag = false;
 
                 stopingtext.Visibility = Visibility.Hidden;
                 playRecordtext.Visibility = Visibility.Hidden;
@@ -1416,6 +1423,7 @@ namespace TelveRia.SoundClass
             {
                 story.AutoReverse = true;
                 story.RepeatBehavior = new RepeatBehavior(1.5);
+                story.Completed -= StoryBoder_Completed;
                 story.Completed += StoryBoder_Completed;
                 story.Begin();
             }
