@@ -119,7 +119,7 @@ namespace LeNoteApi
 
         }
 
-        public static int AddPageImgOrRec(long bookid, long pageid, int m_type)
+        public static int AddPageImgOrRec(int bookid, int pageid, int m_type)
         {
 
             return -1;
