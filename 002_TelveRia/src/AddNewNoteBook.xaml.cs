@@ -157,8 +157,8 @@ namespace TelveRia
         {
             var screenHeight = SystemParameters.PrimaryScreenHeight;
             var screenWidth = SystemParameters.PrimaryScreenWidth;
-            Canvas.SetTop(this, screenHeight / 2 - Height / 2);
-            Canvas.SetLeft(this, screenWidth / 2 - Width / 2);
+            Top = screenHeight / 2 - Height / 2;
+            Left = screenWidth / 2 - Width / 2;
         }
 
         private void teii_TextChanged(object sender, TextChangedEventArgs e)

@@ -210,6 +210,7 @@ namespace TelveRia
 
         private void MainWindow_OnClosed(object sender, EventArgs e)
         {
+            _lsnCheckClosed = true;
             _view._vieWindow = this;
             _view?.SetLastBook();
             if (Window1.s_mainWindow != null)
@@ -679,17 +680,19 @@ namespace TelveRia
         }
 
         Thread _thdLSNCheck;
+        volatile bool _lsnCheckClosed; //set when the window closes: the check ends and shows no more popups
 
         void StartLSNCheck()
         {
             _thdLSNCheck = new Thread(ThreadPreloadCheckLSNStatus);
+            _thdLSNCheck.IsBackground = true;
             _thdLSNCheck.Start();
         }
 
         [STAThread]
         void ThreadPreloadCheckLSNStatus()
         {
-            while (true)
+            while (!_lsnCheckClosed)
             {
                 var config = KTPenEngine.Configs.Config.Load();
                 if (config.LSNNoticeNeverShow || config.ShowSuperNote)
@@ -733,6 +736,7 @@ namespace TelveRia
                 {
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
+                        if (_lsnCheckClosed) return;
                         var ew = new PopupEnableLockScreenNote(null, null);
                         ew.Owner = this;
                         ew.ShowDialog();

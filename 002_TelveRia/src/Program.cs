@@ -15,7 +15,7 @@ namespace TelveRia
             
             if (SetUnhandledExceptionFilter(exceptionHandler) == UIntPtr.Zero)
             {
-                EvritraLogUtil.Log("Failed to register UnhandledExceptionFilter.");
+                EvritraLogUtil.Log("UnhandledExceptionFilter registered; no earlier filter was set."); //the call returns the earlier filter, it has no failure value
             }
             App app = new App();
             app.DispatcherUnhandledException += App_DispatcherUnhandledException;

@@ -206,7 +206,7 @@ namespace TelveRia
 			var localKey11 = Registry.CurrentUser;
 			// A string that contains the requested subkey. This parameter can be null.
 			// 要打开项的名称
-			var registryKey2 = localKey11.OpenSubKey(keypath);
+			using var registryKey2 = localKey11.OpenSubKey(keypath);
 
 			if (registryKey2 != null)
 			{
@@ -394,6 +394,8 @@ namespace TelveRia
             //主窗口已经打开
             if (s_mainWindow != null && s_winsetting!=null)
             {
+                _CloseWindow(s_winsetting);
+                s_winsetting = null;
                 s_mainWindow.Activate();
                 return;
             }
@@ -432,9 +434,9 @@ namespace TelveRia
             {
                 Int64 notebookid = nnnid;
 
-                System.Diagnostics.Trace.WriteLine("notbookid:{0}", notebookid.ToString());
+                System.Diagnostics.Trace.WriteLine(string.Format("notbookid:{0}", notebookid));
                 BookshelfUtilitis.LoadBooks(Consts.PictureFolder);
-                System.Diagnostics.Trace.WriteLine("Consts.PictureFolder:{0}", Consts.PictureFolder);
+                System.Diagnostics.Trace.WriteLine(string.Format("Consts.PictureFolder:{0}", Consts.PictureFolder));
                 List<BookConfig> blist = new List<BookConfig>();
                 blist = BookshelfUtilitis.BookListNew;
                 bool searchinbkk = false;
@@ -1182,7 +1184,7 @@ namespace TelveRia
             string KeyPath_single = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\ClickNote\\UserCustomization\\SingleClickBelowLock";
 
             // 打开指定的subkey并且获得对该项的写访问权限
-            RegistryKey RegistryKey = CurrentUserKey.CreateSubKey(KeyPath_single);
+            using RegistryKey RegistryKey = CurrentUserKey.CreateSubKey(KeyPath_single);
 
             try
             {
@@ -1203,7 +1205,7 @@ namespace TelveRia
         {
             RegistryKey CurrentUserKey11 = Registry.CurrentUser;
             string KeyPath_singleF19 = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\ClickNote\\UserCustomization\\DoubleClickBelowLock";
-            RegistryKey RegistryKeyF19 = CurrentUserKey11.CreateSubKey(KeyPath_singleF19);
+            using RegistryKey RegistryKeyF19 = CurrentUserKey11.CreateSubKey(KeyPath_singleF19);
 
             try
             {
@@ -1235,7 +1237,7 @@ namespace TelveRia
 
 
             // 打开指定的subkey并且获得对该项的写访问权限
-            RegistryKey RegistryKey = CurrentUserKey.CreateSubKey(KeyPath_single);
+            using RegistryKey RegistryKey = CurrentUserKey.CreateSubKey(KeyPath_single);
             try //复制现有单击路由
             {
 
@@ -1284,7 +1286,7 @@ namespace TelveRia
             RegistryKey CurrentUserKey1 = Registry.CurrentUser;
             string KeyPath_single1 = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\ClickNote\\UserCustomization\\DoubleClickBelowLock";
             // 打开指定的subkey并且获得对该项的写访问权限
-            RegistryKey RegistryKey1 = CurrentUserKey1.CreateSubKey(KeyPath_single1);
+            using RegistryKey RegistryKey1 = CurrentUserKey1.CreateSubKey(KeyPath_single1);
             try //复制现有单击路由
             {
 

@@ -325,14 +325,14 @@ namespace TelveRia.Controls
             base.OnTextChanged(e);
             try
             {
-                // Only flagged pastes are trimmed here: text from the start of the fourth line on
-                // is dropped and the caret is put back. A paste that fits within three lines
+                // Only flagged pastes are trimmed here: text from the start of the fourth line on,
+                // and the line breaks before it, is dropped and the caret is put back. A paste that fits within three lines
                 // leaves iscopy set until a later change overflows.
                 if (this.LineCount > 3 && iscopy)
                 {
                     maxSelectionStart = this.GetCharacterIndexFromLineIndex(3);
                     nowSelectionStart = this.SelectionStart;
-                    this.Text = this.Text.Substring(0, maxSelectionStart);
+                    this.Text = this.Text.Substring(0, maxSelectionStart).TrimEnd('\r', '\n');
                     this.SelectionStart = nowSelectionStart;
                     iscopy = false;
                 }

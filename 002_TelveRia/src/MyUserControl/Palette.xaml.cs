@@ -50,8 +50,8 @@ namespace TelveRia.MyUserControl
         public Palette(System.Windows.Media.Color initialColor)
         {
             InitializeComponent();        
-            this.radioButtonPen.Background = new SolidColorBrush(System.Windows.Media.Colors.Black);
-            this.radioButtonBrushpen.Background = new SolidColorBrush(System.Windows.Media.Colors.Black);
+            this.radioButtonPen.Background = new SolidColorBrush(initialColor);
+            this.radioButtonBrushpen.Background = new SolidColorBrush(initialColor);
         }
         public Palette()
             : this(System.Windows.Media.Colors.Black)

@@ -9,9 +9,9 @@ namespace TelveRia.Setting
     {
         #region  操作.INI文件
         [DllImport("kernel32")]
-        private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+        private static extern int WritePrivateProfileString(string section, string key, string val, string filePath);
         [DllImport("kernel32")]
-        private static extern long GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
+        private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
         #endregion
         #region 释放内存
         [DllImport("kernel32.dll", EntryPoint = "SetProcessWorkingSetSize")]

@@ -383,8 +383,8 @@ namespace TelveRia.Setting
         {
             double height = SystemParameters.PrimaryScreenHeight;
             double width = SystemParameters.PrimaryScreenWidth;
-            Canvas.SetTop(this, height / 2 - this.Height / 2);
-            Canvas.SetLeft(this, width / 2 - this.Width / 2);
+            this.Top = height / 2 - this.Height / 2;
+            this.Left = width / 2 - this.Width / 2;
         }
 
         private void ButtonShowUI_OnClick(object sender, RoutedEventArgs e)

@@ -40,6 +40,7 @@ namespace TelveRia.Setting
 
 
             window.Loaded += _OnWindowLoaded;
+            window.Closed += (sender, e) => Windows.Remove(window);
         }
 
         /// <summary>
