@@ -1,5 +1,5 @@
 /*
- * Backs the tray program's settings window (after 002's TelveRia.Setting.WinSettingViewModel, with
+ * Backs the tray program's settings window (after TelveRia.Setting.WinSettingViewModel, with
  * only what this program uses): the stored Config, whether an update was found, and the first
  * load, which hides the window unless the program was started with "show" and opens the first-run
  * balloon once.
