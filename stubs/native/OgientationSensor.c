@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native orientation-sensor library OgientationSensor.dll (003 OgientationSensor):
+ * Stand-in for the native orientation-sensor library OgientationSensor.dll (LeNoteViewModelsHelpers OgientationSensor):
  * there is no device sensor here. Start keeps the caller's callback behind a handle and reports the
  * current status once (0, the unrotated screen); Stop releases the handle.
  */

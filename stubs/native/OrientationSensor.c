@@ -1,5 +1,5 @@
 /*
- * Stand-in for OrientationSensor.dll!CreateDumpFileA (004 EvritraCrashUtil.CreateDump, 002 Program):
+ * Stand-in for OrientationSensor.dll!CreateDumpFileA (LeNoteApi EvritraCrashUtil.CreateDump, TelveRia Program):
  * instead of a Windows minidump it writes a small text dump at the given path (process id, time,
  * exception-pointers address and command line). Returns 1 when the file was written, else 0.
  * Windows (x64): cl /LD /Fe:stubs\native\bin\OrientationSensor.dll stubs\native\OrientationSensor.c
