@@ -203,25 +203,25 @@ namespace TelveRia
 
 		private static bool IsRegisterItemExist(string keypath, string value)
 		{
-			var localKey11 = Registry.CurrentUser;
+			var currentUserKey = Registry.CurrentUser;
 			// A string that contains the requested subkey. This parameter can be null.
 			// 要打开项的名称
-			using var registryKey2 = localKey11.OpenSubKey(keypath);
+			using var registryKey = currentUserKey.OpenSubKey(keypath);
 
-			if (registryKey2 != null)
+			if (registryKey != null)
 			{
-				var rValue = registryKey2.GetValueNames();
+				var rValue = registryKey.GetValueNames();
 				// 枚举所有的注册表值.
 				foreach (var val in rValue)
 				{
 					if (val == value)
 					{
-						localKey11.Close();
+						currentUserKey.Close();
 						return true;
 					}
 				}
 			}
-			localKey11.Close();
+			currentUserKey.Close();
 			return false;
 		}
 
@@ -248,22 +248,21 @@ namespace TelveRia
 			bookcg.booklx = 1;
 		}
 
-        public BookConfig CreateNotebook(Int64 bookids)
+        public BookConfig CreateNotebook(Int64 bookId)
         {
             var bookcg = new BookConfig();
-            FillQuickNoteConfig(bookcg, bookids, bookids);
-            BookshelfUtilitis.CreateBook(bookcg, bookids);
+            FillQuickNoteConfig(bookcg, bookId, bookId);
+            BookshelfUtilitis.CreateBook(bookcg, bookId);
 
             var path = Consts.PictureFolder;
            
             var shortcut = System.IO.Path.Combine(path, bookcg.title + ".Lnk");
             var target = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LeNote.exe");
 
-            string iconFile = null;
-            iconFile = AppDomain.CurrentDomain.BaseDirectory  + "icon_book_3.ico";
+            string iconFile = AppDomain.CurrentDomain.BaseDirectory  + "icon_book_3.ico";
 
             Shortcut.CreateShortcut(
-              shortcut, target, Convert.ToString(bookids), path, Convert.ToString(bookids), iconFile
+              shortcut, target, Convert.ToString(bookId), path, Convert.ToString(bookId), iconFile
               );
             return bookcg;
         }
@@ -334,8 +333,8 @@ namespace TelveRia
             _CloseWindow(s_mainWindow);
             s_mainWindow = null;
 
-            _CloseWindow(_Sedit);
-            _Sedit = null;
+            _CloseWindow(_editContinueWin);
+            _editContinueWin = null;
 
             _CloseWindow(s_UserExpWindow);
             s_UserExpWindow = null;
@@ -346,8 +345,8 @@ namespace TelveRia
 
         private void _OpenLeNoteMainWindow()
         {
-            _CloseWindow(_Sedit);
-            _Sedit = null;
+            _CloseWindow(_editContinueWin);
+            _editContinueWin = null;
            
             if (s_notePageWin != null) //笔记本笔记窗口已经打开
             {
@@ -427,37 +426,33 @@ namespace TelveRia
             }
         }
 
-        private void _OpenNoteBook(Int64 nnnid)
+        private void _OpenNoteBook(Int64 notebookid)
         {
             //窗口根本没有打开
             if (s_notePageWin ==null)
             {
-                Int64 notebookid = nnnid;
-
                 System.Diagnostics.Trace.WriteLine(string.Format("notbookid:{0}", notebookid));
                 BookshelfUtilitis.LoadBooks(Consts.PictureFolder);
                 System.Diagnostics.Trace.WriteLine(string.Format("Consts.PictureFolder:{0}", Consts.PictureFolder));
-                List<BookConfig> blist = new List<BookConfig>();
-                blist = BookshelfUtilitis.BookListNew;
-                bool searchinbkk = false;
+                List<BookConfig> blist = BookshelfUtilitis.BookListNew;
+                bool found = false;
                 for (int j = 0; j < blist.Count; j++)
                 {
                     if (blist[j].id == notebookid)
                     {
-                        BookConfig bkconfig = new BookConfig();
-                        bkconfig = blist[j];
+                        BookConfig bkconfig = blist[j];
                         BookClass.LoadBook(notebookid);
                         s_notePageWin = new NotePageWin(notebookid, 0, blist[j].pagebkid, bkconfig,0);
                         s_notePageWin?.Show();
                         s_notePageWin?.Activate();
                         s_mainWindow?.Close();
                         
-                        searchinbkk = true;
+                        found = true;
                         break;
                     }
                 }
 
-                if (!searchinbkk) //針對新建立的書，書架沒加進去
+                if (!found) //針對新建立的書，書架沒加進去
                 {
                     s_mainWindow?.Close();
                     LnNotifyBox notify = new LnNotifyBox(0);
@@ -472,11 +467,8 @@ namespace TelveRia
             }
             else   //有显示的多主题快速笔记窗口或者笔记本笔记窗口或多主题小录制窗口
             {
-                Int64 notebookid = nnnid;
-
                 BookshelfUtilitis.LoadBooks(Consts.PictureFolder); //此容易会导致崩溃，感觉需要同步
-                List<BookConfig> blist = new List<BookConfig>();
-                blist = BookshelfUtilitis.BookListNew;
+                List<BookConfig> blist = BookshelfUtilitis.BookListNew;
                 if (s_notePageWin._NoteBookId == notebookid) //点击是当前点开的笔记本
                 {
                     s_notePageWin.WindowState = WindowState.Maximized; //捷径打开时还原
@@ -488,15 +480,15 @@ namespace TelveRia
                     s_notePageWin.WindowState = WindowState.Maximized; //捷径打开时还原
                     s_notePageWin.Activate();
                     //创建提示框
-                    MessageBoxDelet notbookwin = new MessageBoxDelet(1);
-                    notbookwin.issavepagetext.Visibility = Visibility.Visible;
+                    MessageBoxDelet confirmBox = new MessageBoxDelet(1);
+                    confirmBox.issavepagetext.Visibility = Visibility.Visible;
                     if (s_notePageWin != null)
                     {
-                        notbookwin.Owner = s_notePageWin;
+                        confirmBox.Owner = s_notePageWin;
                     }
                         
-                    notbookwin.ShowDialog();  //窗口打开
-                    if (notbookwin._isqueding)  //需要关闭当前的窗口后在打开需要的窗口
+                    confirmBox.ShowDialog();  //窗口打开
+                    if (confirmBox._isqueding)  //需要关闭当前的窗口后在打开需要的窗口
                     {
                         s_notePageWin._vm.OnCloseCommand();  //先保存，删除
                         foreach (BookConfig bookConfig in blist)//打开捷径窗口
@@ -504,10 +496,8 @@ namespace TelveRia
 
                             if (bookConfig.id == notebookid)
                             {
-                                BookConfig bkconfig = new BookConfig();
-                                bkconfig = bookConfig;
                                 BookClass.LoadBook(notebookid);
-                                s_notePageWin = new NotePageWin(notebookid, 0, bookConfig.pagebkid, bkconfig,0);
+                                s_notePageWin = new NotePageWin(notebookid, 0, bookConfig.pagebkid, bookConfig,0);
                                 s_notePageWin?.Show();
                                 s_notePageWin?.Activate();
                                 return;
@@ -578,8 +568,8 @@ namespace TelveRia
                 return;
             }
 
-            _CloseWindow(_Sedit);
-            _Sedit = null;
+            _CloseWindow(_editContinueWin);
+            _editContinueWin = null;
             _CloseWindow(s_winsetting);
             s_winsetting = null;
 
@@ -599,10 +589,10 @@ namespace TelveRia
         private void _OpenLeNoteSettingsWindow()
         {
             // 如果编辑窗口是开着的,关了它
-            if (_Sedit != null)
+            if (_editContinueWin != null)
             {
-                _Sedit.Close();
-                _Sedit = null;
+                _editContinueWin.Close();
+                _editContinueWin = null;
             }
 
             if (s_winsetting == null)
@@ -657,7 +647,7 @@ namespace TelveRia
 
             m_timerEditingLSNCheck_Loaded = new DispatcherTimer();
             m_timerEditingLSNCheck_Loaded.Interval = TimeSpan.FromMilliseconds(100);
-            m_timerEditingLSNCheck_Loaded.Tick+=OntimerShowSpload_Tick;
+            m_timerEditingLSNCheck_Loaded.Tick+=OnTimerEditingLSNCheckLoaded;
 
 			m_timerCheckUpdate = new System.Timers.Timer(10 * 1000);
             m_timerCheckUpdate.Elapsed += OnTimerCheckUpdate;
@@ -699,9 +689,9 @@ namespace TelveRia
             {
                 if (DateTime.Now.Hour == 10)
                 {
-                    if (DateTime.Now.Minute >= 000)
+                    if (DateTime.Now.Minute >= 0)
                     {
-                        if (DateTime.Now.Minute <= 010)
+                        if (DateTime.Now.Minute <= 10)
                         {
                             if (m_NewUpdatePoped == false)
                             {
@@ -715,7 +705,7 @@ namespace TelveRia
         }
 
         //静默在线升级安装完成后这个弹录制继续窗。
-        private void OntimerShowSpload_Tick(object sender, EventArgs e)
+        private void OnTimerEditingLSNCheckLoaded(object sender, EventArgs e)
         {
             m_timerEditingLSNCheck_Loaded?.Stop();
             BookshelfUtilitis.LoadBooks(Consts.PictureFolder);
@@ -728,14 +718,14 @@ namespace TelveRia
 
                     BookClass.SetPageState(ps.bookid, ps.pageid,true);
                     s_mainWindow?.Close();
-                    if (_Sedit != null)
+                    if (_editContinueWin != null)
                     {
-                        _Sedit.Close();
-                        _Sedit = null;
+                        _editContinueWin.Close();
+                        _editContinueWin = null;
                     }
                     if (BookshelfUtilitis.IsTabletMode())
                     {
-                        IsHelloPageState = ps;
+                        HelloPageState = ps;
                         string sContinueToEdit = Application.Current.Resources["StrContinueToEdit"].ToString();
                         ShowLeNoteNotification(sContinueToEdit, OnContinueEditingNotificationClick);
                     }
@@ -768,21 +758,21 @@ namespace TelveRia
                             //进入笔记编辑窗口时候锁屏了~~
                             IsWindowsHello = true;
 
-                            IsHelloPageState = ps;
+                            HelloPageState = ps;
                             
                             s_mainWindow?.Close();
 						}
 						else
 						{
-                            if (_Sedit != null)
+                            if (_editContinueWin != null)
                             {
-                                _Sedit.Close();
-                                _Sedit = null;
+                                _editContinueWin.Close();
+                                _editContinueWin = null;
                             }
 
                             if (BookshelfUtilitis.IsTabletMode())
                             {
-                                IsHelloPageState = ps;
+                                HelloPageState = ps;
                                 var sContinueNotice = Application.Current.Resources["StrLSNContinueEditNotice"].ToString();
                                 ShowLeNoteNotification(sContinueNotice, OnContinueEditingNotificationClick);
                             }
@@ -1103,10 +1093,10 @@ namespace TelveRia
         //FirstShowSmartRecordConfig,第一次显示智能录制的标志
         public static Config FirstShowSmartRecordConfig;
 
-        public SoundClass.Editcontinue _Sedit;              //单指笔编辑窗口
+        public SoundClass.Editcontinue _editContinueWin;              //单指笔编辑窗口
 
         public static bool IsWindowsHello; //用于解决非企业锁屏，切换回来不强制性取消编辑的问题
-        public static BookClass.PageState IsHelloPageState;//保存状态，自动改变rgc文件状态
+        public static BookClass.PageState HelloPageState;//保存状态，自动改变rgc文件状态
 
         public static Config BlueToothPenEnableConfig;
 
@@ -1201,17 +1191,17 @@ namespace TelveRia
             }
         }
 
-        internal void PenWriteRegistry1(string mpath)
+        internal void PenWriteRegistryDoubleClick(string mpath)
         {
-            RegistryKey CurrentUserKey11 = Registry.CurrentUser;
-            string KeyPath_singleF19 = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\ClickNote\\UserCustomization\\DoubleClickBelowLock";
-            using RegistryKey RegistryKeyF19 = CurrentUserKey11.CreateSubKey(KeyPath_singleF19);
+            RegistryKey CurrentUserKey = Registry.CurrentUser;
+            string KeyPath_double = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\ClickNote\\UserCustomization\\DoubleClickBelowLock";
+            using RegistryKey RegistryKey = CurrentUserKey.CreateSubKey(KeyPath_double);
 
             try
             {
-                RegistryKeyF19.SetValue("CustomAppPath", mpath);
-                RegistryKeyF19.SetValue("Override", 3);
-                CurrentUserKey11.Close();
+                RegistryKey.SetValue("CustomAppPath", mpath);
+                RegistryKey.SetValue("Override", 3);
+                CurrentUserKey.Close();
             }
             catch (Exception e)
             {
@@ -1219,7 +1209,7 @@ namespace TelveRia
             }
         }
 
-        internal string M_RouteF20()  //home键没有捷径情况下关机后再把路由建起来
+        internal string CreateRouteF20Shortcut()  //home键没有捷径情况下关机后再把路由建起来
         {
             var strpath = Consts.PictureFolder;
             string[] filePaths = System.IO.Directory.GetFiles(strpath);
@@ -1243,8 +1233,8 @@ namespace TelveRia
 
                 if (IsRegisterItemExist(KeyPath_single, "CustomAppPath"))
                 {
-                    object Pencustompath = RegistryKey.GetValue("CustomAppPath");
-                    RegistryKey.SetValue("CustomAppPathCopy", Pencustompath);
+                    object value = RegistryKey.GetValue("CustomAppPath");
+                    RegistryKey.SetValue("CustomAppPathCopy", value);
                 }
                 else
                 {
@@ -1252,8 +1242,8 @@ namespace TelveRia
                 }
                 if (IsRegisterItemExist(KeyPath_single, "Override"))
                 {
-                    object Pencustompath = RegistryKey.GetValue("Override");
-                    RegistryKey.SetValue("OverrideCopy", Pencustompath);
+                    object value = RegistryKey.GetValue("Override");
+                    RegistryKey.SetValue("OverrideCopy", value);
                 }
                 else
                 {
@@ -1275,7 +1265,7 @@ namespace TelveRia
             return filepath;
         }
 
-        internal string M_RouteF19()
+        internal string CreateRouteF19Shortcut()
         {
             var strpath = Consts.PictureFolder;
             var filepath = System.IO.Path.Combine(strpath, "LeNote_F19.Lnk");
@@ -1283,33 +1273,33 @@ namespace TelveRia
             {
                 return filepath;
             }
-            RegistryKey CurrentUserKey1 = Registry.CurrentUser;
-            string KeyPath_single1 = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\ClickNote\\UserCustomization\\DoubleClickBelowLock";
+            RegistryKey CurrentUserKey = Registry.CurrentUser;
+            string KeyPath_double = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\ClickNote\\UserCustomization\\DoubleClickBelowLock";
             // 打开指定的subkey并且获得对该项的写访问权限
-            using RegistryKey RegistryKey1 = CurrentUserKey1.CreateSubKey(KeyPath_single1);
+            using RegistryKey RegistryKey = CurrentUserKey.CreateSubKey(KeyPath_double);
             try //复制现有单击路由
             {
 
-                if (IsRegisterItemExist(KeyPath_single1, "CustomAppPath"))
+                if (IsRegisterItemExist(KeyPath_double, "CustomAppPath"))
                 {
-                    object Pencustompath = RegistryKey1.GetValue("CustomAppPath");
-                    RegistryKey1.SetValue("CustomAppPathCopy", Pencustompath);
+                    object value = RegistryKey.GetValue("CustomAppPath");
+                    RegistryKey.SetValue("CustomAppPathCopy", value);
                 }
                 else
                 {
-                    RegistryKey1.SetValue("CustomAppPathCopy", "");
+                    RegistryKey.SetValue("CustomAppPathCopy", "");
                 }
-                if (IsRegisterItemExist(KeyPath_single1, "Override"))
+                if (IsRegisterItemExist(KeyPath_double, "Override"))
                 {
-                    object Pencustompath = RegistryKey1.GetValue("Override");
-                    RegistryKey1.SetValue("OverrideCopy", Pencustompath);
+                    object value = RegistryKey.GetValue("Override");
+                    RegistryKey.SetValue("OverrideCopy", value);
                 }
                 else
                 {
-                    RegistryKey1.SetValue("OverrideCopy", "");
+                    RegistryKey.SetValue("OverrideCopy", "");
                 }
 
-                CurrentUserKey1.Close();
+                CurrentUserKey.Close();
 
             }
             catch (Exception e)
@@ -1470,16 +1460,16 @@ namespace TelveRia
                 }
 
                 //关闭单指笔编辑窗口消息
-                if (_Sedit != null)
+                if (_editContinueWin != null)
                 {
-                    _Sedit.Close();
-                    _Sedit = null;
+                    _editContinueWin.Close();
+                    _editContinueWin = null;
                 }
 
                 //准备数据
 
-                int low32 = (int)wParam.ToInt32();
-                Int64 high32 = (Int64)lParam.ToInt32();
+                int low32 = wParam.ToInt32();
+                Int64 high32 = lParam.ToInt32();
                 Int64 value = (high32 << 32) + (low32 & 0xFFFFFFFF);
                 
                 if (lParam != (IntPtr)0 && wParam == (IntPtr)0)
@@ -1636,7 +1626,7 @@ namespace TelveRia
 				_CloseLeNote();
             }
 
-            if (msg == 18468) //升级提示消息
+            if (msg == App.WM_UPDATE_CHECKED) //升级提示消息
             {
                 if (App.GCanUpdate)
                 {

@@ -80,8 +80,8 @@ namespace TelveRia.Helpers
             try
             {
                 var host = Window1.s_HostWindow;
-                host.PenWriteRegistry(host.M_RouteF20());
-                host.PenWriteRegistry1(host.M_RouteF19());
+                host.PenWriteRegistry(host.CreateRouteF20Shortcut());
+                host.PenWriteRegistryDoubleClick(host.CreateRouteF19Shortcut());
             }
             catch (Exception e)
             {

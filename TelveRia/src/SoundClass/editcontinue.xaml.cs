@@ -17,7 +17,7 @@ namespace TelveRia.SoundClass
         public static void myflash(int mode, PageState pageState)
         {
             Editcontinue ec = new Editcontinue(mode);
-            Window1.s_HostWindow._Sedit = ec;//打开书架、设置或笔记窗口时由 Window1 关闭
+            Window1.s_HostWindow._editContinueWin = ec;//打开书架、设置或笔记窗口时由 Window1 关闭
             ec.ShowInTaskbar = true;
             var tMode = Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Microsoft\Windows\CurrentVersion\ImmersiveShell", "TabletMode", 0) as int? ?? 0;
             if (tMode == 0)
@@ -33,7 +33,7 @@ namespace TelveRia.SoundClass
             {
                 ec.Activate();
             }
-            Window1. IsHelloPageState = pageState;
+            Window1. HelloPageState = pageState;
             var fInfo = new FLASHWINFO();
             fInfo.cbSize = (uint)Marshal.SizeOf(fInfo);
             fInfo.hwnd = new WindowInteropHelper(ec).Handle;
@@ -59,21 +59,21 @@ namespace TelveRia.SoundClass
                 Window1.s_mainWindow.Close();
 
             }
-            if (Window1.IsHelloPageState != null)
+            if (Window1.HelloPageState != null)
             {
                 List<BookConfig> dirlist = new List<BookConfig>();
                 dirlist = BookshelfUtilitis.BookListNew;
                 BookConfig bookCofig = new BookConfig();
                 for (int i = dirlist.Count - 1; i >= 0; i--)
                 {
-                    if (dirlist[i].id == Window1.IsHelloPageState.bookid)
+                    if (dirlist[i].id == Window1.HelloPageState.bookid)
                     {
                         bookCofig = dirlist[i];
                         break;
                     }
                 }
 
-                Window1.s_notePageWin = new NotePage.NotePageWin(bookCofig.id, Window1.IsHelloPageState.pageid, bookCofig.pagebkid, bookCofig,
+                Window1.s_notePageWin = new NotePage.NotePageWin(bookCofig.id, Window1.HelloPageState.pageid, bookCofig.pagebkid, bookCofig,
                     0);
                 Window1.s_notePageWin.Show();
                 Window1.s_notePageWin.Activate();
