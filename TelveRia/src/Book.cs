@@ -345,7 +345,7 @@ namespace TelveRia
         private void OnUIElementOnLostFocusCommand()
         {
             IsTextFocus = false;
-            if (_view.IsText(this.Title, this.NoteBookId))
+            if (_view.IsTitleInvalid(this.Title, this.NoteBookId))
             {
                 this.Title = pretext;
                 return;

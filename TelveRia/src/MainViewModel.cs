@@ -152,7 +152,7 @@ namespace TelveRia
         }
 
         /// <summary>标题为空、含非法字符或与其他笔记本重名时返回 true</summary>
-        public bool IsText(string title, long bookId)
+        public bool IsTitleInvalid(string title, long bookId)
         {
             if (string.IsNullOrWhiteSpace(title) || title.IndexOfAny(DisallowedTitleChars.ToCharArray()) != -1)
             {
@@ -186,7 +186,7 @@ namespace TelveRia
             }
 
             string title = dialog.NoteBookTitle.Text.Trim();
-            if (IsText(title, _changeBook != null ? _changeBook.NoteBookId : 0))
+            if (IsTitleInvalid(title, _changeBook != null ? _changeBook.NoteBookId : 0))
             {
                 var notify = new LnNotifyBox(0) { Owner = dialog };
                 notify.TextBlockCreateShortcutDone.Visibility = Visibility.Hidden;

@@ -32,20 +32,20 @@ namespace TelveRia
 {
     public partial class MainWindow
     {
-        private double _mwt = DP.CalcValue1(2580);
-        private double _mwh = DP.CalcValue1(1620);
+        private double _minWidth = DP.CalcValue1(2580);
+        private double _minHeight = DP.CalcValue1(1620);
         public bool m_isout;
         public Window m_prewin = null;
 
         public MainViewModel _view;
-        internal Guide _mge;
+        internal Guide _guide;
         #region dragOver
 
         ///DragOver Support
 
         private double m_bookwidth = DP.CalcValue2(655);
-        private double voicetop = DP.CalcValue1(180);
-        private double voiceleft = DP.CalcValue2(60);
+        private double pageInBookTop = DP.CalcValue1(180);
+        private double pageInBookLeft = DP.CalcValue2(60);
         #endregion
         internal int _mode = -1;
         public void OnDragBook(Point pos)
@@ -218,13 +218,13 @@ namespace TelveRia
                 Window1.s_mainWindow = null;
             }
         }
-        internal Grid PageDongHua
+        internal Grid PageDragImage
         {
-            get { return PageDongHuaGrid; }
+            get { return PageDragGrid; }
         }
-        internal Grid BookDongHua
+        internal Grid BookDragImage
         {
-            get { return BookDongHuaGrid; }
+            get { return BookDragGrid; }
         }
         private void Booklistviewm_OnDragOver(object sender, DragEventArgs e)
         {
@@ -236,14 +236,14 @@ namespace TelveRia
             var data = DragDropHelper.GetData(e.Data);
             if (data == null || data.Count == 0)
             {
-                if (PageDongHua != null)
+                if (PageDragImage != null)
                 {
-                    PageDongHua.Children.Clear();
-                    PageDongHua.Visibility = Visibility.Hidden;
+                    PageDragImage.Children.Clear();
+                    PageDragImage.Visibility = Visibility.Hidden;
                 }
-                if (BookDongHua != null)
+                if (BookDragImage != null)
                 {
-                    BookDongHua.Visibility = Visibility.Hidden;
+                    BookDragImage.Visibility = Visibility.Hidden;
                 }
                 return;
             }
@@ -251,32 +251,32 @@ namespace TelveRia
             {
 
                 var b = data[0] as Book;
-                if (BookDongHua != null)
+                if (BookDragImage != null)
                 {
-                    if (BookDongHua.Visibility == Visibility.Hidden)
+                    if (BookDragImage.Visibility == Visibility.Hidden)
                     {
-                        BookDongHua.Visibility = System.Windows.Visibility.Visible;
-                        BookDongHua.DataContext = b;
+                        BookDragImage.Visibility = System.Windows.Visibility.Visible;
+                        BookDragImage.DataContext = b;
                     }
 
-                    BookDongHua.Margin = new Thickness(pp.X, pp.Y, 0, 0);
+                    BookDragImage.Margin = new Thickness(pp.X, pp.Y, 0, 0);
 
                 }
 
             }
             else if (data[0] is PageListItem)
             {
-                if (PageDongHua != null)
+                if (PageDragImage != null)
                 {
 
-                    if (PageDongHua.Visibility == Visibility.Hidden)
+                    if (PageDragImage.Visibility == Visibility.Hidden)
                     {
                         var item = data[0] as PageListItem;
-                        PageDongHua.Visibility = System.Windows.Visibility.Visible;
-                        PageDongHua.Children.Add(item);
+                        PageDragImage.Visibility = System.Windows.Visibility.Visible;
+                        PageDragImage.Children.Add(item);
                     }
 
-                    PageDongHua.Margin = new Thickness(pp.X, pp.Y, 0, 0);
+                    PageDragImage.Margin = new Thickness(pp.X, pp.Y, 0, 0);
                 }
             }
             if (data[0] is PageListItem || data[0] is Book)
@@ -351,19 +351,19 @@ namespace TelveRia
 
                             if (DP.ScreenProportionType == 0)
                             {
-                                this.pageinbook.Margin = new Thickness(pp1.X + voiceleft - 1, pp1.Y + voicetop, 0, 0);
+                                this.pageinbook.Margin = new Thickness(pp1.X + pageInBookLeft - 1, pp1.Y + pageInBookTop, 0, 0);
                             }
                             else if (DP.ScreenProportionType == 1)
                             {
-                                this.pageinbook.Margin = new Thickness(pp1.X + voiceleft + 4, pp1.Y + voicetop, 0, 0);
+                                this.pageinbook.Margin = new Thickness(pp1.X + pageInBookLeft + 4, pp1.Y + pageInBookTop, 0, 0);
                             }
                             else if (DP.ScreenProportionType == 2)
                             {
-                                this.pageinbook.Margin = new Thickness(pp1.X + voiceleft + 1, pp1.Y + voicetop, 0, 0);
+                                this.pageinbook.Margin = new Thickness(pp1.X + pageInBookLeft + 1, pp1.Y + pageInBookTop, 0, 0);
                             }
                             else
                             {
-                                this.pageinbook.Margin = new Thickness(pp1.X + voiceleft - 1, pp1.Y + voicetop, 0, 0);
+                                this.pageinbook.Margin = new Thickness(pp1.X + pageInBookLeft - 1, pp1.Y + pageInBookTop, 0, 0);
                             }
                             this.pageinbook.Opacity = 1;
                         }
@@ -459,9 +459,9 @@ namespace TelveRia
         private void EndDrag()
         {
             pageinbook.Visibility = Visibility.Hidden;
-            PageDongHua.Children.Clear();
-            PageDongHua.Visibility = Visibility.Hidden;
-            BookDongHua.Visibility = Visibility.Hidden;
+            PageDragImage.Children.Clear();
+            PageDragImage.Visibility = Visibility.Hidden;
+            BookDragImage.Visibility = Visibility.Hidden;
         }
 
         private void PageListBox_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
@@ -524,8 +524,7 @@ namespace TelveRia
         private double m_move;
         public void Window_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            int mode = 0;
-            mode = SNoteAPI.GetDisplayAutoRotation();
+            int mode = SNoteAPI.GetDisplayAutoRotation();
             if (mode != _mode)
             {
                 _mode = mode;
@@ -533,26 +532,26 @@ namespace TelveRia
             if (mode == 0)
             {
                 MainGridAngle.Angle = 0;
-                MinWidth = _mwt;
-                MinHeight = _mwh;
+                MinWidth = _minWidth;
+                MinHeight = _minHeight;
             }
             else if (mode == 1)
             {
                 MainGridAngle.Angle = 90;
-                MinWidth = _mwh;
-                MinHeight = _mwt;
+                MinWidth = _minHeight;
+                MinHeight = _minWidth;
             }
             else if (mode == 2)
             {
                 MainGridAngle.Angle = 0;
-                MinWidth = _mwt;
-                MinHeight = _mwh;
+                MinWidth = _minWidth;
+                MinHeight = _minHeight;
             }
             else if (mode == 3)
             {
                 MainGridAngle.Angle = 270;
-                MinWidth = _mwh;
-                MinHeight = _mwt;
+                MinWidth = _minHeight;
+                MinHeight = _minWidth;
             }
 
             if (!_bResizing)
@@ -645,8 +644,8 @@ namespace TelveRia
         private void MainWindowCheckPopupWindow()
         {
 
-            var b = FindResource("BluetoothSBShow") as Storyboard;
-            var oc = BluetoothPopup as System.Windows.Controls.UserControl;
+            var bluetoothStoryboard = FindResource("BluetoothSBShow") as Storyboard;
+            var bluetoothToast = BluetoothPopup as System.Windows.Controls.UserControl;
 
             if (BlueToothHelpManager.BluetoothPenEnableWillShow)
             {
@@ -654,7 +653,7 @@ namespace TelveRia
                 if (!config.DontShowBluetoothPenEnableWin && !config.BluetoothPenHasEnableWin &&
                     BlueToothHelpManager.BlueToothHasPair())
                 {
-                    var btdialog = new Bluetooth(b, oc);
+                    var btdialog = new Bluetooth(bluetoothStoryboard, bluetoothToast);
                     BlueToothHelpManager.BluetoothPenDialogFlag = true;
                     btdialog.ShowInTaskbar = false;
                     btdialog.Owner = this;
@@ -671,12 +670,12 @@ namespace TelveRia
             }
             else
             {
-                Window1.BluetoothHelp(this, b, oc);
+                Window1.BluetoothHelp(this, bluetoothStoryboard, bluetoothToast);
             }
             //LockScreenNoteEnabled-ToastShow
 
-            var sbl = FindResource("StoryboardLSNEnabledToast") as Storyboard;
-            Window1.LockScreenNoteHelp(this, sbl, LockScreenNoteEnabledToast);
+            var toastStoryboard = FindResource("StoryboardLSNEnabledToast") as Storyboard;
+            Window1.LockScreenNoteHelp(this, toastStoryboard, LockScreenNoteEnabledToast);
         }
 
         Thread _thdLSNCheck;
@@ -703,7 +702,7 @@ namespace TelveRia
                 var now = DateTime.Now;
                 bool needShow = false;
 
-                var dur1 = now.Subtract(config.LeNoteFirstRunTime);
+                var sinceFirstRun = now.Subtract(config.LeNoteFirstRunTime);
 
                 if ((now.Date - config.LeNoteLSNNoticeLastTime.Date).Days > 0)
                 {
@@ -717,7 +716,7 @@ namespace TelveRia
                 {
                     if (!config.HasLSNNoticeTriggered)
                     {
-                        if (dur1.Days >= 3)
+                        if (sinceFirstRun.Days >= 3)
                         {
                             needShow = true;
                         }
@@ -737,9 +736,9 @@ namespace TelveRia
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
                         if (_lsnCheckClosed) return;
-                        var ew = new PopupEnableLockScreenNote(null, null);
-                        ew.Owner = this;
-                        ew.ShowDialog();
+                        var popup = new PopupEnableLockScreenNote(null, null);
+                        popup.Owner = this;
+                        popup.ShowDialog();
                     })).Wait();
                     config = KTPenEngine.Configs.Config.Load();
                     config.IsLSNNoticedToday = true;

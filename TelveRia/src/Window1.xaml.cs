@@ -1497,9 +1497,9 @@ namespace TelveRia
                     }
                     else //打开了主窗口
                     {
-                        if (s_mainWindow._mge != null)
+                        if (s_mainWindow._guide != null)
                         {
-                            ActiveWindow(s_mainWindow._mge, null);
+                            ActiveWindow(s_mainWindow._guide, null);
                             wmShowWinLock.ForceUnlock();
                             return IntPtr.Zero;
                         }
