@@ -39,10 +39,10 @@ namespace TelveRia
         public static string _remoteAppURL;
         public static string RemoteAppSha256;
         /// <summary>Where the installer is downloaded to, and where it is moved once complete.</summary>
-        public static string GNewcxfilnameSave;
-        public static string GNewcxfilname;
+        public static string GInstallerDownloadPath;
+        public static string GInstallerPath;
         /// <summary>False after a downloaded installer failed its signature or checksum test.</summary>
-        public static bool GJiaoyan = true;
+        public static bool GInstallerVerified = true;
 
         public static string GetResString(string key)
         {
@@ -64,8 +64,8 @@ namespace TelveRia
                     _newBuildVersion = info.BuildNum;
                     _remoteAppURL = info.Url;
                     RemoteAppSha256 = info.Sha256 ?? string.Empty;
-                    GNewcxfilname = UpdateCheck.InstallerPath(info);
-                    GNewcxfilnameSave = GNewcxfilname + ".download";
+                    GInstallerPath = UpdateCheck.InstallerPath(info);
+                    GInstallerDownloadPath = GInstallerPath + ".download";
                     GCanUpdate = UpdateCheck.IsNewer(info.BuildNum);
                 }
                 else

@@ -19,11 +19,11 @@ namespace TelveRia.Setting
             this._action = action;
             InitializeComponent();
             windowinit();
-            if (!App.GJiaoyan)
+            if (!App.GInstallerVerified)
             {
                 Text1.Visibility = Visibility.Collapsed;
                 Text2.Visibility = Visibility.Visible;
-                App.GJiaoyan = true;
+                App.GInstallerVerified = true;
             }
             else
             {

@@ -101,8 +101,8 @@ namespace TelveRia.Setting
                 m_wClient.Dispose();
                 try
                 {
-                    Console.WriteLine(App.GNewcxfilnameSave);
-                    System.IO.File.Delete(App.GNewcxfilnameSave);
+                    Console.WriteLine(App.GInstallerDownloadPath);
+                    System.IO.File.Delete(App.GInstallerDownloadPath);
                 }
                 catch (Exception ex)
                 {
@@ -154,7 +154,7 @@ namespace TelveRia.Setting
         /// <param name="e"></param>
         private void Updataing_OnLoaded(object sender, RoutedEventArgs e)
         {
-            App.GJiaoyan = true;
+            App.GInstallerVerified = true;
             BfsText.Text = "0%";
             int connectionDescription = 0;
             if (InternetGetConnectedState(out connectionDescription, 0))
@@ -173,7 +173,7 @@ namespace TelveRia.Setting
                     uri = new Uri(App._remoteAppURL);
                     System.Net.ServicePointManager.ServerCertificateValidationCallback =
                         (s, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
-                    m_wClient.DownloadFileAsync(uri, App.GNewcxfilnameSave);
+                    m_wClient.DownloadFileAsync(uri, App.GInstallerDownloadPath);
 
                 }
             
@@ -297,7 +297,7 @@ namespace TelveRia.Setting
         internal bool IsDownloadCompleted { get; set; }
         internal void OnDownloadCompleted()
         {
-            if(FileValidator.GetTrustStatus(App.GNewcxfilnameSave) != FileValidator.TrustStatus.FileTrusted)
+            if(FileValidator.GetTrustStatus(App.GInstallerDownloadPath) != FileValidator.TrustStatus.FileTrusted)
             {
                 if (timerl != null)
                 {
@@ -310,7 +310,7 @@ namespace TelveRia.Setting
                     m_wClient.Dispose();
                     try
                     {
-                        File.Delete(App.GNewcxfilnameSave);
+                        File.Delete(App.GInstallerDownloadPath);
                     }
                     catch (Exception ex)
                     {
@@ -320,7 +320,7 @@ namespace TelveRia.Setting
                 if (m_coumt == 0 && !m_canclebyuser)
                 {
                     //网络连接失败的窗口打开
-                    App.GJiaoyan = false;
+                    App.GInstallerVerified = false;
                     _action.Invoke();
                     m_coumt++;
                 }
@@ -338,9 +338,9 @@ namespace TelveRia.Setting
 
                             try
                             {
-                                if (File.Exists(App.GNewcxfilname))
+                                if (File.Exists(App.GInstallerPath))
                                 {
-                                    File.Delete(App.GNewcxfilname);
+                                    File.Delete(App.GInstallerPath);
                                 }
                             }
                             catch
@@ -349,7 +349,7 @@ namespace TelveRia.Setting
 
                             try
                             {
-                                File.Move(App.GNewcxfilnameSave, App.GNewcxfilname);
+                                File.Move(App.GInstallerDownloadPath, App.GInstallerPath);
                             }
                             catch (IOException)
                             {
@@ -357,7 +357,7 @@ namespace TelveRia.Setting
 
                             if (m_coumt == 0)
                             {
-                                if (App.GetSha256HashFromFile(App.GNewcxfilname) == App.RemoteAppSha256.ToUpper())
+                                if (App.GetSha256HashFromFile(App.GInstallerPath) == App.RemoteAppSha256.ToUpper())
                                 {
                                     m_updatingisok = true;
                                     if (!m_canclebyuser)
@@ -371,7 +371,7 @@ namespace TelveRia.Setting
                                 }
                                 else
                                 {
-                                    App.GJiaoyan = false;
+                                    App.GInstallerVerified = false;
                                     _action.Invoke();//打开连接失败的窗口         
                                     m_coumt++;
                                 }
@@ -414,7 +414,7 @@ namespace TelveRia.Setting
                 m_wClient.Dispose();
                 try
                 {
-                    File.Delete(App.GNewcxfilnameSave);
+                    File.Delete(App.GInstallerDownloadPath);
                 }
                 catch (Exception ex)
                 {
