@@ -21,7 +21,7 @@ namespace TelveRia
     /// </summary>
     public partial class AddNewNoteBook
     {
-        private bool isset;
+        private bool _settingMaxLength;
         private string pretext;
         private string pretext1;
         private int maxSelectionStart;
@@ -39,7 +39,7 @@ namespace TelveRia
               string lpWindowName);  // 窗体名
         [DllImport("User32.dll", EntryPoint = "PostMessage")]
         public static extern int PostMessage(IntPtr wnd, int msg, int wP, int lP);
-        private string disallowstr = "/\\:*?\"<>|";
+        private string disallowedChars = "/\\:*?\"<>|";
         public AddNewNoteBook(MainViewModel model, Book selectbook = null)
         {
             InitializeComponent();
@@ -55,11 +55,11 @@ namespace TelveRia
                 {
                     pagestack.IsEnabled = false;
                     NoteBookTitle.IsEnabled = false;
-                    pagebklx.Visibility = Visibility.Collapsed;
+                    PaperLabel.Visibility = Visibility.Collapsed;
                     pagestack.Visibility = Visibility.Collapsed;
                 }
                 IsCreateShortcutChkBox.Visibility = Visibility.Collapsed;
-                textname.Visibility = Visibility.Collapsed;
+                ShortcutLabel.Visibility = Visibility.Collapsed;
             }
             _model = new AddNewNoteBookViewModel(model, this);
             DataContext = _model;
@@ -84,19 +84,19 @@ namespace TelveRia
 
             if (mode == 0)
             {
-                this.LeNoteAdd.Angle = 0;
+                this.GridAngle.Angle = 0;
             }
             else if (mode == 1)
             {
-                this.LeNoteAdd.Angle = 90;
+                this.GridAngle.Angle = 90;
             }
             else if (mode == 2)
             {
-                this.LeNoteAdd.Angle = 0;
+                this.GridAngle.Angle = 0;
             }
             else if (mode == 3)
             {
-                this.LeNoteAdd.Angle = 270;
+                this.GridAngle.Angle = 270;
             }
         }
 
@@ -110,7 +110,7 @@ namespace TelveRia
 
         private void NoteBookTitle_OnPreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            if (this.disallowstr.IndexOf(e.Text) != -1)
+            if (this.disallowedChars.IndexOf(e.Text) != -1)
             {
                 this.NoteBookTitle.Text = this.pretext;
                 this.NoteBookTitle.SelectionStart = this.nowSelectionStart;
@@ -161,22 +161,22 @@ namespace TelveRia
             Left = screenWidth / 2 - Width / 2;
         }
 
-        private void teii_TextChanged(object sender, TextChangedEventArgs e)
+        private void NoteBookTitle_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (isset)
+            if (_settingMaxLength)
             {
                 return;
             }
-            isset = true;
+            _settingMaxLength = true;
             var text = NoteBookTitle.Text;
             int length = text.Length;
             int index = 0;
-            if (this.teii != null)
+            if (this.TitleMeasure != null)
             {
-                this.teii.Text = text + "中中中中中中";
-                if (this.teii.LineCount > 3)
+                this.TitleMeasure.Text = text + "中中中中中中";
+                if (this.TitleMeasure.LineCount > 3)
                 {
-                    index = this.teii.GetCharacterIndexFromLineIndex(3);
+                    index = this.TitleMeasure.GetCharacterIndexFromLineIndex(3);
                 }
                 if (index > 6)
                 {
@@ -192,7 +192,7 @@ namespace TelveRia
             {
                 NoteBookTitle.MaxLength = 80;
             }
-            isset = false;
+            _settingMaxLength = false;
         }
         private void NoteBookTitle_LostFocus(object sender, RoutedEventArgs e)
         {
@@ -203,12 +203,12 @@ namespace TelveRia
             var text = NoteBookTitle.Text;
             int length = text.Length;
             int index = 0;
-            if (this.teii != null)
+            if (this.TitleMeasure != null)
             {
-                this.teii.Text = text + "111111111中中中中中中";
-                if (this.teii.LineCount > 3)
+                this.TitleMeasure.Text = text + "111111111中中中中中中";
+                if (this.TitleMeasure.LineCount > 3)
                 {
-                    index = this.teii.GetCharacterIndexFromLineIndex(3);
+                    index = this.TitleMeasure.GetCharacterIndexFromLineIndex(3);
                 }
                 if (index > 6)
                 {
@@ -249,7 +249,7 @@ namespace TelveRia
             return false;
         }
 
-        private void teii_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void NoteBookTitle_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
             {
@@ -289,16 +289,16 @@ namespace TelveRia
         }
 
 
-        private void teii_TextInput(object sender, TextCompositionEventArgs e)
+        private void NoteBookTitle_TextInput(object sender, TextCompositionEventArgs e)
         {
         }
 
-        private void teii_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        private void NoteBookTitle_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             try
             {
 
-                if (this.disallowstr.IndexOf(e.Text) != -1)
+                if (this.disallowedChars.IndexOf(e.Text) != -1)
                 {
                     this.NoteBookTitle.Text = this.pretext;
                     this.NoteBookTitle.SelectionStart = this.nowSelectionStart;
