@@ -17,11 +17,11 @@ namespace TelveRia
     public partial class Guide : Window
     {
         string m_vidopath;
-        private int lefttime;
-        private int righttime;
-        private int m_num;
-        private System.Windows.Input.TouchPointCollection ee;
-        private bool isdown;
+        private int backCount;
+        private int forwardCount;
+        private int m_step;
+        private System.Windows.Input.TouchPointCollection m_swipePoints;
+        private bool isTouchDown;
         private TouchPoint startPoint, endPoint;
 
         public Guide()
@@ -35,8 +35,8 @@ namespace TelveRia
         private void ImageButton1_Click(object sender, RoutedEventArgs e)
         {
             Close();
-            lefttime = 0;
-            righttime = 0;
+            backCount = 0;
+            forwardCount = 0;
         }
         
         private void mediaguide_Loaded(object sender, RoutedEventArgs e)
@@ -57,26 +57,26 @@ namespace TelveRia
         private void left_click(object sender, RoutedEventArgs e)
         {
         
-            lefttime++;
-            m_num = righttime - lefttime;
-            if (m_num == 0)
+            backCount++;
+            m_step = forwardCount - backCount;
+            if (m_step == 0)
             {
-                showguide(0);
+                ShowStep(0);
                 leftbutton.Visibility = Visibility.Collapsed;
             }
-            if(m_num == 1)
+            if(m_step == 1)
             {
-                showguide(1);
+                ShowStep(1);
                 rightbutton.Visibility= Visibility.Visible;
             }
-            if (m_num == 2)
+            if (m_step == 2)
             {
-                showguide(2);
+                ShowStep(2);
                 rightbutton.Visibility = Visibility.Visible;
             }
-            if (m_num == 3)
+            if (m_step == 3)
             {
-                showguide(3);
+                ShowStep(3);
             }          
          
         }
@@ -84,26 +84,26 @@ namespace TelveRia
         private void right_click(object sender, RoutedEventArgs e)
         {
 
-            righttime++;
-            m_num = righttime - lefttime;
+            forwardCount++;
+            m_step = forwardCount - backCount;
 
-            if (m_num == 1)
+            if (m_step == 1)
             {
-                showguide(1);
+                ShowStep(1);
                 leftbutton.Visibility = Visibility.Visible;
             }
-            if (m_num == 2)
+            if (m_step == 2)
             {
-                showguide(2);
+                ShowStep(2);
             }
-            if (m_num == 3)
+            if (m_step == 3)
             {
-                showguide(3);
+                ShowStep(3);
                 rightbutton.Visibility = Visibility.Collapsed;
             }
             
         }
-        void showguide(int num)
+        void ShowStep(int num)
         {
             if (num == 0)
             {
@@ -189,8 +189,8 @@ namespace TelveRia
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            lefttime = 0;
-            righttime = 0;
+            backCount = 0;
+            forwardCount = 0;
             Close();
         }
         public void setofffontsize(TextBlock ui)
@@ -208,19 +208,19 @@ namespace TelveRia
 
         private void Guide_OnTouchMove(object sender, TouchEventArgs e)
         {
-            if (isdown)
+            if (isTouchDown)
             {
-                ee = e.GetIntermediateTouchPoints(Window);
+                m_swipePoints = e.GetIntermediateTouchPoints(Window);
             }
         }
         private void Guide_OnTouchDown(object sender, TouchEventArgs e)
         {
             startPoint = e.GetTouchPoint(Window);
-            isdown = true;
+            isTouchDown = true;
         }
         private void Guide_OnTouchUp(object sender, TouchEventArgs e)
         {
-            isdown = false;
+            isTouchDown = false;
             endPoint = e.GetTouchPoint(Window);
            
             double x = endPoint.Position.X - startPoint.Position.X;
