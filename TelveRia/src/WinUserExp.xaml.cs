@@ -23,35 +23,35 @@ namespace TelveRia
     /// </summary>
     public partial class WinUserExp : Window
     {
-        KTPenEngine.Configs.Config g_con = new KTPenEngine.Configs.Config();
+        KTPenEngine.Configs.Config _config = new KTPenEngine.Configs.Config();
          private LeNoteApi.TRACKEVENT_CALLBACK _trackEventCallback;
-         TelveRia.Setting.WinSettingViewModel _setviw;
-        public WinUserExp(TelveRia.Setting.WinSettingViewModel setviw)
+         TelveRia.Setting.WinSettingViewModel _settingViewModel;
+        public WinUserExp(TelveRia.Setting.WinSettingViewModel settingViewModel)
         {
             InitializeComponent();
-            g_con = KTPenEngine.Configs.Config.Load(null);
-            App.UserExpApproved = g_con.config_UserExpApproved;
-            _setviw = setviw;
+            _config = KTPenEngine.Configs.Config.Load(null);
+            App.UserExpApproved = _config.config_UserExpApproved;
+            _settingViewModel = settingViewModel;
             TelveRia.Setting.WindowEx.RegisterRotation(this);
         }
         public WinUserExp()
         {
             InitializeComponent();
-            g_con = KTPenEngine.Configs.Config.Load(null);
-            App.UserExpApproved = g_con.config_UserExpApproved;
+            _config = KTPenEngine.Configs.Config.Load(null);
+            App.UserExpApproved = _config.config_UserExpApproved;
             TelveRia.Setting.WindowEx.RegisterRotation(this);
         }
 
         private void BtnRefuse_OnClick(object sender, RoutedEventArgs e)
         {
             List<Tuple<string, string>> _params = new List<Tuple<string, string>>();
-            g_con.config_UserExpApproved = false;
-            KTPenEngine.Configs.Config.Save(g_con, null);
+            _config.config_UserExpApproved = false;
+            KTPenEngine.Configs.Config.Save(_config, null);
 
             App.GUseludp = false;
-            if (_setviw != null)
+            if (_settingViewModel != null)
             {
-                _setviw.IsUserCheck = false;
+                _settingViewModel.IsUserCheck = false;
             }
             if (!App.UserExpApproved)
             {
@@ -85,12 +85,12 @@ namespace TelveRia
            
             List<Tuple<string, string>> _params = new List<Tuple<string, string>>();
             App.UserExpApproved = true;
-            g_con.config_UserExpApproved = true;
-            KTPenEngine.Configs.Config.Save(g_con, null);
+            _config.config_UserExpApproved = true;
+            KTPenEngine.Configs.Config.Save(_config, null);
             App.GUseludp = true;
-            if (_setviw != null)
+            if (_settingViewModel != null)
             {
-                _setviw.IsUserCheck = true;
+                _settingViewModel.IsUserCheck = true;
             }
             string path = LeNoteApi.NativeMethods.ConfigPath;
 
@@ -126,12 +126,12 @@ namespace TelveRia
         private void BtnClose_OnClick(object sender, RoutedEventArgs e)
         {
             List<Tuple<string, string>> _params = new List<Tuple<string, string>>();
-            g_con.config_UserExpApproved = false;
-            KTPenEngine.Configs.Config.Save(g_con, null);
+            _config.config_UserExpApproved = false;
+            KTPenEngine.Configs.Config.Save(_config, null);
             App.GUseludp = false;
-            if (_setviw != null)
+            if (_settingViewModel != null)
             {
-                _setviw.IsUserCheck = false;
+                _settingViewModel.IsUserCheck = false;
             }
             if (!App.UserExpApproved)
             {
@@ -171,7 +171,7 @@ namespace TelveRia
             }
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void ButtonPrivacy_Click(object sender, RoutedEventArgs e)
         {
             if (App.SLangname == "EN-US")
             {
