@@ -158,8 +158,7 @@ namespace LeNoteApi
 
         public static int CreateDump(IntPtr pExceptionInfo)
         {
-            var ret = CreateDumpFileA(EvritraCommonUtil.StringConvert_UTF8_to_ASCII(EvritraCommonUtil.GenerateTempFilePath("dmp")), pExceptionInfo);
-            return ret;
+            return CreateDumpFileA(EvritraCommonUtil.StringConvert_UTF8_to_ASCII(EvritraCommonUtil.GenerateTempFilePath("dmp")), pExceptionInfo);
         }
 
     }
