@@ -74,9 +74,9 @@ namespace LeNoteApi
             BookInfoN book = BookshelfUtilitis.bookshelfInfo.LoadBook(bookid);
             if (book != null)
             {
-                foreach (var pageindex in book.m_list)
+                foreach (var pageid in book.m_list)
                 {
-                    PageInfoN pi = BookshelfUtilitis.bookshelfInfo.LoadPage(pageindex);
+                    PageInfoN pi = BookshelfUtilitis.bookshelfInfo.LoadPage(pageid);
                     pageInfos.Add(pi.m_pageinfo);
                 }
             }
@@ -119,7 +119,7 @@ namespace LeNoteApi
 
         }
 
-        public static int AddPageImgOrRec(int bookid, int pageid, int m_type)
+        public static int AddPageImgOrRec(int bookid, int pageid, int type)
         {
 
             return -1;
@@ -140,42 +140,42 @@ namespace LeNoteApi
         }
 
         //DeletePage 删除指定页
-        public static void DeletePage(long bookid, long pageindex)
+        public static void DeletePage(long bookid, long pageid)
         {
             BookInfoN book = BookshelfUtilitis.bookshelfInfo.LoadBook(bookid);
             if (book != null)
             {
-                BookshelfUtilitis.bookshelfInfo.DeletePage(pageindex);
-                book.DelSub(pageindex);
+                BookshelfUtilitis.bookshelfInfo.DeletePage(pageid);
+                book.DelSub(pageid);
             }
         }
 
         //MovePage 移动页
-        public static void MovePage(long[] id)
+        public static void MovePage(long[] ids)
         {
-            BookInfoN book = BookshelfUtilitis.bookshelfInfo.LoadBook(id[0]);
+            BookInfoN book = BookshelfUtilitis.bookshelfInfo.LoadBook(ids[0]);
             if (book != null)
             {
-                book.MoveSubs(id);
+                book.MoveSubs(ids);
             }
         }
 
         //MovePageToBook 移动页到其他笔记本
-        public static void MovePageToBook(long movebookid, long[] pageindex, long movetobookid)
+        public static void MovePageToBook(long fromBookId, long[] pageids, long toBookId)
         {
-            BookInfoN movebook = BookshelfUtilitis.bookshelfInfo.LoadBook(movebookid);
-            BookInfoN movetobook = BookshelfUtilitis.bookshelfInfo.LoadBook(movetobookid);
-            if (movebook == null || movetobook == null) { return; }
-            for (int i = 0; i < pageindex.Length; i++)
+            BookInfoN fromBook = BookshelfUtilitis.bookshelfInfo.LoadBook(fromBookId);
+            BookInfoN toBook = BookshelfUtilitis.bookshelfInfo.LoadBook(toBookId);
+            if (fromBook == null || toBook == null) { return; }
+            for (int i = 0; i < pageids.Length; i++)
             {
-                movetobook.m_list.Add(pageindex[i]);
+                toBook.m_list.Add(pageids[i]);
             }
-            for (int i = pageindex.Length; i > 0; i--)
+            for (int i = pageids.Length; i > 0; i--)
             {
-                movebook.m_list.Remove(pageindex[i - 1]);
+                fromBook.m_list.Remove(pageids[i - 1]);
             }
-            movebook.editdata();
-            movetobook.editdata();
+            fromBook.editdata();
+            toBook.editdata();
         }
         public static void SetPageState(long bookid, long pageid, bool pagestate)
         {
@@ -185,11 +185,11 @@ namespace LeNoteApi
                 ps.bookid = bookid;
                 ps.pageid = pageid;
                 ps.pagestate = pagestate;
-                var infox = Path.Combine(BookshelfUtilitis.BookSaveDir, "pagestate.bin");
+                var statePath = Path.Combine(BookshelfUtilitis.BookSaveDir, "pagestate.bin");
 
                 BinaryFormatter formatter = new BinaryFormatter();
 
-                using FileStream stream = new FileStream(infox, FileMode.Create, FileAccess.Write, FileShare.None, 8192, FileOptions.WriteThrough);
+                using FileStream stream = new FileStream(statePath, FileMode.Create, FileAccess.Write, FileShare.None, 8192, FileOptions.WriteThrough);
 
                 formatter.Serialize(stream, ps);
             }
@@ -198,16 +198,16 @@ namespace LeNoteApi
 
         public static PageState GetPageState()
         {
-            var infox = Path.Combine(BookshelfUtilitis.BookSaveDir, "pagestate.bin");
+            var statePath = Path.Combine(BookshelfUtilitis.BookSaveDir, "pagestate.bin");
 
-            if (File.Exists(infox))
+            if (File.Exists(statePath))
             {
                 BinaryFormatter formatter = new BinaryFormatter();
                 formatter.Binder = new BookDataBinder();
 
-                using FileStream stream = new FileStream(infox, FileMode.Open);
+                using FileStream stream = new FileStream(statePath, FileMode.Open);
 
-                var ps = new PageState();
+                PageState ps;
                 try { ps = formatter.Deserialize(stream) as PageState; } catch { ps = null; }
                 return ps;
             }

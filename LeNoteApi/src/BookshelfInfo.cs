@@ -100,17 +100,17 @@ namespace LeNoteApi
             {
                 if (m_list.Count > 0 && m_list.Count > nSubID)
                 {
-                    bool bl = false;
+                    bool inserted = false;
                     for (int i = 0; i < m_list.Count; i++)
                     {
                         if (m_list[i] == nSubID - 1)
                         {
-                            bl = true;
+                            inserted = true;
                             m_list.Insert(i + 1, nSubID);
                             break;
                         }
                     }
-                    if (bl == false)
+                    if (inserted == false)
                     {
                         m_list.Add(nSubID);
                     }
@@ -163,8 +163,6 @@ namespace LeNoteApi
         {
             try
             {
-                BinaryFormatter formatter1 = new BinaryFormatter();
-
                 var infox = GetInfoPathx();
 
                 using (FileStream stream = new FileStream(infox, FileMode.Create, FileAccess.Write, FileShare.None, 8192, FileOptions.WriteThrough))
@@ -174,13 +172,13 @@ namespace LeNoteApi
             }
             catch { }
 
-            var datax = GetDataPath0();//需要覆盖的目录
-            var datax1 = GetDataPath1();//先更新的目录
+            var newDataPath = GetDataPath0();//需要覆盖的目录
+            var oldDataPath = GetDataPath1();//先更新的目录
 
             BinaryFormatter formatter = new BinaryFormatter();
             try
             {
-                using (FileStream stream = new FileStream(datax, FileMode.Create, FileAccess.Write, FileShare.None, 8192, FileOptions.WriteThrough))
+                using (FileStream stream = new FileStream(newDataPath, FileMode.Create, FileAccess.Write, FileShare.None, 8192, FileOptions.WriteThrough))
                 {
                     formatter.Serialize(stream, m_list);
                 }
@@ -192,19 +190,19 @@ namespace LeNoteApi
             {
 
                 //备份旧数据
-                if (File.Exists(datax1))
+                if (File.Exists(oldDataPath))
                 {
-                    File.Delete(datax1);
+                    File.Delete(oldDataPath);
                 }
-                File.Move(GetDataPath(), datax1);
+                File.Move(GetDataPath(), oldDataPath);
 
                 //移动新版数据
-                File.Move(datax, GetDataPath());
+                File.Move(newDataPath, GetDataPath());
 
-                File.Delete(datax1);
+                File.Delete(oldDataPath);
                 return;
             }
-            File.Move(datax, GetDataPath());
+            File.Move(newDataPath, GetDataPath());
         }
 
         //---------------------------------------------
@@ -226,8 +224,6 @@ namespace LeNoteApi
             {
                 try
                 {
-
-                    BinaryFormatter formatter = new BinaryFormatter();
                     using (FileStream stream = new FileStream(infox, FileMode.Open))
                     {
                         loadinfo(stream);
@@ -274,16 +270,16 @@ namespace LeNoteApi
             m_list.Clear();
         }
 
-        public void MoveSub(long id, int aindex, int bindex)
+        public void MoveSub(long id, int toIndex, int fromIndex)
         {
-            if (bindex < m_list.Count)
+            if (fromIndex < m_list.Count)
             {
-                long cid = m_list[bindex];
+                long cid = m_list[fromIndex];
                 if (cid == id)
                 {
-                    m_list.RemoveAt(bindex);
-                    if (aindex > bindex) { aindex--; }
-                    m_list.Insert(aindex, cid);
+                    m_list.RemoveAt(fromIndex);
+                    if (toIndex > fromIndex) { toIndex--; }
+                    m_list.Insert(toIndex, cid);
                     this.editdata();
                 }
             }
@@ -336,8 +332,8 @@ namespace LeNoteApi
             return long.Parse(idstr);
         }
 
-        public //默认是1 快速笔记
-        static int GetSBookID()
+        //默认是1 快速笔记
+        public static int GetQuickNoteBookID()
         {
             return 1;
         }
@@ -347,24 +343,24 @@ namespace LeNoteApi
         /// 加载书架下的所有笔记本。
         /// </summary>
         /// <param name="address"></param>
-        /// <param name="SBookTitle"></param>
+        /// <param name="quickNoteTitle"></param>
         /// <returns></returns>
-        public int LoadBookShelf(string address, string SBookTitle = "Quick Note")
+        public int LoadBookShelf(string address, string quickNoteTitle = "Quick Note")
         {
             setpath(address);
             m_pageinfos.setpath(Path.Combine(address, "imgs"));
 
             Load();
 
-            if (FindSub(GetSBookID()) < 0)
+            if (FindSub(GetQuickNoteBookID()) < 0)
             {
                 BookConfig config = new BookConfig();
                 config.coverid = 0;
-                config.id = GetSBookID();
+                config.id = GetQuickNoteBookID();
                 config.pagenum = 0;
-                if (SBookTitle != null)
+                if (quickNoteTitle != null)
                 {
-                    config.title = SBookTitle;
+                    config.title = quickNoteTitle;
                 }
                 else
                 {
@@ -436,9 +432,9 @@ namespace LeNoteApi
                         {
                             if (book.m_list.Count != 0)
                             {
-                                foreach (var pcb in book.m_list)
+                                foreach (var pageid in book.m_list)
                                 {
-                                    BookshelfUtilitis.bookshelfInfo.DeletePage(pcb);
+                                    BookshelfUtilitis.bookshelfInfo.DeletePage(pageid);
                                 }
                             }
 
@@ -464,18 +460,18 @@ namespace LeNoteApi
             bookinfo.editinfo(book);
         }
 
-        public void MoveBook(long id, int aindex, int bindex)
+        public void MoveBook(long id, int toIndex, int fromIndex)
         {
-            MoveSub(id, aindex, bindex);
+            MoveSub(id, toIndex, fromIndex);
         }
 
-        public BookInfoN LoadBook(long nbookid, bool bload = true)
+        public BookInfoN LoadBook(long bookid, bool load = true)
         {
-            if (FindSub(nbookid) >= 0)
+            if (FindSub(bookid) >= 0)
             {
                 BookInfoN bookinfo = new BookInfoN();
-                bookinfo.setpath(GetSubPath(nbookid));
-                if (bload)
+                bookinfo.setpath(GetSubPath(bookid));
+                if (load)
                 {
                     bookinfo.Load();
                 }
@@ -579,9 +575,9 @@ namespace LeNoteApi
             this.editdata();
         }
 
-        public void MovePage(long id, int aindex, int bindex)
+        public void MovePage(long id, int toIndex, int fromIndex)
         {
-            MoveSub(id, aindex, bindex);
+            MoveSub(id, toIndex, fromIndex);
         }
     }
 

@@ -9,7 +9,7 @@ namespace LeNoteApi
     public static class BookshelfUtilitis
     {
         public static BookshelfInfo bookshelfInfo = null;
-        private static string _sBookTitle = null;
+        private static string _quickNoteTitle = null;
         public static string BookSaveDir;
         public static List<BookConfig> BookListNew = new List<BookConfig>();
         public static bool IsTabletMode()
@@ -18,22 +18,22 @@ namespace LeNoteApi
             return val is int && (int)val != 0;
         }
 
-        public static void SetSBookTitle(string s)
+        public static void SetQuickNoteTitle(string title)
         {
-            _sBookTitle = s;
+            _quickNoteTitle = title;
         }
 
-        public static int LoadBooks(string BookSaveDir)
+        public static int LoadBooks(string saveDir)
         {
             if (bookshelfInfo == null)
             {
                 bookshelfInfo = new BookshelfInfo();
             }
-            bookshelfInfo.LoadBookShelf(BookSaveDir, _sBookTitle);
+            bookshelfInfo.LoadBookShelf(saveDir, _quickNoteTitle);
 
             BookListNew = bookshelfInfo.GetBookConfigList();
 
-            BookshelfUtilitis.BookSaveDir = BookSaveDir;
+            BookSaveDir = saveDir;
 
             return 1;
         }
@@ -66,11 +66,11 @@ namespace LeNoteApi
             }
         }
 
-        public static void MoveBook(long id, int aindex, int bindex)
+        public static void MoveBook(long id, int toIndex, int fromIndex)
         {
             if (bookshelfInfo != null)
             {
-                bookshelfInfo.MoveBook(id, aindex, bindex);
+                bookshelfInfo.MoveBook(id, toIndex, fromIndex);
             }
         }
 
@@ -81,13 +81,13 @@ namespace LeNoteApi
 
         public static void SetLastBookId(long bookid)
         {
-            var infox = Path.Combine(BookSaveDir, "info.bin");
+            var infoPath = Path.Combine(BookSaveDir, "info.bin");
 
             BinaryFormatter formatter = new BinaryFormatter();
 
             try
             {
-                using (FileStream stream = new FileStream(infox, FileMode.Create, FileAccess.Write, FileShare.None, 8192, FileOptions.WriteThrough))
+                using (FileStream stream = new FileStream(infoPath, FileMode.Create, FileAccess.Write, FileShare.None, 8192, FileOptions.WriteThrough))
                 {
                     formatter.Serialize(stream, bookid);
                 }
@@ -97,14 +97,14 @@ namespace LeNoteApi
 
         public static long GetLastBookId()
         {
-            var infox = Path.Combine(BookSaveDir, "info.bin");
+            var infoPath = Path.Combine(BookSaveDir, "info.bin");
 
-            if (File.Exists(infox))
+            if (File.Exists(infoPath))
             {
                 BinaryFormatter formatter = new BinaryFormatter();
                 formatter.Binder = new BookDataBinder();
 
-                using FileStream stream = new FileStream(infox, FileMode.Open);
+                using FileStream stream = new FileStream(infoPath, FileMode.Open);
 
                 long bookid;
                 try { bookid = (long)formatter.Deserialize(stream); } catch { bookid = 0; }
