@@ -1,7 +1,7 @@
 /*
  * Crop overlay used by DesignControl in clip mode: the whole bitmap in a 3x3 grid. The outer rows
  * and columns (Row1, Row3, Col1, Col3) are the cut-off margins and are dimmed; the centre cell
- * holds Border, the crop window. The Image binds to ImageSource with DataContext set to itself.
+ * holds CropWindow, the window that is kept. The Image binds to ImageSource with DataContext set to itself.
  */
 using System.Windows;
 using System.Windows.Controls;

@@ -43,13 +43,13 @@ namespace LeNoteCtrls
         /// Transparent backdrop covering the canvas in clip mode; a mouse or touch press on it ends
         /// cropping.
         /// </summary>
-        private Border _bg;
+        private Border _backdrop;
         /// <summary>
         /// Angle kept until the template supplies _rotate; OnApplyTemplate applies it.
         /// </summary>
         private double _rotateAngle;
         private RotateTransform _rotate;
-        private System.Windows.Controls.Image _imageSImage;
+        private System.Windows.Controls.Image _imagePart;
 
         #region DependencyProperty
 
@@ -227,14 +227,14 @@ namespace LeNoteCtrls
                     }
                     _image = null;
                 }
-                if (_bg != null)
+                if (_backdrop != null)
                 {
                     var canvas = Parent as Canvas;
                     if (canvas != null)
                     {
-                        canvas.Children.Remove(_bg);
+                        canvas.Children.Remove(_backdrop);
                     }
-                    _bg = null;
+                    _backdrop = null;
                 }
                 if (_adorner != null)
                 {
@@ -262,24 +262,24 @@ namespace LeNoteCtrls
                         // nothing.
                         return;
                     }
-                    if (_bg == null)
+                    if (_backdrop == null)
                     {
                         // Sized to the canvas at this moment. It is added before the overlay, so
                         // with equal ZIndex the overlay is drawn above it and gets presses first.
-                        _bg = new Border
+                        _backdrop = new Border
                         {
                             Background = Brushes.Transparent,
                             IsHitTestVisible = true,
                             Width = canvas.ActualWidth,
                             Height = canvas.ActualHeight
                         };
-                        _bg.MouseLeftButtonDown += (sender, args) => { 
+                        _backdrop.MouseLeftButtonDown += (sender, args) => { 
                             OnClipCompleted();
                         };
-                        _bg.TouchDown += (sender, args) => { 
+                        _backdrop.TouchDown += (sender, args) => { 
                             OnClipCompleted();
                         };
-                        canvas.Children.Add(_bg);
+                        canvas.Children.Add(_backdrop);
                     }
                     if (_image == null)
                     {
@@ -305,12 +305,12 @@ namespace LeNoteCtrls
                             _image.Row3.Height = new GridLength((Image.PixelHeight - CropRect.Value.Bottom) * ActualHeight / CropRect.Value.Height);
                             _image.Col3.Width = new GridLength((Image.PixelWidth - CropRect.Value.Right) * ActualWidth / CropRect.Value.Width);
                         }
-                        // The adorner needs the loaded overlay's Border, so it is created here;
+                        // The adorner needs the loaded overlay's CropWindow, so it is created here;
                         // the layer is looked up from this control.
                         var layer = AdornerLayer.GetAdornerLayer(this);
                         if (layer != null)
                         {
-                            _adorner = new ResizeAdorner(_image, _image.Border);
+                            _adorner = new ResizeAdorner(_image, _image.CropWindow);
                             layer.Add(_adorner);
                         }
                     };
@@ -337,18 +337,18 @@ namespace LeNoteCtrls
                     _image.Height = (ActualHeight / CropRect.Value.Height) * Image.PixelHeight;
                     var left = Canvas.GetLeft(this);
                     var top = Canvas.GetTop(this);
-                    var top1 = top - CropRect.Value.Top * ActualHeight / CropRect.Value.Height;
-                    var left1 = left - CropRect.Value.Left * ActualWidth / CropRect.Value.Width;
-                    Canvas.SetLeft(_image, left1);
-                    Canvas.SetTop(_image, top1);
+                    var overlayTop = top - CropRect.Value.Top * ActualHeight / CropRect.Value.Height;
+                    var overlayLeft = left - CropRect.Value.Left * ActualWidth / CropRect.Value.Width;
+                    Canvas.SetLeft(_image, overlayLeft);
+                    Canvas.SetTop(_image, overlayTop);
                     if (RenderTransform is RotateTransform)
                     {
                         var rotate = RenderTransform as RotateTransform;
                         // The rotation centre is re-expressed in overlay coordinates: the
                         // control's centre plus the offset between the overlay origin and the
                         // control. A centre of (200,100) becomes (400,200) in the example.
-                        var x = left - left1 + rotate.CenterX;
-                        var y = top - top1 + rotate.CenterY;
+                        var x = left - overlayLeft + rotate.CenterX;
+                        var y = top - overlayTop + rotate.CenterY;
                         _image.RenderTransform = new RotateTransform(rotate.Angle) { CenterX = x, CenterY = y };
                     }
                 }
@@ -415,9 +415,9 @@ namespace LeNoteCtrls
                     rotate.CenterY = Height / 2;
                     rotate.CenterX = Width / 2;
 
-                    var origin1 = rotate.Transform(new Point(0, 0));
-                    Canvas.SetLeft(this, origin.X - origin1.X);
-                    Canvas.SetTop(this, origin.Y - origin1.Y);
+                    var rotatedTopLeft = rotate.Transform(new Point(0, 0));
+                    Canvas.SetLeft(this, origin.X - rotatedTopLeft.X);
+                    Canvas.SetTop(this, origin.Y - rotatedTopLeft.Y);
                 }
             }
             // Always runs last, so the overlay, backdrop and adorner are torn down even when no
@@ -459,7 +459,7 @@ namespace LeNoteCtrls
             // The as-casts yield null when a template part is missing, in which case
             // SetImageCropRotate only stores the angle.
             _rotate = GetTemplateChild("rotate") as RotateTransform;
-            _imageSImage = GetTemplateChild("ImageS") as System.Windows.Controls.Image;
+            _imagePart = GetTemplateChild("ImageS") as System.Windows.Controls.Image;
             SetImageCropRotate(_rotateAngle);
         }
     }
