@@ -163,9 +163,9 @@ namespace LeNoteApi
         {
             try
             {
-                var infox = GetInfoPathx();
+                var infoPath = GetInfoPathx();
 
-                using (FileStream stream = new FileStream(infox, FileMode.Create, FileAccess.Write, FileShare.None, 8192, FileOptions.WriteThrough))
+                using (FileStream stream = new FileStream(infoPath, FileMode.Create, FileAccess.Write, FileShare.None, 8192, FileOptions.WriteThrough))
                 {
                     this.saveinfo(stream);
                 }
@@ -217,14 +217,14 @@ namespace LeNoteApi
 
         public void Load()
         {
-            var infox = GetInfoPathx();
-            FileInfo fi = new FileInfo(infox);
+            var infoPath = GetInfoPathx();
+            FileInfo fi = new FileInfo(infoPath);
 
             if (fi.Exists)
             {
                 try
                 {
-                    using (FileStream stream = new FileStream(infox, FileMode.Open))
+                    using (FileStream stream = new FileStream(infoPath, FileMode.Open))
                     {
                         loadinfo(stream);
                     }
@@ -234,20 +234,20 @@ namespace LeNoteApi
             }
 
             //------------------------
-            var datax = GetDataPath();
+            var dataPath = GetDataPath();
 
-            FileInfo fi2 = new FileInfo(datax);
+            FileInfo fi2 = new FileInfo(dataPath);
 
-            if (!File.Exists(datax) && File.Exists(GetDataPath0()))
+            if (!File.Exists(dataPath) && File.Exists(GetDataPath0()))
             {
-                File.Move(GetDataPath0(), datax);
+                File.Move(GetDataPath0(), dataPath);
             }
 
             if (fi2.Exists)
             {
                 BinaryFormatter formatter = new BinaryFormatter();
                 formatter.Binder = new BookDataBinder();
-                using (FileStream stream = new FileStream(datax, FileMode.Open))
+                using (FileStream stream = new FileStream(dataPath, FileMode.Open))
                 {
                     try
                     {
@@ -258,9 +258,9 @@ namespace LeNoteApi
                     {
                         if (File.Exists(GetDataPath0()))
                         {
-                            using (var datax0 = new FileStream(GetDataPath0(), FileMode.Open))
+                            using (var newDataStream = new FileStream(GetDataPath0(), FileMode.Open))
                             {
-                                m_list = formatter.Deserialize(datax0) as List<long>;
+                                m_list = formatter.Deserialize(newDataStream) as List<long>;
                             }
                         }
                         return;
