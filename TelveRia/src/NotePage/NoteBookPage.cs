@@ -37,13 +37,13 @@ namespace TelveRia.NotePage
         public int soundIndex = 0;
 
         // 音频和课堂标记列表
-        public List<SuondTc> AllSoundList;
+        public List<SoundTc> AllSoundList;
         public List<ClassroomMark> ClassroomMarkList;
 
         // 音频文件路径对课堂标记的映射字典
         public ConcurrentDictionary<string, List<ClassroomMark>> SoundClassroomMarksDictionary = new ConcurrentDictionary<string, List<ClassroomMark>>();
 
-        public SuondTc CurrentRecordSound;
+        public SoundTc CurrentRecordSound;
 
         public long Id;
 
@@ -154,7 +154,7 @@ namespace TelveRia.NotePage
             this.Booklx = booklx;//本子类型
             this.GeneralSounder = new GeneralSoundControl(this);
 
-            AllSoundList = new List<SuondTc>();
+            AllSoundList = new List<SoundTc>();
             ClassroomMarkList = new List<ClassroomMark>();
         }
 
@@ -218,7 +218,7 @@ namespace TelveRia.NotePage
                         //先删除所有声音控件，以免出现多控件累加效果。
                         foreach (var item in RecordTc.Children)
                         {
-                            (item as SuondTc).VerifyRecord(PageInfo.PRecInfo, 0);
+                            (item as SoundTc).VerifyRecord(PageInfo.PRecInfo, 0);
                         }
                         this.RecordTc.Children.Clear();
 
@@ -237,7 +237,7 @@ namespace TelveRia.NotePage
                 this.CurrentClassroomMarkIndex = 0;
                 if (this.AllSoundList.Count > 0)
                 {
-                    foreach (SuondTc record in this.AllSoundList)
+                    foreach (SoundTc record in this.AllSoundList)
                     {
                         string soundPath = record.m_RecordPath;
                         List<ClassroomMark> classroomMarks = this.ClassroomMarkList.FindAll((mark) =>
@@ -374,7 +374,7 @@ namespace TelveRia.NotePage
 
             this.GeneralSounder = new GeneralSoundControl(this);
 
-            AllSoundList = new List<SuondTc>();
+            AllSoundList = new List<SoundTc>();
             ClassroomMarkList = new List<ClassroomMark>();
         }
 
@@ -405,7 +405,7 @@ namespace TelveRia.NotePage
             {
                 foreach (var item in this.RecordTc.Children)
                 {
-                    var tc = item as SuondTc;
+                    var tc = item as SoundTc;
                     if (tc != null)
                         tc.DeletSoundAll();
                 }
@@ -513,7 +513,7 @@ namespace TelveRia.NotePage
                 #region 保存音频  
                 foreach (var item in this.RecordTc.Children)
                 {
-                    var tc = item as SuondTc;
+                    var tc = item as SoundTc;
                     if (tc != null)
                     {
                         tc.SaveRecord(savepageInfo.PRecInfo, isclose);
@@ -613,7 +613,7 @@ namespace TelveRia.NotePage
                     #region 保存音频  
                     foreach (var item in this.RecordTc.Children)
                     {
-                        var tc = item as SuondTc;
+                        var tc = item as SoundTc;
                         if (tc != null)
                         {
                             tc.SaveRecord(savepageInfo.PRecInfo, isclose);
@@ -672,7 +672,7 @@ namespace TelveRia.NotePage
             }
             foreach (var item in this.RecordTc.Children)
             {
-                var tc = item as TelveRia.SoundClass.SuondTc;
+                var tc = item as TelveRia.SoundClass.SoundTc;
                 if (tc != null)
                 {
                     if (tc._soundsave == true)
@@ -842,7 +842,7 @@ namespace TelveRia.NotePage
             bool s = false;
             foreach (var item in this.RecordTc.Children)
             {
-                var tc = item as SuondTc;
+                var tc = item as SoundTc;
                 if (tc != null)
                 {
                     if ((tc.Visibility == Visibility.Visible))
@@ -869,7 +869,7 @@ namespace TelveRia.NotePage
 
             foreach (var item in this.RecordTc.Children)
             {
-                var tc = item as SuondTc;
+                var tc = item as SoundTc;
                 if (tc != null)
                 {
                     if ((tc.Visibility == Visibility.Visible))
@@ -922,7 +922,7 @@ namespace TelveRia.NotePage
             {
                 foreach (var item in this.RecordTc.Children)
                 {
-                    var sd = item as SuondTc;
+                    var sd = item as SoundTc;
                     if (sd != null)
                     {
                         if (sd.Visibility == Visibility.Visible)
@@ -939,7 +939,7 @@ namespace TelveRia.NotePage
             {
                 foreach (var item in this.RecordTc.Children)
                 {
-                    var st = item as SuondTc;
+                    var st = item as SoundTc;
                     if (st != null)
                     {
                         if (st.Visibility == Visibility.Visible && mode == 0 && st._isrecording)
@@ -1020,7 +1020,7 @@ namespace TelveRia.NotePage
                 this.m_soundindex = 0;
                 foreach (var item in this.RecordTc.Children)
                 {
-                    var tc = item as SuondTc;
+                    var tc = item as SoundTc;
                     if (tc != null && tc.m_recordid >= this.m_soundindex)
                         this.m_soundindex = tc.m_recordid + 1;
                 }
@@ -1029,8 +1029,8 @@ namespace TelveRia.NotePage
                 while (File.Exists(System.IO.Path.Combine(pagepath, string.Format("LeNote{0}.wav", this.m_soundindex))))
                     this.m_soundindex++;
 
-                //新建SuondTc
-                var sd = new SuondTc(this.m_soundindex, this, soundtempindex,m_p, pageid);
+                //新建SoundTc
+                var sd = new SoundTc(this.m_soundindex, this, soundtempindex,m_p, pageid);
                 LeNoteApi.RecordTurnPageFlag.IsRecordingFlag = true;
 
                 CurrentRecordSound = sd;
@@ -1085,7 +1085,7 @@ namespace TelveRia.NotePage
                         return;
                     }
                     this.m_soundindex = this.m_soundindex + 1;
-                    var sd = new SuondTc(this.m_soundindex, this, conutid, m_p, pageid);
+                    var sd = new SoundTc(this.m_soundindex, this, conutid, m_p, pageid);
                     if (bkmode == 4)
                     {
                         sd.recordcreattime.Foreground = Brushes.White;
@@ -1460,7 +1460,7 @@ namespace TelveRia.NotePage
             //按页朝向调整录音控件位置
             foreach (var item in this.RecordTc.Children)
             {
-                var tc = item as SuondTc;
+                var tc = item as SoundTc;
                 if (tc != null)
                 {
                     if (tc._ismove == true && Math.Abs(AuotMod - M_mod) != 2)

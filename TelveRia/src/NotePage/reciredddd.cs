@@ -14,7 +14,7 @@ namespace TelveRia.NotePage
         private int _mtimetext = 0;
         private int _m_reid = -1;
         private SoundRecord m_record;
-        public static SuondTc m_tc;
+        public static SoundTc m_tc;
         public void ClearPage(long pageid)
         {
             long a = pageid;
@@ -40,7 +40,7 @@ namespace TelveRia.NotePage
                 return false;
             }
         }
-        public bool isrec(long pageid, int recid, SuondTc _tc)
+        public bool isrec(long pageid, int recid, SoundTc _tc)
         {
             if (pageid >= 0 && recid >= 0 && pageid == this.MPageid && recid == this._m_reid)
             {
@@ -53,7 +53,7 @@ namespace TelveRia.NotePage
             }
 
         }
-        public void start(string recordpath, long pageid, int reid, SuondTc _tc)
+        public void start(string recordpath, long pageid, int reid, SoundTc _tc)
         {
 
             m_tc = _tc;
@@ -88,7 +88,7 @@ namespace TelveRia.NotePage
 
         }
 
-        public void StopSelfRecord(SuondTc _tc)
+        public void StopSelfRecord(SoundTc _tc)
         {
             if (m_tc == _tc)
             {

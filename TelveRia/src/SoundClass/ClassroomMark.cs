@@ -26,7 +26,7 @@ namespace TelveRia.SoundClass
         public System.Windows.Media.Animation.Storyboard SmallIconStoryboard;
         public System.Windows.Media.Animation.Storyboard BigIconStoryboard;
 
-        public SuondTc ParentSuondTc { set; get; }
+        public SoundTc ParentSoundTc { set; get; }
         public bool IsPlaying;
         public ClassroomMark(NotePage.NoteBookPage bookPage, int count, int soundindex, string recordPath,
             string length)

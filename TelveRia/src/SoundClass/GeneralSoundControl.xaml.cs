@@ -32,7 +32,7 @@ namespace TelveRia.SoundClass
         /// <summary>
         /// 录音音频关联的录音类库
         /// </summary>
-        public SuondTc GeneralOriginSoundTc;
+        public SoundTc GeneralOriginSoundTc;
         /// <summary>
         /// 是否保存
         /// </summary>

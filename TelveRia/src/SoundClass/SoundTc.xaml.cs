@@ -14,7 +14,7 @@ using KTPenEngine;
 
 namespace TelveRia.SoundClass
 {
-    public partial class SuondTc : UserControl
+    public partial class SoundTc : UserControl
     {
         internal int m_recordid;
         public string m_RecordPath { get; set; }
@@ -49,7 +49,7 @@ namespace TelveRia.SoundClass
         private static int g_pazlcount;
         private bool isbuttom;
 
-        public SuondTc(int recordid, NotePage.NoteBookPage noteBookPage, int countid, NotePage.reciredddd _p, long pageid)
+        public SoundTc(int recordid, NotePage.NoteBookPage noteBookPage, int countid, NotePage.reciredddd _p, long pageid)
         {
             InitializeComponent();
             recordtc.Height = _recht;
@@ -310,7 +310,7 @@ namespace TelveRia.SoundClass
             double mTop = wh - (_offbottm + _recht);
 
             int visseibleChildlen = 0;
-            foreach (SuondTc recrootse in gd.Children)
+            foreach (SoundTc recrootse in gd.Children)
             {
                 if (recrootse.Visibility == Visibility.Visible)
                     visseibleChildlen++;
