@@ -232,7 +232,7 @@ namespace TelveRia
                 var target = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LeNote.exe");
                 string iconFile = AppDomain.CurrentDomain.BaseDirectory + "icon_book_3.ico";
                 Shortcut.CreateShortcut(shortcut, target, id.ToString(), Consts.PictureFolder, id.ToString(), iconFile);
-                new Shortcutbox1().Show();
+                new ShortcutCreatedBox().Show();
             }
 
             Refresh();
@@ -242,11 +242,11 @@ namespace TelveRia
         /// <summary>确认后删除笔记本及其各页</summary>
         public void DeleteBook(Book book)
         {
-            var box = new MessageBoxDelet(0);
+            var box = new ConfirmBox(0);
             box.notebook.Visibility = Visibility.Visible;
             box.Owner = _win;
             box.ShowDialog();
-            if (!box._isqueding)
+            if (!box.IsConfirmed)
             {
                 return;
             }
@@ -292,11 +292,11 @@ namespace TelveRia
             {
                 return;
             }
-            var box = new MessageBoxDelet(0);
+            var box = new ConfirmBox(0);
             box.pagination.Visibility = Visibility.Visible;
             box.Owner = _win;
             box.ShowDialog();
-            if (!box._isqueding)
+            if (!box.IsConfirmed)
             {
                 return;
             }

@@ -480,7 +480,7 @@ namespace TelveRia
                     s_notePageWin.WindowState = WindowState.Maximized; //捷径打开时还原
                     s_notePageWin.Activate();
                     //创建提示框
-                    MessageBoxDelet confirmBox = new MessageBoxDelet(1);
+                    ConfirmBox confirmBox = new ConfirmBox(1);
                     confirmBox.issavepagetext.Visibility = Visibility.Visible;
                     if (s_notePageWin != null)
                     {
@@ -488,7 +488,7 @@ namespace TelveRia
                     }
                         
                     confirmBox.ShowDialog();  //窗口打开
-                    if (confirmBox._isqueding)  //需要关闭当前的窗口后在打开需要的窗口
+                    if (confirmBox.IsConfirmed)  //需要关闭当前的窗口后在打开需要的窗口
                     {
                         s_notePageWin._vm.OnCloseCommand();  //先保存，删除
                         foreach (BookConfig bookConfig in blist)//打开捷径窗口
@@ -731,7 +731,7 @@ namespace TelveRia
                     }
                     else
                     {
-                        Editcontinue.myflash(0, ps);
+                        Editcontinue.ShowAndFlash(0, ps);
                     }
 
                 }
@@ -778,7 +778,7 @@ namespace TelveRia
                             }
                             else
                             {
-                                Editcontinue.myflash(0, ps);
+                                Editcontinue.ShowAndFlash(0, ps);
                             }
 
                             s_mainWindow?.Close();
@@ -895,7 +895,7 @@ namespace TelveRia
         {
             var ctn = new Editcontinue(0);
             
-            ctn.OnBtnComfirmClick(sender, e);
+            ctn.OnBtnConfirmClick(sender, e);
         }
 
         public static bool ClickWinSettingBtn = false;

@@ -972,14 +972,14 @@ namespace TelveRia.NotePage
             {
                 if (mode == 1)
                 {
-                    var dlg1 = new MessageBoxDelet(1);
+                    var dlg1 = new ConfirmBox(1);
                     dlg1.recordingtext.Visibility = Visibility.Visible;
                     if (Window1.s_notePageWin != null)
                         dlg1.Owner = Window1.s_notePageWin;
 
                     dlg1.ShowDialog();
     				
-                    if (dlg1._isqueding)
+                    if (dlg1.IsConfirmed)
                     {
                         m_p.Stop();
                         if (Window1.s_notePageWin != null)

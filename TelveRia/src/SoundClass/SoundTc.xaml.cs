@@ -1401,14 +1401,14 @@ namespace TelveRia.SoundClass
             m_touchdown = false;
             recordtc.ReleaseMouseCapture();
             recordtc.ReleaseAllTouchCaptures();
-            MessageBoxDelet _MessageBoxDelet = new MessageBoxDelet(0);
-            _MessageBoxDelet.record.Visibility = Visibility.Visible;
+            ConfirmBox confirmBox = new ConfirmBox(0);
+            confirmBox.record.Visibility = Visibility.Visible;
             if (Window1.s_notePageWin != null)
             {
-                _MessageBoxDelet.Owner = Window1.s_notePageWin;
+                confirmBox.Owner = Window1.s_notePageWin;
             }
-            _MessageBoxDelet.ShowDialog();
-            if (_MessageBoxDelet._isqueding)
+            confirmBox.ShowDialog();
+            if (confirmBox.IsConfirmed)
             {
                 this.DeleteSound();
             }

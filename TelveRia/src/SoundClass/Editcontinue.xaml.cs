@@ -14,7 +14,7 @@ namespace TelveRia.SoundClass
     {
         public static Editcontinue s_Editcontinue;
         private int _mode;
-        public static void myflash(int mode, PageState pageState)
+        public static void ShowAndFlash(int mode, PageState pageState)
         {
             Editcontinue ec = new Editcontinue(mode);
             Window1.s_HostWindow._editContinueWin = ec;//打开书架、设置或笔记窗口时由 Window1 关闭
@@ -39,11 +39,11 @@ namespace TelveRia.SoundClass
             fInfo.hwnd = new WindowInteropHelper(ec).Handle;
             fInfo.uCount = 600;
             fInfo.dwTimeout = 400;
-            fInfo.dwFlags = 14; //任务栏闪烁，直到窗口获得焦点
+            fInfo.dwFlags = PInvoke.FLASHW_TRAY | PInvoke.FLASHW_TIMERNOFG; //任务栏闪烁，直到窗口获得焦点
             PInvoke.FlashWindowEx(ref fInfo);
         }
 
-        public bool isqueding;
+        public bool isConfirmed;
         public Editcontinue(int mode = 0)
         {
             InitializeComponent();
@@ -51,9 +51,9 @@ namespace TelveRia.SoundClass
             _mode = mode;
         }
 
-        public void OnBtnComfirmClick(object sender, RoutedEventArgs e)
+        public void OnBtnConfirmClick(object sender, RoutedEventArgs e)
         {
-            isqueding = true;
+            isConfirmed = true;
             if (Window1.s_mainWindow != null)
             {
                 Window1.s_mainWindow.Close();
@@ -63,17 +63,17 @@ namespace TelveRia.SoundClass
             {
                 List<BookConfig> dirlist = new List<BookConfig>();
                 dirlist = BookshelfUtilitis.BookListNew;
-                BookConfig bookCofig = new BookConfig();
+                BookConfig bookConfig = new BookConfig();
                 for (int i = dirlist.Count - 1; i >= 0; i--)
                 {
                     if (dirlist[i].id == Window1.HelloPageState.bookid)
                     {
-                        bookCofig = dirlist[i];
+                        bookConfig = dirlist[i];
                         break;
                     }
                 }
 
-                Window1.s_notePageWin = new NotePage.NotePageWin(bookCofig.id, Window1.HelloPageState.pageid, bookCofig.pagebkid, bookCofig,
+                Window1.s_notePageWin = new NotePage.NotePageWin(bookConfig.id, Window1.HelloPageState.pageid, bookConfig.pagebkid, bookConfig,
                     0);
                 Window1.s_notePageWin.Show();
                 Window1.s_notePageWin.Activate();
@@ -101,7 +101,7 @@ namespace TelveRia.SoundClass
 
         private void OnBtnCancelClick(object sender, RoutedEventArgs e)
         {
-            isqueding = false; 
+            isConfirmed = false; 
             Close();
             if(_mode ==1)
             {
@@ -124,7 +124,7 @@ namespace TelveRia.SoundClass
             fInfo.hwnd = new WindowInteropHelper(this).Handle;
             fInfo.uCount = 600;
             fInfo.dwTimeout = 400;
-            fInfo.dwFlags = 14; //任务栏闪烁，直到窗口获得焦点
+            fInfo.dwFlags = PInvoke.FLASHW_TRAY | PInvoke.FLASHW_TIMERNOFG; //任务栏闪烁，直到窗口获得焦点
             PInvoke.FlashWindowEx(ref fInfo);
         }
     }

@@ -13,23 +13,23 @@ using System.Windows.Threading;
 namespace TelveRia.SoundClass
 {
     /// <summary>
-    /// Shortcutbox1.xaml 的交互逻辑
+    /// ShortcutCreatedBox.xaml 的交互逻辑
     /// </summary>
-    public partial class Shortcutbox1 : Window
+    public partial class ShortcutCreatedBox : Window
     {
-        DispatcherTimer m_timerHideToolbar;
+        DispatcherTimer m_fadeTimer;
         int _count = 0;
-        public Shortcutbox1(int mode=0)
+        public ShortcutCreatedBox(int mode=0)
         {
             this.InitializeComponent();
-            if (m_timerHideToolbar == null)
+            if (m_fadeTimer == null)
             {
-                m_timerHideToolbar = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(150) };
-                m_timerHideToolbar.Tick += new System.EventHandler(this.OntimerHideToobar_Tick);
+                m_fadeTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(150) };
+                m_fadeTimer.Tick += new System.EventHandler(this.OnFadeTimer_Tick);
             }
             this.Opacity = 1;
         }
-        void OntimerHideToobar_Tick(object sender, EventArgs e)
+        void OnFadeTimer_Tick(object sender, EventArgs e)
         {
             _count = _count+1;
             // Sixteen steps of 0.0625 take the opacity from 1 to 0. The window is therefore fully
@@ -37,7 +37,7 @@ namespace TelveRia.SoundClass
             this.Opacity = this.Opacity - 0.0625;
             if (_count >= 16)
             {
-                if (m_timerHideToolbar != null) { m_timerHideToolbar.Stop(); }
+                if (m_fadeTimer != null) { m_fadeTimer.Stop(); }
                 _count = 0;
                 this.Close();
             }
@@ -45,9 +45,9 @@ namespace TelveRia.SoundClass
 
         private void ImageButton_Click(object sender, RoutedEventArgs e) { this.Close(); }
 
-        private void Shortcutbox1_OnLoaded(object sender, RoutedEventArgs e)
+        private void ShortcutCreatedBox_OnLoaded(object sender, RoutedEventArgs e)
         {
-            if (m_timerHideToolbar != null) { m_timerHideToolbar.Start(); }
+            if (m_fadeTimer != null) { m_fadeTimer.Start(); }
         }
 
 
