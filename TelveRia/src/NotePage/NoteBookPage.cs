@@ -407,7 +407,7 @@ namespace TelveRia.NotePage
                 {
                     var tc = item as SoundTc;
                     if (tc != null)
-                        tc.DeletSoundAll();
+                        tc.DeleteSoundAll();
                 }
             }
             catch (Exception)
@@ -1036,7 +1036,7 @@ namespace TelveRia.NotePage
                 CurrentRecordSound = sd;
                 if (bkmode == 4)
                 {
-                    sd.recordcreattime.Foreground = Brushes.White;
+                    sd.recordCreateTime.Foreground = Brushes.White;
                 }
 
                 sd.NewRecord(pagepath, this.RecordTc, notebookid, pageid, this.Width, this.Height);//录音关键
@@ -1088,7 +1088,7 @@ namespace TelveRia.NotePage
                     var sd = new SoundTc(this.m_soundindex, this, conutid, m_p, pageid);
                     if (bkmode == 4)
                     {
-                        sd.recordcreattime.Foreground = Brushes.White;
+                        sd.recordCreateTime.Foreground = Brushes.White;
                     }
 
                     Trace.WriteLine($"1 lad之前当前RecordTc个数{this.RecordTc.Children.Count}。当前录音ID{pagerecordinfo.RecId}");
@@ -1453,7 +1453,7 @@ namespace TelveRia.NotePage
                 var soundMark = item as ClassroomMark;
                 if (soundMark != null)
                 {
-                    soundMark.ClassroomMarkAnngle.Angle = this.RecordTcAnngle.Angle;
+                    soundMark.ClassroomMarkAngle.Angle = this.RecordTcAnngle.Angle;
                 }
             }
 
@@ -1739,7 +1739,7 @@ namespace TelveRia.NotePage
 
                     point_X = x;
                     point_Y = y;
-                    _classroomMark.SetMarkPostion(ClassroomMarkTc, point_X, point_Y);
+                    _classroomMark.SetMarkPosition(ClassroomMarkTc, point_X, point_Y);
 
                     this._writeDownTimer.Stop();
                 }

@@ -69,7 +69,7 @@ namespace TelveRia.NotePage
             }
             if (m_record != null)
             {
-                m_record.DoInitData();
+                m_record.StartRecording();
 
                 if (this._recordtimer == null)
                 {
@@ -128,7 +128,7 @@ namespace TelveRia.NotePage
                 this._m_reid = -1;
                 if (this.m_record != null)
                 {
-                    this.m_record.stoprec();
+                    this.m_record.StopRecording();
                 }
                 this.m_record = null;
                 LeNoteApi.RecordTurnPageFlag.IsRecordingFlag = false;

@@ -68,10 +68,10 @@ namespace TelveRia.SoundClass
         /// <summary>
         /// 刷新层级
         /// </summary>
-        private static int _g_pazlcount;
+        private static int _zIndexCount;
         private List<ClassroomMark> _classRoomMarks;
         private readonly Border _type = new Border();
-        private bool _touchPalyBtn;
+        private bool _touchPlayBtn;
         private double _width;
         private double _height;
         private double _dmmar=24;
@@ -125,9 +125,9 @@ namespace TelveRia.SoundClass
                     foreach (ClassroomMark classRoomMark in _classRoomMarks)
                     {
                         string value = classRoomMark.ClassroomRecordBeginLength;
-                        RectangleUserControl arowUserControl = new RectangleUserControl();
+                        RectangleUserControl tickControl = new RectangleUserControl();
                         double xwidth = maximum * (Convert.ToDouble(value));
-                        arowUserControl.SetPosition(_sliderChildGrid, xwidth);
+                        tickControl.SetPosition(_sliderChildGrid, xwidth);
                     }
                 }
             }
@@ -135,7 +135,7 @@ namespace TelveRia.SoundClass
         /// <summary>
         /// 暂停选中的音频
         /// </summary>
-        private void RecorPlayingBtn_OnClick(object sender, RoutedEventArgs e)
+        private void RecordPlayingBtn_OnClick(object sender, RoutedEventArgs e)
         {
             generalRecordPlayingBtn.Visibility = Visibility.Collapsed; /* 当前音频暂停按钮不再显示 */
             generalRecordPlay.Visibility = Visibility.Visible;/* 相对应的音频的播放按钮显示 */
@@ -300,13 +300,13 @@ namespace TelveRia.SoundClass
         private void GeneralRecord_OnTouchDown(object sender, TouchEventArgs e)
         {
             SoundSave = true;
-            _g_pazlcount++;
-            Panel.SetZIndex(GeneralPlaySoundSlider, _g_pazlcount);
+            _zIndexCount++;
+            Panel.SetZIndex(GeneralPlaySoundSlider, _zIndexCount);
 
             GeneralRecord.Focus();
-            if (_touchPalyBtn)
+            if (_touchPlayBtn)
             {
-                _touchPalyBtn = false;
+                _touchPlayBtn = false;
                 return;
             }
             _m_touchdown = true;
@@ -524,7 +524,7 @@ namespace TelveRia.SoundClass
         /// </summary>
         private void GeneralRecordPlay_OnTouchDown(object sender, TouchEventArgs e)
         {
-            _touchPalyBtn = true;
+            _touchPlayBtn = true;
             Recordplay_OnClick(null,null);
         }
 
@@ -533,15 +533,15 @@ namespace TelveRia.SoundClass
         /// </summary>
         private void GeneralRecordPlayingBtn_OnTouchDown(object sender, TouchEventArgs e)
         {
-            _touchPalyBtn = true;
-            RecorPlayingBtn_OnClick(null,null);
+            _touchPlayBtn = true;
+            RecordPlayingBtn_OnClick(null,null);
         }
         /// <summary>
         /// 声音播放关闭按钮的触屏事件
         /// </summary>
         private void GeneralRecordClose_OnTouchDown(object sender, TouchEventArgs e)
         {
-            _touchPalyBtn = true;
+            _touchPlayBtn = true;
             Recordclose_OnMouseDown(null,null);
         }
     }

@@ -28,7 +28,7 @@ namespace TelveRia.SoundClass
         /// <summary>
         /// 开始录音
         /// </summary>
-        public void DoInitData()
+        public void StartRecording()
         {
             try
             {
@@ -45,7 +45,7 @@ namespace TelveRia.SoundClass
         /// <summary>
         /// 停止录音；最后的数据交出后，RecordingStopped 关闭文件
         /// </summary>
-        public void stoprec()
+        public void StopRecording()
         {
             m_wavein.StopRecording();
         }

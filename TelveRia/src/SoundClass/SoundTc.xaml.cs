@@ -46,8 +46,8 @@ namespace TelveRia.SoundClass
         private bool m_touchdown;
         private double m_marleft;
         private double m_martop;
-        private static int g_pazlcount;
-        private bool isbuttom;
+        private static int g_zIndexCount;
+        private bool m_buttonTouched;
 
         public SoundTc(int recordid, NotePage.NoteBookPage noteBookPage, int countid, NotePage.reciredddd _p, long pageid)
         {
@@ -79,7 +79,7 @@ namespace TelveRia.SoundClass
             if(_recordtimer==null)
             {
                 _recordtimer = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(1) };
-                _recordtimer.Tick += StartRecodrTimerText;
+                _recordtimer.Tick += StartRecordTimerText;
                 _recordtimer.Start();
             }
 
@@ -88,7 +88,7 @@ namespace TelveRia.SoundClass
             _isrecording = true;
         }     
 
-         private void StartRecodrTimerText(object sender, EventArgs e)
+         private void StartRecordTimerText(object sender, EventArgs e)
         {
             if (m_p != null)
             {
@@ -97,7 +97,7 @@ namespace TelveRia.SoundClass
             recordtime.Text = GetAllTime(TimeTextLength);
         }
 
-        private void StopRecodrTimerText()
+        private void StopRecordTimerText()
         {
             if (_recordtimer != null)
             {
@@ -147,7 +147,7 @@ namespace TelveRia.SoundClass
         {
             return System.DateTime.Now.ToString();
         }
-        public void DeletSoundAll()
+        public void DeleteSoundAll()
         {
             try
             {
@@ -161,7 +161,7 @@ namespace TelveRia.SoundClass
                 if(m_p != null)
                     m_p.StopSelfRecord(this);
                 StopPlaySoundTimer();
-                StopRecodrTimerText();
+                StopRecordTimerText();
                 if (System.IO.File.Exists(m_RecordPath))
                 {
                     System.IO.File.Delete(m_RecordPath);
@@ -251,7 +251,7 @@ namespace TelveRia.SoundClass
             _noteBookPage.GeneralSounder.GeneralPlaySoundSlider.Value = 0.0;
             recordingBorder.BorderBrush = Brushes.LightGray;
             StopPlaySoundTimer();
-            StopRecodrTimerText();
+            StopRecordTimerText();
 
             _noteBookPage.NotePagePageNumGeneralSound.Book.Visiblepagemun();
 
@@ -265,7 +265,7 @@ namespace TelveRia.SoundClass
             _isrecording = false;
             //通过代码调用停止录音按钮，模拟人的单击行为，使界面显示变成原始状态
             recordstop_Click(null,null);
-            StopRecodrTimerText();
+            StopRecordTimerText();
             _noteBookPage.GeneralSounder.GeneralPlaySoundSlider.Value = 0.0;
             recording.Visibility = Visibility.Hidden;
             recordplay.Visibility = Visibility.Visible;
@@ -286,7 +286,7 @@ namespace TelveRia.SoundClass
         public void SetNewRecordTcInfo(Grid gd)
         {
             string data = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
-            recordcreattime.Text = data;
+            recordCreateTime.Text = data;
             
             recording.Visibility = Visibility.Visible;
             recordstop.Visibility = Visibility.Hidden;
@@ -309,11 +309,11 @@ namespace TelveRia.SoundClass
 
             double mTop = wh - (_offbottm + _recht);
 
-            int visseibleChildlen = 0;
-            foreach (SoundTc recrootse in gd.Children)
+            int visibleChildren = 0;
+            foreach (SoundTc soundTc in gd.Children)
             {
-                if (recrootse.Visibility == Visibility.Visible)
-                    visseibleChildlen++;
+                if (soundTc.Visibility == Visibility.Visible)
+                    visibleChildren++;
             }
             if (this._soundcountid == 1)
             {
@@ -359,7 +359,7 @@ namespace TelveRia.SoundClass
                     if(_recordtimer==null)
                     {
                         _recordtimer = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(1) };
-                        _recordtimer.Tick += StartRecodrTimerText;
+                        _recordtimer.Tick += StartRecordTimerText;
                         _recordtimer.Start();
                     }
                     recording.Visibility = Visibility.Visible;
@@ -421,7 +421,7 @@ namespace TelveRia.SoundClass
             double mouseUpy = (mTop + wh1) / 2;
             double offx = _dw / 2;
             double offy = _dh / 2;
-            recordcreattime.Text = PageRecInfo.RecStart;           
+            recordCreateTime.Text = PageRecInfo.RecStart;           
             recordtime.Text =  PageRecInfo.RecLenth;
             AllTime = PageRecInfo.RecLenth;
             recordplaytime.Text = PageRecInfo.RecLenth; 
@@ -455,7 +455,7 @@ namespace TelveRia.SoundClass
                     if(m_p != null)
                         m_p.StopSelfRecord(this);
                     StopPlaySoundTimer();
-                    StopRecodrTimerText();
+                    StopRecordTimerText();
                 }              
                 Point p1 = new Point(0, 0);
                 p1 = tf.Transform(p1);
@@ -471,7 +471,7 @@ namespace TelveRia.SoundClass
                 bot = recordtc.Margin.Bottom;
                 PageRecInfo.RecY = p1.Y / mwh;
                 PageRecInfo.IsMove = _ismove;
-                PageRecInfo.RecStart = recordcreattime.Text;               
+                PageRecInfo.RecStart = recordCreateTime.Text;               
                 PageRecInfo.RecLenth = recordtime.Text;
                 PageRecInfo.RecWidth = recordtc.ActualWidth / wt;
                 PageRecInfo.RecHeight = recordtc.ActualHeight / wh;
@@ -513,7 +513,7 @@ namespace TelveRia.SoundClass
                     if(m_p != null)
                         m_p.StopSelfRecord(this);
                     StopPlaySoundTimer();
-                    StopRecodrTimerText();
+                    StopRecordTimerText();
                 }
                 Point p1 = new Point(0, 0);
                 p1 = tf.Transform(p1);
@@ -529,7 +529,7 @@ namespace TelveRia.SoundClass
                 bot = recordtc.Margin.Bottom;
                 PageRecsConfig.RecY = p1.Y / mwh;
                 PageRecsConfig.IsMove = _ismove;
-                PageRecsConfig.RecStart = recordcreattime.Text;               
+                PageRecsConfig.RecStart = recordCreateTime.Text;               
                 PageRecsConfig.RecLenth = recordtime.Text;
                 PageRecsConfig.RecWidth = recordtc.ActualWidth / wt;
                 PageRecsConfig.RecHeight = recordtc.ActualHeight / wh;
@@ -865,13 +865,13 @@ namespace TelveRia.SoundClass
         {
             if (!System.IO.File.Exists(m_RecordPath))
             {
-                LnNotifyBox notfiybox = new LnNotifyBox(0);
+                LnNotifyBox notifyBox = new LnNotifyBox(0);
                 if (Window1.s_notePageWin != null)
                 {
-                    notfiybox.Owner = Window1.s_notePageWin;
+                    notifyBox.Owner = Window1.s_notePageWin;
                 }
-                notfiybox.Soundfile.Visibility = Visibility.Visible;
-                notfiybox.ShowDialog();
+                notifyBox.Soundfile.Visibility = Visibility.Visible;
+                notifyBox.ShowDialog();
                 return;
             }
 
@@ -912,7 +912,7 @@ namespace TelveRia.SoundClass
                 _noteBookPage.GeneralSounder.GeneralPlaySoundSlider.Maximum = cha;
                 _noteBookPage.GeneralSounder.Visibility = Visibility.Visible;
                 _noteBookPage.GeneralSounder.ParentSoundId = this._soundcountid;
-                _noteBookPage.GeneralSounder.GeneralRecordCreateTime.Text = recordcreattime.Text;
+                _noteBookPage.GeneralSounder.GeneralRecordCreateTime.Text = recordCreateTime.Text;
                 _noteBookPage.GeneralSounder.GeneralRecordAllTime.Text = recordtime.Text;
                 _noteBookPage.GeneralSounder.generalRecordPlay.Visibility = Visibility.Hidden;
                 _noteBookPage.GeneralSounder.generalRecordPlayingBtn.Visibility = Visibility.Visible;
@@ -1163,8 +1163,8 @@ namespace TelveRia.SoundClass
         #region Mouse
         private void recordtc_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            g_pazlcount++;
-            Panel.SetZIndex(this, g_pazlcount);
+            g_zIndexCount++;
+            Panel.SetZIndex(this, g_zIndexCount);
             recordtc.Focus();
 
             if (!m_mousedown && !m_touchdown)
@@ -1194,14 +1194,14 @@ namespace TelveRia.SoundClass
                 Point p1 = e.GetPosition(recordtc);
                 Grid rd = this.Parent as Grid;
                 var tf = recordtc.TransformToAncestor(rd);
-                var tposptin = tf.Transform(p1);
+                var movePoint = tf.Transform(p1);
 
-                var mx = tposptin.X - mouseDownPoint.X;
+                var mx = movePoint.X - mouseDownPoint.X;
                 if (m_marleft + mx + 153.6 >= rd.ActualWidth)
                 {
                     mx = rd.ActualWidth - m_marleft - 153.6;
                 }
-                var my = tposptin.Y - mouseDownPoint.Y;
+                var my = movePoint.Y - mouseDownPoint.Y;
                 if (Math.Abs(my) > 5 || Math.Abs(mx) > 5)
                 {
                     _ismove = true;
@@ -1243,13 +1243,13 @@ namespace TelveRia.SoundClass
         {
             _soundsave = true;
 
-            g_pazlcount++;
-            Panel.SetZIndex(this, g_pazlcount);
+            g_zIndexCount++;
+            Panel.SetZIndex(this, g_zIndexCount);
             recordtc.Focus();
 
-            if (isbuttom)
+            if (m_buttonTouched)
             {
-                isbuttom = false;
+                m_buttonTouched = false;
                 return;
             }
             if (_noteBookPage.GeneralSounder.GeneralOriginSoundTc == null)
@@ -1288,9 +1288,9 @@ namespace TelveRia.SoundClass
                 var testp1 = tf.Transform(new Point(recordtc.ActualWidth, 0));
                 var testp2 = tf.Transform(new Point(0, recordtc.ActualHeight));
                 var testp3 = tf.Transform(new Point(recordtc.ActualWidth, recordtc.ActualHeight));
-                var tposptin = tf.Transform(p1);
-                double offx = (mouseDownCent.X - mouseDownPoint.X + tposptin.X) * 2 - rd.ActualWidth;
-                double offy = (mouseDownCent.Y - mouseDownPoint.Y + tposptin.Y) * 2 - rd.ActualHeight;
+                var movePoint = tf.Transform(p1);
+                double offx = (mouseDownCent.X - mouseDownPoint.X + movePoint.X) * 2 - rd.ActualWidth;
+                double offy = (mouseDownCent.Y - mouseDownPoint.Y + movePoint.Y) * 2 - rd.ActualHeight;
 
                 if (offx < recordtc.ActualWidth - rd.ActualWidth)
                 {
@@ -1309,12 +1309,12 @@ namespace TelveRia.SoundClass
                     offy = rd.ActualHeight - recordtc.ActualHeight;
                 }
 
-                var mx = tposptin.X - mouseDownPoint.X;
+                var mx = movePoint.X - mouseDownPoint.X;
                 if (m_marleft + mx + 153.6 >= rd.ActualWidth)
                 {
                     mx = rd.ActualWidth - m_marleft - 153.6;
                 }
-                var my = tposptin.Y - mouseDownPoint.Y;
+                var my = movePoint.Y - mouseDownPoint.Y;
                 if(Math.Abs(my)>5 || Math.Abs(mx) > 5)
                 {
                     _ismove = true;
@@ -1368,7 +1368,7 @@ namespace TelveRia.SoundClass
         {
             _soundsave = true;
             recordclose.Visibility = Visibility.Hidden;
-            isbuttom = true;
+            m_buttonTouched = true;
             if (_noteBookPage.GeneralSounder.GeneralOriginSoundTc == null)
             {
                 _noteBookPage.GeneralSounder.GeneralOriginSoundTc = this;
@@ -1380,7 +1380,7 @@ namespace TelveRia.SoundClass
         private void Recordplay_OnTouchDown(object sender, TouchEventArgs e)
         {
             recordclose.Visibility = Visibility.Hidden;
-            isbuttom = true;
+            m_buttonTouched = true;
             StopClassroomMarkFlag = true;
             if (_noteBookPage.GeneralSounder.GeneralOriginSoundTc == null)
             {
@@ -1392,7 +1392,7 @@ namespace TelveRia.SoundClass
         private void Recordstop_OnTouchDown(object sender, TouchEventArgs e)
         {
             recordclose.Visibility = Visibility.Hidden;
-            isbuttom = true;
+            m_buttonTouched = true;
             StopClassroomMarkFlag = true;
             recordstop_Click(null, null);
         }
@@ -1423,8 +1423,8 @@ namespace TelveRia.SoundClass
             {
                 story.AutoReverse = true;
                 story.RepeatBehavior = new RepeatBehavior(1.5);
-                story.Completed -= StoryBoder_Completed;
-                story.Completed += StoryBoder_Completed;
+                story.Completed -= Storyboard_Completed;
+                story.Completed += Storyboard_Completed;
                 story.Begin();
             }
         }
@@ -1434,7 +1434,7 @@ namespace TelveRia.SoundClass
             OnClose();
         }
 
-        private void StoryBoder_Completed(object sender, EventArgs e)
+        private void Storyboard_Completed(object sender, EventArgs e)
         {
             recordingBorder.BorderThickness = new Thickness(2);
             recordingBorder.BorderBrush = Brushes.LightGray;

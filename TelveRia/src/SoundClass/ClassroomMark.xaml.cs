@@ -19,7 +19,7 @@ namespace TelveRia.SoundClass
 
         public string SoundTcPath;
         public string ClassroomRecordBeginLength { get; set; }
-        private readonly int _maxMarkIndex = 2147483647 - 100;
+        private readonly int _maxMarkIndex = int.MaxValue - 100;
 
 
 
@@ -42,19 +42,19 @@ namespace TelveRia.SoundClass
             var rotationType = SNoteAPI.GetDisplayAutoRotation();
             if (rotationType == 0)
             {
-                ClassroomMarkAnngle.Angle = 0;
+                ClassroomMarkAngle.Angle = 0;
             }
             else if (rotationType == 1)
             {
-                ClassroomMarkAnngle.Angle = 270;
+                ClassroomMarkAngle.Angle = 270;
             }
             else if (rotationType == 2)
             {
-                ClassroomMarkAnngle.Angle = 180;
+                ClassroomMarkAngle.Angle = 180;
             }
             else if (rotationType == 3)
             {
-                ClassroomMarkAnngle.Angle = 90;
+                ClassroomMarkAngle.Angle = 90;
             }
 
         }
@@ -62,7 +62,7 @@ namespace TelveRia.SoundClass
         /// <summary>
         /// 将标记插入到容器中并设置其位置。
         /// </summary>
-        public void SetMarkPostion(Grid gd, double left, double top)
+        public void SetMarkPosition(Grid gd, double left, double top)
         {
             try
             {
@@ -86,8 +86,8 @@ namespace TelveRia.SoundClass
             var visual = marktc.TransformToAncestor(mw);
             var mwt = mw.ActualWidth;
             var mwh = mw.ActualHeight;
-            var scrennWidth = SystemParameters.PrimaryScreenWidth;
-            var scrennHeigth = SystemParameters.PrimaryScreenHeight;
+            var screenWidth = SystemParameters.PrimaryScreenWidth;
+            var screenHeight = SystemParameters.PrimaryScreenHeight;
             var newP = visual.Transform(new Point(0, 0));
 
 
@@ -96,8 +96,8 @@ namespace TelveRia.SoundClass
             {
                 RecIndex = rcindex,
                 RecId = SoundIndex,
-                RecX = newP.X / scrennWidth,
-                RecY = newP.Y / scrennHeigth,
+                RecX = newP.X / screenWidth,
+                RecY = newP.Y / screenHeight,
                 IsMove = this.Visibility == Visibility.Visible,
                 RecPath = SoundTcPath,
                 RecLenth = Convert.ToString(ClassroomRecordBeginLength)
@@ -133,7 +133,7 @@ namespace TelveRia.SoundClass
         {
             this.StopMarkGrid.Visibility = Visibility.Visible;
             this.PlayMarkGrid.Visibility = Visibility.Hidden;
-            this.PlayClasstroomBack.Visibility = Visibility.Collapsed;
+            this.PlayClassroomBack.Visibility = Visibility.Collapsed;
             this.NormalClassroomBack.Visibility = Visibility.Visible;
             if (SmallIconStoryboard != null) SmallIconStoryboard.Stop();
             if (BigIconStoryboard != null) BigIconStoryboard.Stop();
@@ -169,7 +169,7 @@ namespace TelveRia.SoundClass
 
             }
             this.PlayMarkGrid.Visibility = Visibility.Visible;
-            this.PlayClasstroomBack.Visibility = Visibility.Visible;
+            this.PlayClassroomBack.Visibility = Visibility.Visible;
             this.NormalClassroomBack.Visibility = Visibility.Collapsed;
 
 
@@ -214,7 +214,7 @@ namespace TelveRia.SoundClass
             }
 
 
-            BookPage.GeneralSounder.GeneralRecordCreateTime.Text = soundTc.recordcreattime.Text;
+            BookPage.GeneralSounder.GeneralRecordCreateTime.Text = soundTc.recordCreateTime.Text;
             BookPage.GeneralSounder.GeneralPlaySoundSlider.Maximum = st;
            
             BookPage.GeneralSounder.GeneralRecordCreateTime.Visibility = Visibility.Visible;
