@@ -396,7 +396,7 @@ namespace TelveRia.NotePage
             {
                 var tc = item as PENAPIFUN.MyTC;
                 if (tc != null)
-                    tc.deletpic();
+                    tc.DeletePictureFiles();
             }
             this.Tc.Children.Clear();
 
@@ -1266,7 +1266,7 @@ namespace TelveRia.NotePage
                         myTC.UnActive(0);
                         System.Windows.Controls.Panel.GetZIndex(myTC);
                         myTC.GetImageRect();
-                        if (myTC.MyDangle(fristpoint.Value))
+                        if (myTC.ContainsPoint(fristpoint.Value))
                         {
                             myTCs.Add(myTC);
                         }
@@ -1354,7 +1354,7 @@ namespace TelveRia.NotePage
                     {
                         Panel.GetZIndex(myTC);
                         myTC.GetImageRect();
-                        if (myTC.MyDangle(this._fristpoint.Value))
+                        if (myTC.ContainsPoint(this._fristpoint.Value))
                         {
                             myTCs.Add(myTC);
                         }

@@ -59,7 +59,7 @@ namespace PENAPIFUN
         static int mod = -1;
         static int m_modell=-1;
         static bool istext = false;
-        static int g_settuc = 1;
+        static int g_topZIndex = 1;
         public static bool ischanged = true;
         private int m_tuchstate;
         private bool m_touchdown4;
@@ -77,7 +77,7 @@ namespace PENAPIFUN
         public BitmapSource m_imgSource;
         private double _pmca;
         
-        private int isdelet = 0;
+        private int m_isDeleted = 0;
         public string m_mrtext;
         private System.Windows.Threading.DispatcherTimer timer = null;
         public bool timestart = false;
@@ -122,9 +122,9 @@ namespace PENAPIFUN
 
         public bool isedit()
         {
-            if (isdelet == 1)
+            if (m_isDeleted == 1)
             {
-                isdelet = 0;/////禁用isedit()在点图片时会弹出对话框的问题
+                m_isDeleted = 0;/////禁用isedit()在点图片时会弹出对话框的问题
                 return true;
             }
             
@@ -383,7 +383,7 @@ namespace PENAPIFUN
                     m_fileName = copypath;
                 }
             }
-            Panel.SetZIndex(this, g_settuc++);
+            Panel.SetZIndex(this, g_topZIndex++);
             SetNewTCInfo(dITTansforminfo, nTextFontInfo, sfontname, stext, imgSource,gd);
             m_isneedsave = true;
         }
@@ -392,18 +392,18 @@ namespace PENAPIFUN
         {
             return Rect.Empty;
         }
-        public bool MyDangle(Point p)
+        public bool ContainsPoint(Point p)
         {
-            double ddd = DP.CalcValue2(42);
+            double handleMargin = DP.CalcValue2(42);
 
             Panel parentGrid = Parent as Panel;
-            GeneralTransform gfff = Control.leimage.TransformToAncestor(parentGrid);
+            GeneralTransform transform = Control.leimage.TransformToAncestor(parentGrid);
             int ss = 0;
             //图片四个角的坐标尺标
-            Point point1 = gfff.Transform(new Point(0-ddd, 0-ddd));
-            Point point2 = gfff.Transform(new Point(Control.leimage.ActualWidth + ddd, 0-ddd));
-            Point point3 = gfff.Transform(new Point(Control.leimage.ActualWidth + ddd, Control.leimage.ActualHeight + ddd));
-            Point point4 = gfff.Transform(new Point(0-ddd, Control.leimage.ActualHeight + ddd));
+            Point point1 = transform.Transform(new Point(0-handleMargin, 0-handleMargin));
+            Point point2 = transform.Transform(new Point(Control.leimage.ActualWidth + handleMargin, 0-handleMargin));
+            Point point3 = transform.Transform(new Point(Control.leimage.ActualWidth + handleMargin, Control.leimage.ActualHeight + handleMargin));
+            Point point4 = transform.Transform(new Point(0-handleMargin, Control.leimage.ActualHeight + handleMargin));
 
             //横竖屏状态
             ss = SNoteAPI.GetDisplayAutoRotation();
@@ -465,9 +465,9 @@ namespace PENAPIFUN
                         if (p1.Y != p2.Y)
                         {
                             //射线与线段交点的x坐标
-                            double inserectionX = (checkPoint.Y - p1.Y) * (p2.X - p1.X) / (p2.Y - p1.Y) + p1.X;
+                            double intersectionX = (checkPoint.Y - p1.Y) * (p2.X - p1.X) / (p2.Y - p1.Y) + p1.X;
                             //边是垂线或者交点的x在checkpoint的右边
-                            if (p1.X == p2.X || checkPoint.X <= inserectionX)
+                            if (p1.X == p2.X || checkPoint.X <= intersectionX)
                             {
                                 intersectionCount++;
                             }
@@ -520,8 +520,8 @@ namespace PENAPIFUN
             
             m_mrtext = stext;
             gd.Children.Add(this);
-            if (PageImgInfo.zindex > g_settuc)
-                g_settuc = PageImgInfo.zindex;
+            if (PageImgInfo.zindex > g_topZIndex)
+                g_topZIndex = PageImgInfo.zindex;
             Panel.SetZIndex(this, PageImgInfo.zindex);
             SetLoadTCInfo(PageImgInfo, dITTansforminfo, nTextFontInfo, sfontname, stext, imgSource, gd,wt,wh, islist);
             
@@ -540,7 +540,7 @@ namespace PENAPIFUN
         public int SaveTC(List<BookClass.PageImgInfo> PImgInfo, long noteid,long mpageid)
         {
             Panel parentGrid = Parent as Panel;
-            GeneralTransform gfff = Control.leimage.TransformToAncestor(parentGrid);
+            GeneralTransform transform = Control.leimage.TransformToAncestor(parentGrid);
             double scrw = SystemParameters.PrimaryScreenWidth;
             double scrh = SystemParameters.PrimaryScreenHeight;
             //如果横屏中 需要宽高调换
@@ -558,8 +558,8 @@ namespace PENAPIFUN
                 UInt32[] nTextFontInfo = new UInt32[20];
                 UInt32[] spareInfo = new UInt32[2];
                 //控件左上角坐标x、y、所在显示层都是在窗体上的位置
-                Point point1 = gfff.Transform(new Point(0, 0));
-                Point point2 = gfff.Transform(new Point(Control.leimage.ActualWidth,
+                Point point1 = transform.Transform(new Point(0, 0));
+                Point point2 = transform.Transform(new Point(Control.leimage.ActualWidth,
                                       Control.leimage.ActualHeight));
                 dITTansforminfo[0] = point1.X / scrw;
                 dITTansforminfo[1] = point1.Y / scrh;
@@ -677,20 +677,20 @@ namespace PENAPIFUN
             }
             
             
-            g_settuc++;
-            Panel.SetZIndex(this, g_settuc);
+            g_topZIndex++;
+            Panel.SetZIndex(this, g_topZIndex);
         }
         public void ActiveTC_1()
         {
             m_issave = true;
 
             Control.leimage.IsSelected = true;
-            g_settuc++;
-            Panel.SetZIndex(this, g_settuc);
+            g_topZIndex++;
+            Panel.SetZIndex(this, g_topZIndex);
         }
-        public void deletpic()
+        public void DeletePictureFiles()
         {
-            isdelet = 1;
+            m_isDeleted = 1;
             m_canundo = true;
             if (File.Exists(m_oldfileName))
             {
@@ -715,7 +715,7 @@ namespace PENAPIFUN
         //删除
         public void DeleteTC()
         {
-            isdelet = 1;
+            m_isDeleted = 1;
             Panel parentGrid = Parent as Panel;
             if (parentGrid != null)
             {
