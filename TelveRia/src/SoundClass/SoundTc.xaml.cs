@@ -39,7 +39,7 @@ namespace TelveRia.SoundClass
 
         private List<ClassroomMark> nonDuplicateMarkList;
 
-        private NotePage.reciredddd m_p;
+        private NotePage.reciredddd m_pageRecorder;
         private Point mouseDownPoint;
         private Point mouseDownCent;
         private bool m_mousedown;
@@ -49,14 +49,14 @@ namespace TelveRia.SoundClass
         private static int g_zIndexCount;
         private bool m_buttonTouched;
 
-        public SoundTc(int recordid, NotePage.NoteBookPage noteBookPage, int countid, NotePage.reciredddd _p, long pageid)
+        public SoundTc(int recordid, NotePage.NoteBookPage noteBookPage, int countid, NotePage.reciredddd pageRecorder, long pageid)
         {
             InitializeComponent();
             recordtc.Height = _recht;
             m_recordid = recordid;
             _noteBookPage = noteBookPage;
             _soundcountid = countid;
-            m_p = _p;
+            m_pageRecorder = pageRecorder;
             m_pageid = pageid;
             if (KTPenEngine.Extension.DP.ScreenProportionType == 0 && KTPenEngine.Extension.DP.Dpi > 120)
             {
@@ -72,8 +72,8 @@ namespace TelveRia.SoundClass
             string tcpath = notebookfileName;
             string m_RecordName = string.Format("LeNote{0}.wav", m_recordid);
             m_RecordPath = System.IO.Path.Combine(tcpath, m_RecordName);
-            if (m_p != null)
-                m_p.start(m_RecordPath, pageid,this._soundcountid,this);
+            if (m_pageRecorder != null)
+                m_pageRecorder.start(m_RecordPath, pageid,this._soundcountid,this);
             gd.Children.Insert((this._soundcountid - 1),this);
             
             if(_recordtimer==null)
@@ -90,9 +90,9 @@ namespace TelveRia.SoundClass
 
          private void StartRecordTimerText(object sender, EventArgs e)
         {
-            if (m_p != null)
+            if (m_pageRecorder != null)
             {
-                TimeTextLength = m_p.geti();
+                TimeTextLength = m_pageRecorder.geti();
             }
             recordtime.Text = GetAllTime(TimeTextLength);
         }
@@ -158,8 +158,8 @@ namespace TelveRia.SoundClass
                     SoundPlayer = null;
                     _soundplaytimer.Stop();
                 }
-                if(m_p != null)
-                    m_p.StopSelfRecord(this);
+                if(m_pageRecorder != null)
+                    m_pageRecorder.StopSelfRecord(this);
                 StopPlaySoundTimer();
                 StopRecordTimerText();
                 if (System.IO.File.Exists(m_RecordPath))
@@ -183,8 +183,8 @@ namespace TelveRia.SoundClass
                     SoundPlayer.Close();
                     SoundPlayer = null;
                 }
-                if(m_p != null)
-                    m_p.StopSelfRecord(this);
+                if(m_pageRecorder != null)
+                    m_pageRecorder.StopSelfRecord(this);
                 if (this == _noteBookPage.GeneralSounder.GeneralOriginSoundTc || this == _noteBookPage.CurrentRecordSound)
                 {
                     if (_noteBookPage.CurrentRecordSound != null && _noteBookPage.CurrentRecordSound == this)
@@ -278,8 +278,8 @@ namespace TelveRia.SoundClass
             recordingBorder.Background = Brushes.White;
             recordingBorder.BorderBrush = Brushes.LightGray;
             recordplaytime.Visibility = Visibility.Visible;
-            if (m_p != null)
-                m_p.StopSelfRecord(this);
+            if (m_pageRecorder != null)
+                m_pageRecorder.StopSelfRecord(this);
             RecordTurnPageFlag.IsRecordingFlag = false;
             _noteBookPage.NotePagePageNumGeneralSound.SetVoiceMainMenu.SetVoiceStatus();
         }
@@ -351,10 +351,10 @@ namespace TelveRia.SoundClass
                 gd.Children.Add(this);
             }
             SetLoadRecordTcInfo(PageRecInfo, gd, wt, wh);
-            if (m_p != null)
+            if (m_pageRecorder != null)
             {
-                TimeTextLength = m_p.geti();
-                if (m_p.isrec(this.m_pageid,_soundcountid,this))
+                TimeTextLength = m_pageRecorder.geti();
+                if (m_pageRecorder.isrec(this.m_pageid,_soundcountid,this))
                 {
                     if(_recordtimer==null)
                     {
@@ -452,8 +452,8 @@ namespace TelveRia.SoundClass
                     {
                         SoundPlayer.Stop();
                     }
-                    if(m_p != null)
-                        m_p.StopSelfRecord(this);
+                    if(m_pageRecorder != null)
+                        m_pageRecorder.StopSelfRecord(this);
                     StopPlaySoundTimer();
                     StopRecordTimerText();
                 }              
@@ -510,8 +510,8 @@ namespace TelveRia.SoundClass
                     {
                         SoundPlayer.Stop();
                     }
-                    if(m_p != null)
-                        m_p.StopSelfRecord(this);
+                    if(m_pageRecorder != null)
+                        m_pageRecorder.StopSelfRecord(this);
                     StopPlaySoundTimer();
                     StopRecordTimerText();
                 }
