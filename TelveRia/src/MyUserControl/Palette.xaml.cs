@@ -63,7 +63,7 @@ namespace TelveRia.MyUserControl
         {
             win._vm.PenSize = (int)penSize_Slider.Value;
             #region 取消压感
-            ((InkCanvas)win._vm.BookPage.ktink).DefaultDrawingAttributes.IgnorePressure = true;
+            win._vm.BookPage.ktink.DefaultDrawingAttributes.IgnorePressure = true;
             win._vm.PenType = 1;
             #endregion
             win.BtnPen.Style = this.Resources["RadioButtonStyle4"] as System.Windows.Style;
@@ -76,7 +76,7 @@ namespace TelveRia.MyUserControl
         {
             win._vm.PenSize = (int)penSize_Slider.Value;
             #region 加上压感
-            ((InkCanvas)win._vm.BookPage.ktink).DefaultDrawingAttributes.IgnorePressure = false;
+            win._vm.BookPage.ktink.DefaultDrawingAttributes.IgnorePressure = false;
             win._vm.PenType = 2;
             #endregion
             win.BtnPen.Style = this.Resources["RadioButtonStyle3"] as System.Windows.Style;
@@ -92,7 +92,7 @@ namespace TelveRia.MyUserControl
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
            win = (NotePageWin)Window.GetWindow(this);
-            win.BtnPen.Background = new SolidColorBrush(Color.FromRgb(0, 0, 0));
+            win.BtnPen.Background = new SolidColorBrush(Colors.Black);
         }
         private void penSize_Slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
@@ -146,7 +146,7 @@ namespace TelveRia.MyUserControl
             win.underLineColor.Fill = new SolidColorBrush(System.Windows.Media.Colors.White);
             win._vm.PenColor = System.Windows.Media.Colors.White;
         }
-        private void thridColorChange(object sender, RoutedEventArgs e)
+        private void thirdColorChange(object sender, RoutedEventArgs e)
         {
             colorSelected = true;
             styluPointSize.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(151, 151, 151));
@@ -166,7 +166,7 @@ namespace TelveRia.MyUserControl
             win.underLineColor.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(151, 151, 151));
             win._vm.PenColor = System.Windows.Media.Color.FromRgb(151, 151, 151);
         }
-        private void forthColorChange(object sender, RoutedEventArgs e)
+        private void fourthColorChange(object sender, RoutedEventArgs e)
         {
             colorSelected = true;
             styluPointSize.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(237, 8, 0));
@@ -266,7 +266,7 @@ namespace TelveRia.MyUserControl
             win.underLineColor.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(67, 64, 254));
             win._vm.PenColor = System.Windows.Media.Color.FromRgb(67, 64, 254);
         }
-        private void ningthColorChange(object sender, RoutedEventArgs e)
+        private void ninthColorChange(object sender, RoutedEventArgs e)
         {
             colorSelected = true;
             styluPointSize.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(91, 185, 255));
