@@ -3,7 +3,7 @@
  * lines and refuses characters listed in disallowstr. Several hooks share state: OnPreviewKeyDown
  * saves the text and caret into pretext and nowSelectionStart, and OnPreviewTextInput restores
  * that copy when it refuses a character. OnTextInput trims typed text that spills onto a fourth
- * line. OnTextChanged does the same for text pasted with Ctrl+V, which is flagged in iscopy. On
+ * line. OnTextChanged does the same for text pasted with Ctrl+V, which is flagged in isPaste. On
  * losing focus the control restores a blanked title from its focus-time copy, trims it, closes the
  * on-screen keyboard, leaves edit mode and runs TextChangedCommand with itself as the parameter.
  */
@@ -27,7 +27,7 @@ namespace TelveRia.Controls
         private bool isstylusdown;
         private bool isspace;
         private bool isspace1;
-        private bool iscopy;
+        private bool isPaste;
 
         public ICommand TextChangedCommand
         {
@@ -76,7 +76,7 @@ namespace TelveRia.Controls
         /// <summary>
         /// Text saved when focus arrives; OnLostFocus puts it back if the box is left blank.
         /// </summary>
-        private string pretext1;
+        private string focusText;
         #endregion private string pretext;
 
         #region private int maxSelectionStart;
@@ -123,8 +123,8 @@ namespace TelveRia.Controls
         {
             // Runs before base handling, so a title left as only CR, LF or spaces reverts to its
             // focus-time text instead of being committed empty.
-            if (this.Text.Trim(new char[] { '\r', '\n', ' ' }) == "" && pretext1 != "")
-                this.Text = pretext1;
+            if (this.Text.Trim(new char[] { '\r', '\n', ' ' }) == "" && focusText != "")
+                this.Text = focusText;
 
             base.OnLostFocus(e);
 
@@ -151,7 +151,7 @@ namespace TelveRia.Controls
         {
             base.OnGotFocus(e);
             e.Handled = true;
-            pretext1 = this.Text;
+            focusText = this.Text;
         }
 
         protected override void OnPreviewMouseRightButtonDown(MouseButtonEventArgs e)
@@ -245,10 +245,9 @@ namespace TelveRia.Controls
             }
             int index = this.GetLineIndexFromCharacterIndex(this.CaretIndex); ;
 
-            var ok1 = this.GetLineText(index).Trim(new char[] { '\r', '\n' });
+            var lineText = this.GetLineText(index).Trim(new char[] { '\r', '\n' });
             var maxInput = 7;
-            var tempMaxInput = maxInput;
-            if (ok1.Length + str.Length > tempMaxInput)
+            if (lineText.Length + str.Length > maxInput)
             {
                 return true;
             }
@@ -265,7 +264,7 @@ namespace TelveRia.Controls
             if ((System.Windows.Input.Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control
                 && e.Key == Key.V)
             {
-                iscopy = true;
+                isPaste = true;
             }
 
 
@@ -327,14 +326,14 @@ namespace TelveRia.Controls
             {
                 // Only flagged pastes are trimmed here: text from the start of the fourth line on,
                 // and the line breaks before it, is dropped and the caret is put back. A paste that fits within three lines
-                // leaves iscopy set until a later change overflows.
-                if (this.LineCount > 3 && iscopy)
+                // leaves isPaste set until a later change overflows.
+                if (this.LineCount > 3 && isPaste)
                 {
                     maxSelectionStart = this.GetCharacterIndexFromLineIndex(3);
                     nowSelectionStart = this.SelectionStart;
                     this.Text = this.Text.Substring(0, maxSelectionStart).TrimEnd('\r', '\n');
                     this.SelectionStart = nowSelectionStart;
-                    iscopy = false;
+                    isPaste = false;
                 }
                 var first = e.Changes.First();
             }
