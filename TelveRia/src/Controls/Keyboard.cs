@@ -58,10 +58,10 @@ namespace TelveRia.Controls
             {
                 // When the result has bit 0x100 set, the low byte is typed with LeftShift held;
                 // for example, 0x0141 types the key for virtual key 0x41 under Shift.
-                short num = NativeMethods.VkKeyScan(ch);
-                bool flag = (num & 0x100) == 0x100;
-                Key key = KeyInterop.KeyFromVirtualKey(num & 0xff);
-                if (flag)
+                short keyScan = NativeMethods.VkKeyScan(ch);
+                bool shift = (keyScan & 0x100) == 0x100;
+                Key key = KeyInterop.KeyFromVirtualKey(keyScan & 0xff);
+                if (shift)
                 {
                     Type(key, new Key[] { Key.LeftShift });
                 }
@@ -74,15 +74,15 @@ namespace TelveRia.Controls
 
         private static void Type(Key key, Key[] modifierKeys)
         {
-            foreach (Key key2 in modifierKeys)
+            foreach (Key modifier in modifierKeys)
             {
-                Press(key2);
+                Press(modifier);
             }
             Type(key);
             // Modifiers are released in the reverse of the order they were pressed.
-            foreach (Key key3 in modifierKeys.Reverse<Key>())
+            foreach (Key modifier in modifierKeys.Reverse<Key>())
             {
-                Release(key3);
+                Release(modifier);
             }
         }
 
@@ -91,32 +91,32 @@ namespace TelveRia.Controls
         {
             PermissionSet set = new PermissionSet(PermissionState.Unrestricted);
             set.Demand();
-            NativeMethods.INPUT structure = new NativeMethods.INPUT();
-            structure.type = 1;
-            structure.union.keyboardInput.wVk = (short) KeyInterop.VirtualKeyFromKey(key);
-            structure.union.keyboardInput.wScan = (short) NativeMethods.MapVirtualKey(structure.union.keyboardInput.wVk, 0);
+            NativeMethods.INPUT input = new NativeMethods.INPUT();
+            input.type = 1;
+            input.union.keyboardInput.wVk = (short) KeyInterop.VirtualKeyFromKey(key);
+            input.union.keyboardInput.wScan = (short) NativeMethods.MapVirtualKey(input.union.keyboardInput.wVk, 0);
             // Flag bits: 8 when a scan code was found, 2 for a release, and 1 for ExtendedKeys. A
             // press of a listed key that has a scan code therefore sends 9.
-            int num = 0;
-            if (structure.union.keyboardInput.wScan > 0)
+            int flags = 0;
+            if (input.union.keyboardInput.wScan > 0)
             {
-                num |= 8;
+                flags |= 8;
             }
             if (!press)
             {
-                num |= 2;
+                flags |= 2;
             }
-            structure.union.keyboardInput.dwFlags = num;
+            input.union.keyboardInput.dwFlags = flags;
             if (ExtendedKeys.Contains<Key>(key))
             {
-                structure.union.keyboardInput.dwFlags |= 1;
+                input.union.keyboardInput.dwFlags |= 1;
             }
-            structure.union.keyboardInput.time = 0;
-            structure.union.keyboardInput.dwExtraInfo = new IntPtr(0);
-            int cbSize = Marshal.SizeOf(structure);
+            input.union.keyboardInput.time = 0;
+            input.union.keyboardInput.dwExtraInfo = IntPtr.Zero;
+            int cbSize = Marshal.SizeOf(input);
             // SendInput returns the number of events it inserted, so 0 means the single event was
             // not inserted, and the last Win32 error is thrown.
-            if (NativeMethods.SendInput(1, ref structure, cbSize) == 0)
+            if (NativeMethods.SendInput(1, ref input, cbSize) == 0)
             {
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             }
