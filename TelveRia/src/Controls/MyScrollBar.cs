@@ -75,7 +75,7 @@ namespace TelveRia.Controls
         /// True while no animation runs. OnLineLeft and OnLineRight ignore clicks until
         /// _sb_Completed sets it back, so presses during the 500 ms are dropped.
         /// </summary>
-        private bool _stop = true;
+        private bool _idle = true;
         private void ScrollTo(bool left)
         {
             // The storyboard is built once and reused. FillBehavior.Stop releases the animated
@@ -92,7 +92,7 @@ namespace TelveRia.Controls
                 Storyboard.SetTargetProperty(_animation, new PropertyPath("Value"));
                 _sb.Completed += _sb_Completed;
             }
-            if (_stop)
+            if (_idle)
             {
                 _animation.From = this.Value;
             }
@@ -125,7 +125,7 @@ namespace TelveRia.Controls
                     _animation.To = this.Maximum;
                 }
             }
-            _stop = false;
+            _idle = false;
             _sb.Begin();
         }
 
@@ -135,18 +135,18 @@ namespace TelveRia.Controls
             {
                 this.Value = _animation.To.Value;
             }
-            _stop = true;
+            _idle = true;
         }
 
         private void OnLineRight()
         {
-            if (_stop)
+            if (_idle)
                 this.ScrollTo(false);
         }
 
         private void OnLineLeft()
         {
-            if (_stop)
+            if (_idle)
                 this.ScrollTo(true);
         }
 

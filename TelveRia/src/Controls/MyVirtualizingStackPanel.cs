@@ -17,19 +17,19 @@ namespace TelveRia.Controls
         public MyVirtualizingStackPanel()
             : base()
         {
-            _transForm = new TranslateTransform();
-            this.RenderTransform = _transForm;
+            _transform = new TranslateTransform();
+            this.RenderTransform = _transform;
         }
 
         #region IScrollInfo 成员
 
-        TranslateTransform _transForm;
-        Size _screenSize;
+        TranslateTransform _transform;
+        Size _viewportSize;
         Size _totalSize;
 
         protected override Size MeasureOverride(Size availableSize)
         {
-            _screenSize = availableSize;
+            _viewportSize = availableSize;
             //因为决定滚动条可滚动区域，即最大变小值根据的是测量面积，
             //由于横向排列，测量面积也是横向，高度方向测量面积并不影响实际面积，所
             //以将测量面积的高方向设置为无限（在横竖两种滚动方式下测量面积当然是设为无限的）
@@ -58,11 +58,11 @@ namespace TelveRia.Controls
             {
                 // Offsets are negated so content moves left or up as the offset grows.
                 // InvalidateScrollInfo makes the ScrollViewer read the extent and offset again.
-                _transForm.Y = -this.VerticalOffset;
-                _transForm.X = -this.HorizontalOffset;
+                _transform.Y = -this.VerticalOffset;
+                _transform.X = -this.HorizontalOffset;
                 this.ScrollOwner.InvalidateScrollInfo();
             }
-            return _screenSize;
+            return _viewportSize;
         }
         #endregion
     }
