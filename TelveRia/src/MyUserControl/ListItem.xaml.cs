@@ -5,9 +5,9 @@ using System.Windows.Media;
 namespace TelveRia.MyUserControl
 {
     /// <summary>
-    /// MyListTtem 的交互逻辑
+    /// MyListItem 的交互逻辑
     /// </summary>
-    public partial class MyListTtem : System.Windows.Controls.UserControl
+    public partial class MyListItem : System.Windows.Controls.UserControl
     {
         /// <summary> 对应的页面集合 </summary>
         public ObservableCollection<PageListItem> Pages { get; set; }
@@ -118,7 +118,7 @@ namespace TelveRia.MyUserControl
         /// </summary>
         public int IsDesk { get; set; }
 
-        public MyListTtem()
+        public MyListItem()
         {
             InitializeComponent();
         }
