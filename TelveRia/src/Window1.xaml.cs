@@ -656,7 +656,7 @@ namespace TelveRia
             BlueToothPenEnableConfig = Config.Load();
 
             BlueToothCheckThread = new Thread(BlueToothHelpManager.BlueToothHasNewPair);
-            BlueToothHelpManager.OriginPenCountInt = BlueToothHelpManager.OriginPenCount();
+            BlueToothHelpManager.LastPairedPenCount = BlueToothHelpManager.PairedPenCount();
             BlueToothCheckThread.Start();
 
             HaveNewBluetoothPairThread = new Thread(BlueToothHelpManager.HaveNewBluetoothPair);
@@ -917,7 +917,7 @@ namespace TelveRia
             {
                 if (BlueToothHelpManager.BlueToothHasPair())//已配对，且启用
                 {
-                    if (BlueToothHelpManager.UseBlt())
+                    if (BlueToothHelpManager.EnablePen())
                     {
                         ClickWinSettingBtn = false;
                         return true;
@@ -999,7 +999,7 @@ namespace TelveRia
             try
             {
                 BlueToothHelpManager.BluetoothConfig = Config.Load();
-                BlueToothHelpManager.BluetoothConfig.BluetoothPenHasEnableWin = BlueToothHelpManager.CheckBltHasEnable();
+                BlueToothHelpManager.BluetoothConfig.BluetoothPenHasEnableWin = BlueToothHelpManager.IsPenEnabled();
                 Config.Save(BlueToothHelpManager.BluetoothConfig);
 
                 //判断用户上次直接退出系统的时间距离现在是否一天或一天以上

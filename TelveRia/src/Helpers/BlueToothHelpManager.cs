@@ -23,7 +23,7 @@ namespace TelveRia.Helpers
         /// <summary>
         /// 上次巡逻时已配对的笔数
         /// </summary>
-        public static int OriginPenCountInt;
+        public static int LastPairedPenCount;
 
         /// <summary>
         /// 启用笔的窗口已打开
@@ -40,7 +40,7 @@ namespace TelveRia.Helpers
         /// <summary>
         /// 已配对的笔数
         /// </summary>
-        public static int OriginPenCount()
+        public static int PairedPenCount()
         {
             int count = 0;
             try
@@ -69,13 +69,13 @@ namespace TelveRia.Helpers
 
         public static bool BlueToothHasPair()
         {
-            return OriginPenCount() > 0;
+            return PairedPenCount() > 0;
         }
 
         /// <summary>
         /// 启用笔：把笔键单击(F20)、双击(F19)路由到乐笔记
         /// </summary>
-        public static bool UseBlt()
+        public static bool EnablePen()
         {
             try
             {
@@ -87,10 +87,10 @@ namespace TelveRia.Helpers
             {
                 Log.Error(e);
             }
-            return CheckBltHasEnable();
+            return IsPenEnabled();
         }
 
-        public static bool CheckBltHasEnable()
+        public static bool IsPenEnabled()
         {
             return IsRoutedTo(KeyPathSingle, "LeNote_F20.Lnk") && IsRoutedTo(KeyPathDouble, "LeNote_F19.Lnk");
         }
@@ -116,12 +116,12 @@ namespace TelveRia.Helpers
             while (true)
             {
                 Thread.Sleep(2000);
-                int count = OriginPenCount();
-                if (count > OriginPenCountInt)
+                int count = PairedPenCount();
+                if (count > LastPairedPenCount)
                 {
                     BluetoothPenEnableWillShow = true;
                 }
-                OriginPenCountInt = count;
+                LastPairedPenCount = count;
             }
         }
 
@@ -141,7 +141,7 @@ namespace TelveRia.Helpers
                         Application.Current.Dispatcher.Invoke(() =>
                         {
                             Window1.ClickWinSettingBtn = false;
-                            if (UseBlt())
+                            if (EnablePen())
                             {
                                 var cfg = Config.Load();
                                 cfg.BluetoothPenHasEnableWin = true;

@@ -32,7 +32,7 @@ namespace TelveRia.NotePage
 
         private void ButtonEnable_OnClick(object sender, RoutedEventArgs e)
         {
-            if (!BlueToothHelpManager.UseBlt())
+            if (!BlueToothHelpManager.EnablePen())
             {
                 EnableFailedText.Visibility = Visibility.Visible;
                 return;

@@ -69,13 +69,13 @@ namespace TelveRia.Setting
             cfg = KTPenEngine.Configs.Config.Load();
             if (cfg.IsClickEnableBtn && !cfg.BluetoothPenHasEnableWin && BlueToothHelpManager.BlueToothHasPair())
             {
-                BlueToothHelpManager.UseBlt();
+                BlueToothHelpManager.EnablePen();
                 cfg.IsClickEnableBtn = false;
                 cfg.BluetoothPenHasEnableWin = true;
                 penEnableButton.IsEnabled = false;
             }
 
-            if (BlueToothHelpManager.CheckBltHasEnable())
+            if (BlueToothHelpManager.IsPenEnabled())
             {
                 this.Resources["BluetoothPenEnable"] = this.BluetoothPenHaveEnabled.Text;
                 penEnableButton.IsEnabled = false;
