@@ -35,10 +35,10 @@ namespace KTPenEngine
           
         }
 
-        public void AddSks(StrokeCollection sks)
+        public void AddStrokes(StrokeCollection sks)
         {
             Strokes.Add(sks);
-            IsStylutDowmDraw = true;
+            IsInkChanged = true;
         }
 
         private void KTInkCanvas_QueryCursor(object sender, QueryCursorEventArgs e)
@@ -85,16 +85,16 @@ namespace KTPenEngine
             }
         }
 
-        static int _isStylusFristDown = 0;
-        public static int IsStylusFristDown
+        static int _stylusDownState = 0;
+        public static int StylusDownState
         {
             get
             {
-                return _isStylusFristDown;
+                return _stylusDownState;
             }
             set
             {
-                _isStylusFristDown = value;
+                _stylusDownState = value;
             }
         }
 
@@ -109,7 +109,7 @@ namespace KTPenEngine
                 this.EditingMode = InkCanvasEditingMode.None;
             }
 
-            IsStylusFristDown = 1;
+            StylusDownState = 1;
             base.OnPreviewStylusDown(e);
         }
 
@@ -121,18 +121,18 @@ namespace KTPenEngine
 
         protected override void OnPreviewStylusUp(StylusEventArgs e)
         {
-            IsStylusFristDown = 2;
+            StylusDownState = 2;
 
             base.OnPreviewStylusUp(e);
             this.InkPresenter.Focusable = false;
         }
 
-        public void LoadStrokes(string dlg)
+        public void LoadStrokes(string path)
         {
             List<Stroke> list = null;
             try
             {
-                using (FileStream fs = new FileStream(dlg, FileMode.Open, FileAccess.Read))
+                using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     StrokeCollection sc = new StrokeCollection(fs);
                     fs.Close();
@@ -149,11 +149,11 @@ namespace KTPenEngine
                 KTCore.ObjectEx.AddRange(Strokes, list);
         }
 
-        public void SaveStrokes(string dlg)
+        public void SaveStrokes(string path)
         {
             try
             {
-                using (FileStream fs = new FileStream(dlg, FileMode.Create, FileAccess.Write))
+                using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write))
                 {
                     Strokes.Save(fs);
                 }
@@ -183,7 +183,7 @@ namespace KTPenEngine
         public string Created { get; private set; }
         public long Id { get; set; }
 
-        public bool IsStylutDowmDraw { get; set; }
+        public bool IsInkChanged { get; set; }
 
 
 
@@ -222,14 +222,14 @@ namespace KTPenEngine
 
             base.OnStrokeErased(e);
 
-            IsStylutDowmDraw = true;
+            IsInkChanged = true;
         }
 
         protected override void OnStrokeCollected(InkCanvasStrokeCollectedEventArgs e)
         {
             base.OnStrokeCollected(e);
 
-            IsStylutDowmDraw = true;
+            IsInkChanged = true;
         }
     }
 }

@@ -12,11 +12,11 @@ namespace KTPenEngine
     {
         bool m_isneedclear = false;
         KTInkCanvas m_bindInk = null;
-        MyTmpDynamicRenderer m_dr = new MyTmpDynamicRenderer();
+        MyTmpDynamicRenderer m_renderer = new MyTmpDynamicRenderer();
 
         public KTTmpInkCanvas()
         {
-            DynamicRenderer = m_dr;
+            DynamicRenderer = m_renderer;
         }
 
         public void SetBindInk(KTInkCanvas _bindInk)
@@ -32,7 +32,7 @@ namespace KTPenEngine
         {
             if (m_bindInk != null || Visibility != Visibility.Hidden)
             {
-                if (bMustClear || m_dr.isDrawing() == false)
+                if (bMustClear || m_renderer.IsDrawing() == false)
                 {
                     m_bindInk = null;
                     Visibility = Visibility.Hidden;
@@ -42,7 +42,7 @@ namespace KTPenEngine
 
         protected override void OnStrokeCollected(InkCanvasStrokeCollectedEventArgs e)
         {
-            m_bindInk.AddSks(Strokes.Clone());
+            m_bindInk.AddStrokes(Strokes.Clone());
             Strokes.Clear();
             base.OnStrokeCollected(e);
             ClearBindInk(true);

@@ -14,7 +14,7 @@ namespace KTPenEngine
     {
 
         private bool m_isDrawing = false;
-        public bool isDrawing()
+        public bool IsDrawing()
         {
             return m_isDrawing;
         }

@@ -688,7 +688,7 @@ namespace TelveRia.NotePage
                         return true;
                 }
             }
-            if (ktink.IsStylutDowmDraw)
+            if (ktink.IsInkChanged)
             {
                 return true;
             }
@@ -1173,7 +1173,7 @@ namespace TelveRia.NotePage
             if (canvas != null)
             {
                 // 确保画布内容真的进行了绘制
-                if (!canvas.IsStylutDowmDraw)
+                if (!canvas.IsInkChanged)
                     return;
 
                 string savepath = System.IO.Path.GetDirectoryName(path);
@@ -1182,7 +1182,7 @@ namespace TelveRia.NotePage
                     Directory.CreateDirectory(savepath);
                 }
 
-                canvas.IsStylutDowmDraw = false;// 避免同样的墨迹又写了一遍；取快照前清除，快照后新写的墨迹仍算未保存
+                canvas.IsInkChanged = false;// 避免同样的墨迹又写了一遍；取快照前清除，快照后新写的墨迹仍算未保存
                 var ls = canvas.Strokes.ToList();
                 Thread thread = new Thread(() =>
                 {
@@ -1201,7 +1201,7 @@ namespace TelveRia.NotePage
                     }
                     catch
                     {
-                        canvas.IsStylutDowmDraw = true;// 写入失败，下次保存再写
+                        canvas.IsInkChanged = true;// 写入失败，下次保存再写
                     }
                 });
                 thread.SetApartmentState(ApartmentState.STA);
