@@ -3,31 +3,31 @@ namespace KTPenEngine
     public class MoveNumEngine
     {
      
-        private int m_num3 = 0;
-        private int m_num2 = 0;
+        private int m_threeCount = 0;
+        private int m_twoCount = 0;
         private int m_total = 0;
-        public void cleardata()
+        public void Clear()
         {
             m_total = 0; 
-            m_num3 = 0;
-            m_num2 = 0;
+            m_threeCount = 0;
+            m_twoCount = 0;
         }
 
-        public void pushdata(int num)
+        public void Push(int num)
         {
             m_total += 1;
             if (num >= 3)
-                m_num3 += 1;
+                m_threeCount += 1;
             else if (num >= 2)
-                m_num2 += 1;
+                m_twoCount += 1;
         }
 
-        public bool is3(int nBL = 10 , bool bUse2Check = false ,int nBL2 = 80)
+        public bool IsThreeTouch(int threePercent = 10, bool countTwos = false, int twoPercent = 80)
         {
-            if (m_num3 * 100 >= m_total * nBL)
+            if (m_threeCount * 100 >= m_total * threePercent)
                 return true;
 
-            if (bUse2Check && m_num3 > 0 && m_num2 * 100 >= m_total * nBL2)
+            if (countTwos && m_threeCount > 0 && m_twoCount * 100 >= m_total * twoPercent)
                 return true;
 
             return false;

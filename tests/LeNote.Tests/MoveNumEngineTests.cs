@@ -15,10 +15,10 @@ namespace LeNote.Tests
         public void Is3Thresholds(int threes, int twos, int ones, bool use2, bool expected)
         {
             var engine = new MoveNumEngine();
-            for (int i = 0; i < threes; i++) engine.pushdata(3);
-            for (int i = 0; i < twos; i++) engine.pushdata(2);
-            for (int i = 0; i < ones; i++) engine.pushdata(1);
-            Assert.Equal(expected, engine.is3(10, use2, 80));
+            for (int i = 0; i < threes; i++) engine.Push(3);
+            for (int i = 0; i < twos; i++) engine.Push(2);
+            for (int i = 0; i < ones; i++) engine.Push(1);
+            Assert.Equal(expected, engine.IsThreeTouch(10, use2, 80));
         }
     }
 }
