@@ -32,8 +32,8 @@ namespace TelveRia
 {
     public partial class MainWindow
     {
-        private double _minWidth = DP.CalcValue1(2580);
-        private double _minHeight = DP.CalcValue1(1620);
+        private double _minWidth = DP.CalcValueFit(2580);
+        private double _minHeight = DP.CalcValueFit(1620);
         public bool m_isout;
         public Window m_prewin = null;
 
@@ -43,9 +43,9 @@ namespace TelveRia
 
         ///DragOver Support
 
-        private double m_bookwidth = DP.CalcValue2(655);
-        private double pageInBookTop = DP.CalcValue1(180);
-        private double pageInBookLeft = DP.CalcValue2(60);
+        private double m_bookwidth = DP.CalcValueByWidth(655);
+        private double pageInBookTop = DP.CalcValueFit(180);
+        private double pageInBookLeft = DP.CalcValueByWidth(60);
         #endregion
         internal int _mode = -1;
         public void OnDragBook(Point pos)
@@ -73,7 +73,7 @@ namespace TelveRia
             if (decorator == null) return;
             var scrollViewer = decorator.Child as ScrollViewer;
             if (scrollViewer == null) return;
-            var left = (BooksListBox.ActualWidth - itemwidth * 4) / 2 - (DP.CalcValue1(665) - DP.CalcValue1(570)) / 2;
+            var left = (BooksListBox.ActualWidth - itemwidth * 4) / 2 - (DP.CalcValueFit(665) - DP.CalcValueFit(570)) / 2;
             var offsetx = scrollViewer.HorizontalOffset;
             
                 double posx = pos.X - left;

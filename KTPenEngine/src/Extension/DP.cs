@@ -34,16 +34,16 @@ namespace KTPenEngine.Extension
             Dpi = (int)(typeof(SystemParameters).GetProperty("Dpi",
                 BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
 
-            ScreenProportion = (double)CurWidth / (double)CurHeight;
-            if (ScreenProportion == (double)16 / (double)9)
+            ScreenProportion = (double)CurWidth / CurHeight;
+            if (ScreenProportion == 16.0 / 9)
             {
                 ScreenProportionType = 0;
             }
-            if (ScreenProportion == (double)15 / (double)10)
+            if (ScreenProportion == 15.0 / 10)
             {
                 ScreenProportionType = 1;
             }
-            if (ScreenProportion == (double)16 / (double)10)
+            if (ScreenProportion == 16.0 / 10)
             {
                 ScreenProportionType = 2;
             }
@@ -69,7 +69,7 @@ namespace KTPenEngine.Extension
             return (val * pro);
         }
 
-        public static double CalcValue1(double val)
+        public static double CalcValueFit(double val)
         {
            
             double x = DP.CurWidth * 1.0 / DP.OrgWidth;
@@ -80,7 +80,7 @@ namespace KTPenEngine.Extension
         }
 
 
-        public static double CalcValue2(double val)
+        public static double CalcValueByWidth(double val)
         {
 
             double x = DP.CurWidth * 1.0 / DP.OrgWidth;

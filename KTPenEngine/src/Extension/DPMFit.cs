@@ -4,26 +4,26 @@ using System.Windows;
 
 namespace KTPenEngine.Extension
 {
-    public class DPM1 : MarkupExtension
+    public class DPMFit : MarkupExtension
     {
         public Thickness Thickness { get; set; }
 
-        public DPM1(Thickness thickness)
+        public DPMFit(Thickness thickness)
         {
             this.Thickness = thickness;
         }
 
-        public DPM1(double l, double t, double r, double b)
+        public DPMFit(double l, double t, double r, double b)
         {
             this.Thickness = new Thickness(l, t, r, b);
         }
 
-        public DPM1(double l, double t)
+        public DPMFit(double l, double t)
         {
             this.Thickness = new Thickness(l, t, l, t);
         }
 
-        public DPM1(double v)
+        public DPMFit(double v)
         {
             this.Thickness = new Thickness(v);
         }

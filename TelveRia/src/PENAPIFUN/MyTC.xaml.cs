@@ -394,7 +394,7 @@ namespace PENAPIFUN
         }
         public bool ContainsPoint(Point p)
         {
-            double handleMargin = DP.CalcValue2(42);
+            double handleMargin = DP.CalcValueByWidth(42);
 
             Panel parentGrid = Parent as Panel;
             GeneralTransform transform = Control.leimage.TransformToAncestor(parentGrid);
