@@ -133,16 +133,16 @@ namespace KTPenEngine.Configs
                     Color.FromRgb(0x5b, 0xB9, 0xff),
                     Color.FromRgb(0xaf, 0x02, 0xff)
             };
-            string sBookRackPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
-            sBookRackPath = System.IO.Path.Combine(sBookRackPath, "Evritra");
-            sBookRackPath = System.IO.Path.Combine(sBookRackPath, "Le-Note");
-            sBookRackPath = System.IO.Path.Combine(sBookRackPath, "TelveRia");
-            if (!Directory.Exists(sBookRackPath))
+            string settingPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
+            settingPath = System.IO.Path.Combine(settingPath, "Evritra");
+            settingPath = System.IO.Path.Combine(settingPath, "Le-Note");
+            settingPath = System.IO.Path.Combine(settingPath, "TelveRia");
+            if (!Directory.Exists(settingPath))
             {
-                Directory.CreateDirectory(sBookRackPath);
+                Directory.CreateDirectory(settingPath);
             }
-            sBookRackPath = System.IO.Path.Combine(sBookRackPath, "Setting.cfg");
-            Config.Path = sBookRackPath;
+            settingPath = System.IO.Path.Combine(settingPath, "Setting.cfg");
+            Config.Path = settingPath;
 
             try
             {
@@ -661,19 +661,19 @@ namespace KTPenEngine.Configs
             try
             {
                 // Copy the default setting.ini beside the program into the shared folder
-                string sLeftBarXmlFilePath = System.IO.Path.Combine(
+                string defaultSettingPath = System.IO.Path.Combine(
                     System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location),
                     @"setting.ini");
-                string sBookRackXmlFilePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
-                sBookRackXmlFilePath = System.IO.Path.Combine(sBookRackXmlFilePath, "Evritra");
-                sBookRackXmlFilePath = System.IO.Path.Combine(sBookRackXmlFilePath, "Le-Note");
-                sBookRackXmlFilePath = System.IO.Path.Combine(sBookRackXmlFilePath, "TelveRia");
-                sBookRackXmlFilePath = System.IO.Path.Combine(sBookRackXmlFilePath, @"Setting.cfg");
-                if (!File.Exists(sBookRackXmlFilePath))
+                string settingPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
+                settingPath = System.IO.Path.Combine(settingPath, "Evritra");
+                settingPath = System.IO.Path.Combine(settingPath, "Le-Note");
+                settingPath = System.IO.Path.Combine(settingPath, "TelveRia");
+                settingPath = System.IO.Path.Combine(settingPath, @"Setting.cfg");
+                if (!File.Exists(settingPath))
                 {
-                    if (File.Exists(sLeftBarXmlFilePath))
+                    if (File.Exists(defaultSettingPath))
                     {
-                        File.Copy(sLeftBarXmlFilePath, sBookRackXmlFilePath, true);
+                        File.Copy(defaultSettingPath, settingPath, true);
                     }
                 }
 
@@ -765,17 +765,17 @@ namespace KTPenEngine.Configs
             }
         }
 
-        private DateTime _leNoteFirsDateTime;
+        private DateTime _leNoteFirstRunTime;
         public DateTime LeNoteFirstRunTime
         {
-            get { return this._leNoteFirsDateTime; }
+            get { return this._leNoteFirstRunTime; }
             set
             {
-                if (this._leNoteFirsDateTime == value)
+                if (this._leNoteFirstRunTime == value)
                 {
                     return;
                 }
-                this._leNoteFirsDateTime = value;
+                this._leNoteFirstRunTime = value;
                 this.NotifyPropertyChanged("LeNoteFirstRunTime");
             }
         }
