@@ -9,15 +9,15 @@ using EldeVia.ViewModels;
 namespace EldeVia.Views
 {
     /// <summary>
-    /// LockScreenPattle.xaml 的交互逻辑
+    /// LockScreenPalette.xaml 的交互逻辑
     /// </summary>
-    public partial class LockScreenPattle : UserControl
+    public partial class LockScreenPalette : UserControl
     {
         private MainWindow win;
 
 
 
-        public LockScreenPattle()
+        public LockScreenPalette()
         {
             InitializeComponent();
             radioButtonPen.Background = new SolidColorBrush(Colors.Black);
@@ -141,7 +141,7 @@ namespace EldeVia.Views
             win._vm.Config.PenColorIndex = 1;
         }
 
-        private void thridColorChange(object sender, RoutedEventArgs e)//151   灰色
+        private void thirdColorChange(object sender, RoutedEventArgs e)//151   灰色
         {
             colorSelected = true;
             styluPointSize.Fill = new SolidColorBrush(Color.FromRgb(151, 151, 151));
@@ -167,7 +167,7 @@ namespace EldeVia.Views
             win._vm.Config.PenColorIndex = 2;
         }
 
-        private void forthColorChange(object sender, RoutedEventArgs e)//237 8 0  红色
+        private void fourthColorChange(object sender, RoutedEventArgs e)//237 8 0  红色
         {
             colorSelected = true;
             styluPointSize.Fill = new SolidColorBrush(Color.FromRgb(237, 8, 0));
@@ -295,7 +295,7 @@ namespace EldeVia.Views
             win._vm.Config.PenColorIndex = 7;
         }
 
-        private void ningthColorChange(object sender, RoutedEventArgs e)//91 185 255 浅蓝色
+        private void ninthColorChange(object sender, RoutedEventArgs e)//91 185 255 浅蓝色
         {
             colorSelected = true;
 

@@ -1,6 +1,6 @@
 /*
  * Lock-screen note window: an ink canvas, the pen button BtnPen with its colour underline
- * underLineColor, and the LockScreenPattle palette that BtnPen shows and hides. The palette drives
+ * underLineColor, and the LockScreenPalette palette that BtnPen shows and hides. The palette drives
  * the pen through _vm. A pen's stylus-down sets the canvas back to Ink (a finger sets it to None),
  * and the palette's settings are saved when the window closes.
  */
