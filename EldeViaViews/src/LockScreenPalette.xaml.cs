@@ -54,8 +54,8 @@ namespace EldeVia.Views
         }
         private void WritingBrushPen_Click(object sender, RoutedEventArgs e)
         {
-            win._vm.inkDA.FitToCurve = false;
-            win._vm.inkDA.StylusTip = StylusTip.Ellipse;
+            win._vm.InkDrawingAttributes.FitToCurve = false;
+            win._vm.InkDrawingAttributes.StylusTip = StylusTip.Ellipse;
             win._vm.PenType = 2;
             win._vm.InkIgnorePress = false;
             win._vm.IshavaPress = false;

@@ -45,8 +45,7 @@ namespace KTPenEngine
         {
             if (!e.Handled)
             {
-                bool flag = (bool)UserIsEditing.GetValue(_editingCoordinator2);
-                if (flag)
+                if ((bool)UserIsEditing.GetValue(_editingCoordinator2))
                 {
                     e.Cursor = null;
                     return;

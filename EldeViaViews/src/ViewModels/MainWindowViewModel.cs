@@ -31,7 +31,7 @@ namespace EldeVia.ViewModels
         /// <summary>
         /// The ink canvas's own drawing attributes, so changes apply to the next stroke.
         /// </summary>
-        public DrawingAttributes inkDA
+        public DrawingAttributes InkDrawingAttributes
         {
             get { return InkCanvas.DefaultDrawingAttributes; }
         }
@@ -57,7 +57,7 @@ namespace EldeVia.ViewModels
             set
             {
                 _inkIgnorePress = value;
-                inkDA.IgnorePressure = value;
+                InkDrawingAttributes.IgnorePressure = value;
                 NotifyPropertyChanged("InkIgnorePress");
             }
         }
@@ -83,8 +83,8 @@ namespace EldeVia.ViewModels
             set
             {
                 _penSize = value;
-                inkDA.Width = value;
-                inkDA.Height = value;
+                InkDrawingAttributes.Width = value;
+                InkDrawingAttributes.Height = value;
                 NotifyPropertyChanged("PenSize");
             }
         }
@@ -99,7 +99,7 @@ namespace EldeVia.ViewModels
                 var solid = value as SolidColorBrush;
                 if (solid != null)
                 {
-                    inkDA.Color = solid.Color;
+                    InkDrawingAttributes.Color = solid.Color;
                 }
                 NotifyPropertyChanged("PenColor");
             }
