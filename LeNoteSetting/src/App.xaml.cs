@@ -28,7 +28,7 @@ namespace LeNoteSetting
         /// <summary>Where the verified installer is kept for the updater, and where it is downloaded first.</summary>
         public static string g_newcxfilname;
         public static string g_newcxfilnameSave;
-        /// <summary>False after a download failed verification, so updatafail says so.</summary>
+        /// <summary>False after a download failed verification, so UpdateFailedWindow says so.</summary>
         public static bool g_jiaoyan = true;
         /// <summary>The installer's signature is always checked; nothing sets this to "false".</summary>
         public static readonly string m_useCheck = "true";

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace LeNote.Tests
 {
-    // updataing installs a download only when GetTrustStatus says FileTrusted.
+    // UpdatingWindow installs a download only when GetTrustStatus says FileTrusted.
     public class FileValidatorTests
     {
         [Fact]

@@ -278,7 +278,7 @@ namespace LeNoteSetting.Views
         /// </summary>
         private void ShowUpdating()
         {
-            var updatingw = new updataing(new Action(ShowUpdateFailed));
+            var updatingw = new UpdatingWindow(new Action(ShowUpdateFailed));
             _win = updatingw;
             _win.Show();
         }
@@ -288,7 +288,7 @@ namespace LeNoteSetting.Views
         /// </summary>
         private void ShowUpdateFailed()
         {
-            var updatingw = new updatafail(new Action(ShowUpdating));
+            var updatingw = new UpdateFailedWindow(new Action(ShowUpdating));
             _win = updatingw;
             _win.Show();
         }
@@ -309,7 +309,7 @@ namespace LeNoteSetting.Views
                 {
                     ViewModel.Config.DontShowUpdateMainWin = false;
                     KTPenEngine.Configs.Config.Save(ViewModel.Config);
-                    var updateinformation = new UpdatamMain(0, this.ViewModel, new Action(ShowUpdating));//大更新判断
+                    var updateinformation = new UpdateAvailableWindow(0, this.ViewModel, new Action(ShowUpdating));//大更新判断
                     _win = updateinformation;
                     _win.Show();
                 }

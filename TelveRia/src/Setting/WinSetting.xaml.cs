@@ -244,14 +244,14 @@ namespace TelveRia.Setting
 
         private void ShowUpdating()
         {
-            _win = new updataing(ShowUpdateFailed);
+            _win = new UpdatingWindow(ShowUpdateFailed);
             _win.Show();
             _win.Activate();
         }
 
         private void ShowUpdateFailed()
         {
-            _win = new updatafail(ShowUpdating);
+            _win = new UpdateFailedWindow(ShowUpdating);
             _win.Show();
         }
 
@@ -269,7 +269,7 @@ namespace TelveRia.Setting
                 {
                     ViewModel.Config.DontShowUpdateMainWin = false;
                     KTPenEngine.Configs.Config.Save(ViewModel.Config);
-                    _win = new UpdatamMain(0, ViewModel, ShowUpdating);
+                    _win = new UpdateAvailableWindow(0, ViewModel, ShowUpdating);
                     _win.Show();
                     _win.Activate();
                     return;

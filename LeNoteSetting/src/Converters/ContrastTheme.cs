@@ -3,10 +3,10 @@ namespace LeNoteSetting.Converters
     /// <summary>
     /// Which colour set the windows use: 0 normal, 1 black high contrast, 2 white high contrast.
     /// </summary>
-    public class LangUtils
+    public class ContrastTheme
     {
-        public static LangUtils Instance { get; } = new LangUtils();
+        public static ContrastTheme Instance { get; } = new ContrastTheme();
 
-        public int LangIndex { get; set; }
+        public int ColorSetIndex { get; set; }
     }
 }

@@ -1,6 +1,6 @@
 /*
  * "Cancel the download?" overlay of the updating window. Yes ends the download through
- * updataing.CloseWin; No hides the overlay, clears the cancel flag, marks the download as going on
+ * UpdatingWindow.CloseWin; No hides the overlay, clears the cancel flag, marks the download as going on
  * again (Cancel had marked it stopped) and finishes whatever arrived
  * while it was shown: an install that was held back, or a download that completed.
  */
@@ -9,16 +9,16 @@ using System.Windows.Controls;
 
 namespace LeNoteSetting.Views
 {
-    public partial class confirmwin : UserControl
+    public partial class CancelDownloadConfirm : UserControl
     {
-        private updataing _owner;
+        private UpdatingWindow _owner;
 
-        public confirmwin()
+        public CancelDownloadConfirm()
         {
             InitializeComponent();
         }
 
-        public void myonload(updataing owner)
+        public void SetOwner(UpdatingWindow owner)
         {
             _owner = owner;
         }
@@ -31,12 +31,12 @@ namespace LeNoteSetting.Views
         private void No_OnClick(object sender, RoutedEventArgs e)
         {
             Visibility = Visibility.Collapsed;
-            _owner.m_canclebyuser = false;
-            _owner.m_updataing = true;
-            if (_owner.m_updatingisok)
+            _owner.m_cancelledByUser = false;
+            _owner.m_downloading = true;
+            if (_owner.m_installPending)
             {
                 _owner.BeginInstall();
-                _owner.m_updatingisok = false;
+                _owner.m_installPending = false;
                 _owner.Close();
             }
             else if (_owner.IsDownloadCompleted)

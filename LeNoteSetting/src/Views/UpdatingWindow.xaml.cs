@@ -15,23 +15,23 @@ using TelveRia.Setting;
 namespace LeNoteSetting.Views
 {
     /// <summary>
-    /// updataing.xaml 的交互逻辑
+    /// UpdatingWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class updataing : Window
+    public partial class UpdatingWindow : Window
     {
         private Action _action;
         [DllImport("wininet")]
         private extern static bool InternetGetConnectedState(out int connectionDescription, int reservedValue);
-        internal bool m_canclebyuser = false;
-        internal bool m_updatingisok = false;
+        internal bool m_cancelledByUser = false;
+        internal bool m_installPending = false;
         BottonRightWindowUtils _utils;
         WebClient m_wClient;
-        DispatcherTimer timerl;
-        private bool m_changwanglou;
-        private int m_coumt;
-        internal bool m_updataing = false;
-        private double m_xzbfs;
-        public updataing(Action action)
+        DispatcherTimer m_networkTimer;
+        private bool m_downloadHandled;
+        private int m_outcomeCount;
+        internal bool m_downloading = false;
+        private double m_downloadPercent;
+        public UpdatingWindow(Action action)
         {
             _action = action;
             InitializeComponent();
@@ -40,44 +40,44 @@ namespace LeNoteSetting.Views
 
             Left = leftCor - Width;
             Top = topCor - Height;
-            Confirmwin.myonload(this);
+            CancelConfirm.SetOwner(this);
             _utils = new BottonRightWindowUtils(this);
         }
 
         //取消下载
-        public void Quxiaoxiazai()
+        public void CancelDownload()
         {
             m_wClient.CancelAsync();
             Thread.Sleep(100);
             m_wClient.Dispose();
         }
-        private void quxiao_mousedown(object sender, RoutedEventArgs e)
+        private void CancelButton_OnClick(object sender, RoutedEventArgs e)
         {
 
-            m_updataing = false;
+            m_downloading = false;
             if (m_wClient != null)
             {
-                m_canclebyuser = true;
-                Confirmwin.Visibility = Visibility.Visible;
+                m_cancelledByUser = true;
+                CancelConfirm.Visibility = Visibility.Visible;
             }
         }
-        private void close_mousedown(object sender, RoutedEventArgs e)
+        private void CloseButton_OnClick(object sender, RoutedEventArgs e)
         {
-            m_updataing = false;
+            m_downloading = false;
             if (m_wClient != null)
             {
-                m_canclebyuser = true;
-                Confirmwin.Visibility = Visibility.Visible;
+                m_cancelledByUser = true;
+                CancelConfirm.Visibility = Visibility.Visible;
             }
         }
         public void CloseWin()
         {
-            if (timerl != null)
+            if (m_networkTimer != null)
             {
-                ++m_coumt;
-                timerl.Stop();
+                ++m_outcomeCount;
+                m_networkTimer.Stop();
             }
-            m_updataing = false;
+            m_downloading = false;
             if (m_wClient != null)
             {
                 m_wClient.CancelAsync();
@@ -96,47 +96,47 @@ namespace LeNoteSetting.Views
             Close();
         }
 
-        public void timers()
+        public void StartNetworkTimer()
         {
-            timerl = new System.Windows.Threading.DispatcherTimer();
-            timerl.Interval = TimeSpan.FromMilliseconds(300);
-            timerl.Tick += Changests;
-            timerl.Start();
+            m_networkTimer = new System.Windows.Threading.DispatcherTimer();
+            m_networkTimer.Interval = TimeSpan.FromMilliseconds(300);
+            m_networkTimer.Tick += NetworkTimer_Tick;
+            m_networkTimer.Start();
         }
-        private void Changests(object sender, EventArgs e)
+        private void NetworkTimer_Tick(object sender, EventArgs e)
         {
             int desc;
             bool state = InternetGetConnectedState(out desc, 0);
             if (state == false)
             {
-                if (m_xzbfs < 100)
+                if (m_downloadPercent < 100)
                 {
-                    m_changwanglou = true;
+                    m_downloadHandled = true;
                     OnNetworkFailed();
                 }
-                else if (m_xzbfs == 100)
+                else if (m_downloadPercent == 100)
                 {
-                    timerl.Stop();
+                    m_networkTimer.Stop();
                 }
             }
         }
 
 
 
-        private void Updataing_OnLoaded(object sender, RoutedEventArgs e)
+        private void UpdatingWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
             App.g_jiaoyan = true;
-            BfsText.Text = "0%";
+            PercentText.Text = "0%";
             int desc;
             bool state = InternetGetConnectedState(out desc, 0);
             if (state)
             {
-                timers();
+                StartNetworkTimer();
                 IsDownloadCompleted = false;
                 m_wClient = new WebClient();
-                m_wClient.DownloadDataCompleted += tesats;
-                m_wClient.DownloadFileCompleted += AsyncCompletedEventHandler;
-                m_wClient.DownloadProgressChanged += DownloadProgressChangedEventHandler;
+                m_wClient.DownloadDataCompleted += OnDownloadDataCompleted;
+                m_wClient.DownloadFileCompleted += OnDownloadFileCompleted;
+                m_wClient.DownloadProgressChanged += OnDownloadProgressChanged;
                 Uri uri = null;
                 if (App.g_servefilname != null)
                 {
@@ -146,21 +146,21 @@ namespace LeNoteSetting.Views
             }
             else
             {
-                if (m_coumt == 0 && !m_canclebyuser)
+                if (m_outcomeCount == 0 && !m_cancelledByUser)
                 {
                     _action.Invoke();
-                    m_coumt++;
+                    m_outcomeCount++;
                 }
                 Close();
 
             }
         }
-        public void tesats(object sender, DownloadDataCompletedEventArgs e)
+        public void OnDownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
         }
-        public void DownloadProgressChangedEventHandler(object sender, DownloadProgressChangedEventArgs e)
+        public void OnDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            m_updataing = true;
+            m_downloading = true;
             long bytesIn = e.BytesReceived;
             long totalBytes = e.TotalBytesToReceive;
             if (totalBytes < 0)
@@ -168,10 +168,9 @@ namespace LeNoteSetting.Views
                 totalBytes = 28150120;
             }
             Progressbar1.Value = ((double)bytesIn / (double)totalBytes) * 100;
-            m_xzbfs = (double)bytesIn / (double)totalBytes * 100;
-            var xzbfss = m_xzbfs;
-            int xzbfs1 = (int)xzbfss;
-            BfsText.Text = xzbfs1 + "%";
+            m_downloadPercent = (double)bytesIn / (double)totalBytes * 100;
+            int percent = (int)m_downloadPercent;
+            PercentText.Text = percent + "%";
         }
 
         private void CopyLenoteUpdate()
@@ -180,7 +179,7 @@ namespace LeNoteSetting.Views
 
             string dir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
 
-            string ktpeUpdateExe = Path.Combine(dir, "KTPenEngine.dll");
+            string ktDll = Path.Combine(dir, "KTPenEngine.dll");
             string lenoteUpdateExe = Path.Combine(dir, "LeNoteUpdate.exe");
             string dllName = Path.Combine(dir, "Resources.dll");
             string langPath = Path.Combine(dir, "Lang");
@@ -189,7 +188,7 @@ namespace LeNoteSetting.Views
             string dllNameUp = Path.Combine(
                 Environment.GetFolderPath(
                     Environment.SpecialFolder.ApplicationData), "Le-Note", "Resources.dll");
-            string ktpeUpdateExeUp = Path.Combine(
+            string ktDllDst = Path.Combine(
                 Environment.GetFolderPath(
                     Environment.SpecialFolder.ApplicationData), "Le-Note", "KTPenEngine.dll");
 
@@ -202,7 +201,7 @@ namespace LeNoteSetting.Views
             string langPathUpFileName = Path.Combine(langPathUp, langFileName);
             try
             {
-                File.Delete(ktpeUpdateExeUp);
+                File.Delete(ktDllDst);
                 File.Delete(lenoteUpdateExeUp);
                 File.Delete(dllNameUp);
                 Directory.Delete(langPathUp, true);
@@ -222,7 +221,7 @@ namespace LeNoteSetting.Views
 
             try
             {
-                File.Copy(ktpeUpdateExe, ktpeUpdateExeUp, true);
+                File.Copy(ktDll, ktDllDst, true);
                 File.Copy(lenoteUpdateExe, lenoteUpdateExeUp, true);
                 File.Copy(dllName, dllNameUp, true);
                 File.Copy(langSrcPath, langPathUpFileName, true);
@@ -248,7 +247,7 @@ namespace LeNoteSetting.Views
                         UseShellExecute = true
                     };
                 Process.Start(pWithStartInfo)?.Dispose();
-                ++m_coumt;
+                ++m_outcomeCount;
             }
             catch (Exception ex)
             {
@@ -269,7 +268,7 @@ namespace LeNoteSetting.Views
 
             if (ts != FileValidator.TrustStatus.FileTrusted)
             {
-                timerl.Stop();
+                m_networkTimer.Stop();
                 if (m_wClient != null)
                 {
                     m_wClient.CancelAsync();
@@ -284,24 +283,24 @@ namespace LeNoteSetting.Views
                         KTCore.Log.Error(ex);
                     }
                 }
-                if (m_coumt == 0 && !m_canclebyuser)
+                if (m_outcomeCount == 0 && !m_cancelledByUser)
                 {
                     App.g_jiaoyan = false;
                     _action.Invoke();
-                    m_coumt++;
+                    m_outcomeCount++;
                 }
 
                 Close();
                 return;
             }
 
-            if (!m_changwanglou)
+            if (!m_downloadHandled)
             {
-                m_changwanglou = true;                       
-                if (m_updataing)
+                m_downloadHandled = true;                       
+                if (m_downloading)
                 {
-                    timerl.Stop();
-                    m_updataing = false;
+                    m_networkTimer.Stop();
+                    m_downloading = false;
 
                     try
                     {
@@ -322,26 +321,26 @@ namespace LeNoteSetting.Views
                     catch (IOException)
                     {
                     }
-                    if (m_coumt == 0)
+                    if (m_outcomeCount == 0)
                     {
                         string checksum256 = App.GetSha256HashFromFile(App.g_newcxfilname);
                         if (checksum256 == App.g_serverSHA256.ToUpper())
                         {
-                            m_updatingisok = true;
-                            if (!m_canclebyuser)
+                            m_installPending = true;
+                            if (!m_cancelledByUser)
                             {                                
                                 BeginInstall();
-                                m_updatingisok = false;
+                                m_installPending = false;
                             }
                         }
                         else
                         {
                             App.g_jiaoyan = false;
                             _action.Invoke();
-                            m_coumt++;
+                            m_outcomeCount++;
                         }
                     }
-                    if(!m_canclebyuser)
+                    if(!m_cancelledByUser)
                     {
                         Close();
                     }
@@ -359,7 +358,7 @@ namespace LeNoteSetting.Views
         /// </summary>
         private void OnNetworkFailed()
         {
-            timerl.Stop();
+            m_networkTimer.Stop();
             if (m_wClient != null)
             {
                 m_wClient.CancelAsync();
@@ -374,15 +373,15 @@ namespace LeNoteSetting.Views
                     KTCore.Log.Error(ex);
                 }
             }
-            if (m_coumt == 0 && !m_canclebyuser)
+            if (m_outcomeCount == 0 && !m_cancelledByUser)
             {
                 _action.Invoke();
-                m_coumt++;
+                m_outcomeCount++;
             }
             Close();
         }
 
-        public void AsyncCompletedEventHandler(object sender, AsyncCompletedEventArgs e)
+        public void OnDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             IsDownloadCompleted = true;
             // A cancelled download is closed by whoever cancelled it; a failed one is a network
@@ -397,7 +396,7 @@ namespace LeNoteSetting.Views
                 OnNetworkFailed();
                 return;
             }
-            if (m_canclebyuser)
+            if (m_cancelledByUser)
             {
                 return;
             }

@@ -17,30 +17,30 @@ using KTPenEngine;
 namespace TelveRia.Setting
 {
     /// <summary>
-    /// updataing.xaml 的交互逻辑
+    /// UpdatingWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class updataing : Window
+    public partial class UpdatingWindow : Window
     {
         private System.Action _action;
-        internal bool m_canclebyuser;
+        internal bool m_cancelledByUser;
         //主页检查更新
-        public static updataing s_updataing;
+        public static UpdatingWindow s_current;
 
-        internal bool m_updatingisok = false;
+        internal bool m_installPending = false;
         private BottonRightWindowUtils _utils;
         [DllImport("wininet", EntryPoint = "InternetGetConnectedState")]
         private extern static bool InternetGetConnectedState(out int connectionDescription, int reservedValue);
 
-        public updataing(Action  action)
+        public UpdatingWindow(Action  action)
         {
             _action = action;
             InitializeComponent();
-            s_updataing = this; //主页检查更新
+            s_current = this; //主页检查更新
             System.Double maxX = SystemParameters.PrimaryScreenWidth;
             System.Double maxY = SystemParameters.WorkArea.Height;
             Left = maxX - Width;
             Top = maxY - Height;
-            Confirmwin.myonload(this); //给确定窗口添加句柄
+            CancelConfirm.SetOwner(this); //给确定窗口添加句柄
             _utils = new BottonRightWindowUtils(this);
         }
 
@@ -49,7 +49,7 @@ namespace TelveRia.Setting
         /// <summary>
         /// 取消下载，供外部代码调用
         /// </summary>
-        public void Quxiaoxiazai()
+        public void CancelDownload()
         {
             m_wClient.CancelAsync();
             Thread.Sleep(100);
@@ -61,13 +61,13 @@ namespace TelveRia.Setting
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void quxiao_mousedown(object sender, RoutedEventArgs e)
+        private void CancelButton_OnClick(object sender, RoutedEventArgs e)
         {
-            m_updataing = false;
+            m_downloading = false;
             if (m_wClient != null)
             {
-                m_canclebyuser = true;
-                Confirmwin.Visibility = Visibility.Visible;
+                m_cancelledByUser = true;
+                CancelConfirm.Visibility = Visibility.Visible;
             }
         }
 
@@ -76,24 +76,24 @@ namespace TelveRia.Setting
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void close_mousedown(object sender, RoutedEventArgs e)
+        private void CloseButton_OnClick(object sender, RoutedEventArgs e)
         {
-            m_updataing = false;
+            m_downloading = false;
             if (m_wClient != null)
             {
-                m_canclebyuser = true;
-                Confirmwin.Visibility = Visibility.Visible;
+                m_cancelledByUser = true;
+                CancelConfirm.Visibility = Visibility.Visible;
             }
         }
 
         public void CloseWin()
         {
-            if (timerl != null)
+            if (m_networkTimer != null)
             {
-                this.m_coumt++;
-                this.timerl.Stop();
+                this.m_outcomeCount++;
+                this.m_networkTimer.Stop();
             }
-            m_updataing = false;
+            m_downloading = false;
             if (m_wClient != null)
             {
                 m_wClient.CancelAsync();
@@ -112,34 +112,34 @@ namespace TelveRia.Setting
             this.Close();
          }
 
-        DispatcherTimer timerl;
+        DispatcherTimer m_networkTimer;
 
-        DispatcherTimer mtimerl;
-        bool m_changwanglou = false;
+        DispatcherTimer m_closeTimer;
+        bool m_downloadHandled = false;
 
-        int m_coumt = 0;
-        internal bool m_updataing = false;
-        public void timers()
+        int m_outcomeCount = 0;
+        internal bool m_downloading = false;
+        public void StartNetworkTimer()
         {
-            timerl = new DispatcherTimer();
-            timerl.Interval = TimeSpan.FromMilliseconds(300);
-            timerl.Tick += Changests;
-            timerl.Start();
+            m_networkTimer = new DispatcherTimer();
+            m_networkTimer.Interval = TimeSpan.FromMilliseconds(300);
+            m_networkTimer.Tick += NetworkTimer_Tick;
+            m_networkTimer.Start();
         }
-        double m_xzbfs = 0;
-        private void Changests(object sender, EventArgs e)  //计时器
+        double m_downloadPercent = 0;
+        private void NetworkTimer_Tick(object sender, EventArgs e)  //计时器
         {
             int connectionDescription = 0;
             if (!InternetGetConnectedState(out connectionDescription, 0))
             {
-                if (m_xzbfs < 100)
+                if (m_downloadPercent < 100)
                 {
-                    m_changwanglou = true;
+                    m_downloadHandled = true;
                     OnNetworkFailed();
                 }
-                else if (m_xzbfs == 100)
+                else if (m_downloadPercent == 100)
                 {
-                    timerl.Stop();
+                    m_networkTimer.Stop();
                 }
 
             }
@@ -152,21 +152,21 @@ namespace TelveRia.Setting
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Updataing_OnLoaded(object sender, RoutedEventArgs e)
+        private void UpdatingWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
             App.GInstallerVerified = true;
-            BfsText.Text = "0%";
+            PercentText.Text = "0%";
             int connectionDescription = 0;
             if (InternetGetConnectedState(out connectionDescription, 0))
             {
-                this.timers();
+                this.StartNetworkTimer();
                 IsDownloadCompleted = false;
                 m_wClient = new System.Net.WebClient();
                 //客户端调用DownloadDataAsync方法或DownloadFileAsync方法下载字节流时发生。
-                m_wClient.DownloadDataCompleted += tesats;
+                m_wClient.DownloadDataCompleted += OnDownloadDataCompleted;
                 //客户端调用DownloadFile(Uri, String)或DownloadFileAsync(Uri, String)方法从资源下载数据时发生。 
-                m_wClient.DownloadFileCompleted += AsyncCompletedEventHandler;
-                m_wClient.DownloadProgressChanged += DownloadProgressChangedEventHandler;// 当使用 OpenReadAsync() 请求数据时激活，并在每次接收到另外一个字节流后激活
+                m_wClient.DownloadFileCompleted += OnDownloadFileCompleted;
+                m_wClient.DownloadProgressChanged += OnDownloadProgressChanged;// 当使用 OpenReadAsync() 请求数据时激活，并在每次接收到另外一个字节流后激活
                 Uri uri = null;
                 if (App._remoteAppURL != null)
                 {
@@ -180,18 +180,18 @@ namespace TelveRia.Setting
             }
             else
             {
-                if (m_coumt == 0 && !m_canclebyuser)
+                if (m_outcomeCount == 0 && !m_cancelledByUser)
                 {
                     //网络连接失败的窗口打开
                     _action.Invoke();
-                    m_coumt++;
+                    m_outcomeCount++;
                 }
                 this.Close();
             }
 
         }
 
-        public void tesats(object sender, DownloadDataCompletedEventArgs e)
+        public void OnDownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
         }
 
@@ -200,9 +200,9 @@ namespace TelveRia.Setting
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        public void DownloadProgressChangedEventHandler(object sender, DownloadProgressChangedEventArgs e)
+        public void OnDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            m_updataing = true;
+            m_downloading = true;
             long BytesReceived = e.BytesReceived;
             long TotalBytesToReceive = e.TotalBytesToReceive;
             if (TotalBytesToReceive < 0)
@@ -215,10 +215,9 @@ namespace TelveRia.Setting
             Progressbar1.Value = ((double)BytesReceived / (double)TotalBytesToReceive) * 100;
 
             //显示下载百分比
-            m_xzbfs = ((double)BytesReceived / (double)TotalBytesToReceive) * 100;
-            var features = m_xzbfs;
-            int g = (int)features;
-            BfsText.Text = g + "%";
+            m_downloadPercent = ((double)BytesReceived / (double)TotalBytesToReceive) * 100;
+            int percent = (int)m_downloadPercent;
+            PercentText.Text = percent + "%";
         }
 
         private void CopyLenoteUpdate()
@@ -276,12 +275,12 @@ namespace TelveRia.Setting
             {
                 //不管文件是否存在，都强制拷贝一次。
                 CopyLenoteUpdate();
-                string str = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Le-Note", "LeNoteUpdate.exe");
+                string updaterPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Le-Note", "LeNoteUpdate.exe");
                 using Process pc = new Process();
-                pc.StartInfo.FileName = str;
+                pc.StartInfo.FileName = updaterPath;
                 pc.StartInfo.UseShellExecute = true;//启动进程的时候外壳执行
                 pc.Start();
-                m_coumt++;
+                m_outcomeCount++;
             }
             catch (Exception ex)
             {
@@ -299,9 +298,9 @@ namespace TelveRia.Setting
         {
             if(FileValidator.GetTrustStatus(App.GInstallerDownloadPath) != FileValidator.TrustStatus.FileTrusted)
             {
-                if (timerl != null)
+                if (m_networkTimer != null)
                 {
-                    timerl.Stop();
+                    m_networkTimer.Stop();
                 }
                 if (m_wClient != null)
                 {
@@ -317,24 +316,24 @@ namespace TelveRia.Setting
                         Log.Error(ex);
                     }
                 }
-                if (m_coumt == 0 && !m_canclebyuser)
+                if (m_outcomeCount == 0 && !m_cancelledByUser)
                 {
                     //网络连接失败的窗口打开
                     App.GInstallerVerified = false;
                     _action.Invoke();
-                    m_coumt++;
+                    m_outcomeCount++;
                 }
                 this.Close();
             }
             else
             {
-                if (!m_changwanglou)
+                if (!m_downloadHandled)
                     {
-                        m_changwanglou = true;
-                        if (m_updataing)
+                        m_downloadHandled = true;
+                        if (m_downloading)
                         {
-                            timerl.Stop();
-                            m_updataing = false;
+                            m_networkTimer.Stop();
+                            m_downloading = false;
 
                             try
                             {
@@ -355,17 +354,17 @@ namespace TelveRia.Setting
                             {
                             }
 
-                            if (m_coumt == 0)
+                            if (m_outcomeCount == 0)
                             {
                                 if (App.GetSha256HashFromFile(App.GInstallerPath) == App.RemoteAppSha256.ToUpper())
                                 {
-                                    m_updatingisok = true;
-                                    if (!m_canclebyuser)
+                                    m_installPending = true;
+                                    if (!m_cancelledByUser)
                                     {
                                     //开始更新程序,把界面隐藏，把更新文件拷贝到程序目录下，最后运行程序关闭进程
                                     //逻辑都放在另外一个程序里面，可以释放出来程序文件
                                     BeginInstall();
-                                        m_updatingisok = false;
+                                        m_installPending = false;
                                     }
 
                                 }
@@ -373,20 +372,20 @@ namespace TelveRia.Setting
                                 {
                                     App.GInstallerVerified = false;
                                     _action.Invoke();//打开连接失败的窗口         
-                                    m_coumt++;
+                                    m_outcomeCount++;
                                 }
                             }
 
-                            if (!m_canclebyuser)
+                            if (!m_cancelledByUser)
                             {
-                                if (mtimerl == null)
+                                if (m_closeTimer == null)
                                 {
-                                    mtimerl = new DispatcherTimer();
-                                    mtimerl.Interval = TimeSpan.FromMilliseconds(300);
-                                    mtimerl.Tick += mtimerlChangests;
+                                    m_closeTimer = new DispatcherTimer();
+                                    m_closeTimer.Interval = TimeSpan.FromMilliseconds(300);
+                                    m_closeTimer.Tick += CloseTimer_Tick;
                                 }
 
-                                mtimerl.Start();
+                                m_closeTimer.Start();
                             }
                         }
                         else
@@ -405,7 +404,7 @@ namespace TelveRia.Setting
         /// </summary>
         private void OnNetworkFailed()
         {
-            timerl.Stop();
+            m_networkTimer.Stop();
 
             if (m_wClient != null)
             {
@@ -421,18 +420,18 @@ namespace TelveRia.Setting
                     Log.Error(ex);
                 }
             }
-            if (m_coumt == 0 && !m_canclebyuser)
+            if (m_outcomeCount == 0 && !m_cancelledByUser)
             {
                 //网络连接失败的窗口打开
                 _action.Invoke();
-                m_coumt++;
+                m_outcomeCount++;
             }
             this.Close();
         }
 
-        private void mtimerlChangests(object sender, EventArgs e)  //关闭更新
+        private void CloseTimer_Tick(object sender, EventArgs e)  //关闭更新
         {
-            mtimerl.Stop();
+            m_closeTimer.Stop();
             this.Close();
         }
 
@@ -442,7 +441,7 @@ namespace TelveRia.Setting
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        public void AsyncCompletedEventHandler(object sender, AsyncCompletedEventArgs e)
+        public void OnDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             IsDownloadCompleted = true;
             // A cancelled download is closed by whoever cancelled it; a failed one is a network
@@ -458,7 +457,7 @@ namespace TelveRia.Setting
                 return;
             }
             // 用户取消下载还上报回调信息，此处将其过滤掉
-            if (m_canclebyuser)
+            if (m_cancelledByUser)
             {
                 return;
             }
@@ -467,15 +466,15 @@ namespace TelveRia.Setting
 
         private void Window_Closed(object sender, EventArgs e)
         {
-            updataing.s_updataing = null; //主页检查更新
+            UpdatingWindow.s_current = null; //主页检查更新
         }
 
         //供外部调用：
-        public static void IsCza()
+        public static void ReshowIfInactive()
         {
             try
             {
-                var w = updataing.s_updataing;
+                var w = UpdatingWindow.s_current;
                 if (w != null && !w.IsActive)
                 {
                     w.Hide();

@@ -16,13 +16,13 @@ using Log = KTCore.Log;
 namespace LeNoteSetting.Views
 {
     /// <summary>
-    /// updatafail.xaml 的交互逻辑
+    /// UpdateFailedWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class updatafail 
+    public partial class UpdateFailedWindow 
     {
         private Action _action;
         private BottonRightWindowUtils _utils;
-        public updatafail(Action action)
+        public UpdateFailedWindow(Action action)
         {
             _action = action;
             InitializeComponent();
@@ -45,9 +45,9 @@ namespace LeNoteSetting.Views
             ChouseBorW();
         }
         /// <summary>
-        /// High contrast is read through Windows Forms. A pure black desktop colour sets LangIndex
+        /// High contrast is read through Windows Forms. A pure black desktop colour sets ColorSetIndex
         /// 1 and calls changeBlack, and pure white sets 2 and calls changeWhite; any other
-        /// high-contrast colour changes neither. Outside high contrast, LangIndex returns to 0 and
+        /// high-contrast colour changes neither. Outside high contrast, ColorSetIndex returns to 0 and
         /// the default colours apply.
         /// </summary>
         public void ChouseBorW()
@@ -61,18 +61,18 @@ namespace LeNoteSetting.Views
                 var result2 = themebai.B;
                 if ((result == 0) && (result1 == 0) && (result2 == 0))
                 {
-                    LangUtils.Instance.LangIndex = 1;
+                    ContrastTheme.Instance.ColorSetIndex = 1;
                         changeBlack();
                 }
                 if ((result == 255) && (result1 == 255) && (result2 == 255))
                 {
-                    LangUtils.Instance.LangIndex = 2;
+                    ContrastTheme.Instance.ColorSetIndex = 2;
                         changeWhite();
                 }
             }
             else
             {
-                LangUtils.Instance.LangIndex = 0;
+                ContrastTheme.Instance.ColorSetIndex = 0;
                changeinit();
             }
         }

@@ -7,14 +7,14 @@ using TelveRia.Setting;
 
 namespace LeNoteSetting.Views
 {
-    public partial class UpdatamMain : Window
+    public partial class UpdateAvailableWindow : Window
     {
         private string m_benbh;
         private WinSettingViewModel _viewmodel;
         private int m_instated;
         private Action _action;
         BottonRightWindowUtils _utils;
-        public UpdatamMain(int statedd, WinSettingViewModel ViewModel, Action action)
+        public UpdateAvailableWindow(int statedd, WinSettingViewModel ViewModel, Action action)
         {
             InitializeComponent();
             _action = action;
@@ -69,7 +69,7 @@ namespace LeNoteSetting.Views
             }
         }
 
-        private void UpdatamMain_OnSizeChanged(object sender, SizeChangedEventArgs e)
+        private void UpdateAvailableWindow_OnSizeChanged(object sender, SizeChangedEventArgs e)
         {
         }
     }

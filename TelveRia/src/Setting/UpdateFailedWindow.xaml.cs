@@ -8,13 +8,13 @@ using System.Windows.Forms;
 namespace TelveRia.Setting
 {
     /// <summary>
-    /// Interaction logic for updatafail.xaml
+    /// Interaction logic for UpdateFailedWindow.xaml
     /// </summary>
-    public partial class updatafail : Window
+    public partial class UpdateFailedWindow : Window
     {
         private Action _action;
         private BottonRightWindowUtils _utils;
-        public updatafail(Action action)
+        public UpdateFailedWindow(Action action)
         {
             this._action = action;
             InitializeComponent();
@@ -48,18 +48,18 @@ namespace TelveRia.Setting
                 var colorB = Col.B;
                 if (colorR == 0 && colorG == 0 && colorB == 0)
                 {
-                    LangUtils.Instance.LangIndex = 1;
+                    ContrastTheme.Instance.ColorSetIndex = 1;
                     changeBlack();
                 }
                 if (colorR == 255 && colorG == 255 && colorB == 255)
                 {
-                    LangUtils.Instance.LangIndex = 2;
+                    ContrastTheme.Instance.ColorSetIndex = 2;
                     this.changeWhite();
                 }
             }
             else
             {
-                LangUtils.Instance.LangIndex = 0;
+                ContrastTheme.Instance.ColorSetIndex = 0;
                 changeinit();
             }
         }

@@ -9,9 +9,9 @@ using KTPenEngine;
 namespace TelveRia.Setting
 {
     /// <summary>
-    /// updatammain.xaml 的交互逻辑
+    /// UpdateAvailableWindow.xaml 的交互逻辑
     /// </summary> 
-    public partial class UpdatamMain : Window
+    public partial class UpdateAvailableWindow : Window
     {
         /// <summary>
         /// 视图模型
@@ -20,7 +20,7 @@ namespace TelveRia.Setting
         private int m_instated;
         private System.Action _action;
         private BottonRightWindowUtils _utils;
-        public UpdatamMain(int statedd, WinSettingViewModel  ViewModel, Action  action)
+        public UpdateAvailableWindow(int statedd, WinSettingViewModel  ViewModel, Action  action)
         {
             InitializeComponent();
             _action = action;
@@ -91,7 +91,7 @@ namespace TelveRia.Setting
             }
         }
 
-        private void UpdatamMain_OnSizeChanged(object sender, SizeChangedEventArgs e)
+        private void UpdateAvailableWindow_OnSizeChanged(object sender, SizeChangedEventArgs e)
         {
                
         }

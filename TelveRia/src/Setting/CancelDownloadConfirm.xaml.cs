@@ -4,19 +4,19 @@ using System.Windows.Controls;
 namespace TelveRia.Setting
 {
     /// <summary>
-    /// updataing 上的“取消下载？”确认层：是 → 关闭下载窗口；否 → 隐藏自己，继续下载，
+    /// UpdatingWindow 上的“取消下载？”确认层：是 → 关闭下载窗口；否 → 隐藏自己，继续下载，
     /// 先完成等待中的安装，否则若等待期间已下载完成则接着校验
     /// </summary>
-    public partial class confirmwin : UserControl
+    public partial class CancelDownloadConfirm : UserControl
     {
-        private updataing _owner;
+        private UpdatingWindow _owner;
 
-        public confirmwin()
+        public CancelDownloadConfirm()
         {
             InitializeComponent();
         }
 
-        public void myonload(updataing owner)
+        public void SetOwner(UpdatingWindow owner)
         {
             _owner = owner;
         }
@@ -29,12 +29,12 @@ namespace TelveRia.Setting
         private void ButtonNo_OnClick(object sender, RoutedEventArgs e)
         {
             Visibility = Visibility.Collapsed;
-            _owner.m_canclebyuser = false;
-            _owner.m_updataing = true;
-            if (_owner.m_updatingisok)
+            _owner.m_cancelledByUser = false;
+            _owner.m_downloading = true;
+            if (_owner.m_installPending)
             {
                 _owner.BeginInstall();
-                _owner.m_updatingisok = false;
+                _owner.m_installPending = false;
                 _owner.Close();
             }
             else if (_owner.IsDownloadCompleted)

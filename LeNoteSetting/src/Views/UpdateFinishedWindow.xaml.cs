@@ -13,14 +13,14 @@ using MessageBox = System.Windows.MessageBox;
 namespace LeNoteSetting.Views
 {
     /// <summary>
-    /// updataFinished.xaml 的交互逻辑
+    /// UpdateFinishedWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class updataFinished : Window
+    public partial class UpdateFinishedWindow : Window
     {
         [DllImport("wininet")]
         private extern static bool InternetGetConnectedState(out int connectionDescription, int reservedValue);
         BottonRightWindowUtils _utils;
-        public updataFinished()
+        public UpdateFinishedWindow()
         {
             InitializeComponent();
             double leftCor = SystemParameters.PrimaryScreenWidth;
@@ -48,19 +48,19 @@ namespace LeNoteSetting.Views
                 uint blue = sc.B;
                 if (red == 0 && green == 0 && blue == 0)
                 {
-                    LeNoteSetting.Converters.LangUtils.Instance.LangIndex = 1;
+                    LeNoteSetting.Converters.ContrastTheme.Instance.ColorSetIndex = 1;
                     changeBlack();
                 }
                 if (red == 255 && green == 255 && blue == 255)
                 {
-                    LeNoteSetting.Converters.LangUtils.Instance.LangIndex = 2;
+                    LeNoteSetting.Converters.ContrastTheme.Instance.ColorSetIndex = 2;
                     changeWhite();
                 }
 
             }
             else
             {
-                LeNoteSetting.Converters.LangUtils.Instance.LangIndex = 0;
+                LeNoteSetting.Converters.ContrastTheme.Instance.ColorSetIndex = 0;
                 changeinit();
             }
         }
