@@ -22,14 +22,14 @@ namespace LeNoteSetting
         /// <summary>Newest build number on the server.</summary>
         public static string g_newbuildnum;
         /// <summary>Address of the installer on the server.</summary>
-        public static string g_servefilname;
+        public static string g_installerUrl;
         /// <summary>SHA-256 of the installer, as the server gives it.</summary>
         public static string g_serverSHA256;
         /// <summary>Where the verified installer is kept for the updater, and where it is downloaded first.</summary>
-        public static string g_newcxfilname;
-        public static string g_newcxfilnameSave;
+        public static string g_installerPath;
+        public static string g_installerDownloadPath;
         /// <summary>False after a download failed verification, so UpdateFailedWindow says so.</summary>
-        public static bool g_jiaoyan = true;
+        public static bool g_verifyPassed = true;
         /// <summary>The installer's signature is always checked; nothing sets this to "false".</summary>
         public static readonly string m_useCheck = "true";
 
@@ -63,7 +63,7 @@ namespace LeNoteSetting
         /// Asks the update server for its newest build and fills the g_ fields. Returns 1 when that
         /// build is newer than this program's, 0 otherwise or when the server cannot be asked.
         /// </summary>
-        public int updataxianshi()
+        public int CheckForUpdate()
         {
             Config config = Config.Load(null);
             UpdateInfo info = UpdateCheck.Query(config.UpdateServerUrl);
@@ -72,10 +72,10 @@ namespace LeNoteSetting
                 return 0;
             }
             g_newbuildnum = info.BuildNum;
-            g_servefilname = info.Url;
+            g_installerUrl = info.Url;
             g_serverSHA256 = info.Sha256;
-            g_newcxfilname = UpdateCheck.InstallerPath(info);
-            g_newcxfilnameSave = g_newcxfilname + ".download";
+            g_installerPath = UpdateCheck.InstallerPath(info);
+            g_installerDownloadPath = g_installerPath + ".download";
             return UpdateCheck.IsNewer(info.BuildNum) ? 1 : 0;
         }
 

@@ -14,14 +14,14 @@ namespace LeNoteSetting.ViewModels
     public class WinSettingViewModel : LoadingViewModel
     {
         private Window _win;
-        private ISettingWindow _set;
+        private ISettingWindow _settingWindow;
 
         public bool ShowFirst { get; set; }
 
         public WinSettingViewModel(Window win)
         {
             _win = win;
-            _set = win as ISettingWindow;
+            _settingWindow = win as ISettingWindow;
         }
 
         #region 检测更新
@@ -83,7 +83,7 @@ namespace LeNoteSetting.ViewModels
             ReloadConfig();
             if (this.Config.IsFirstStart)
             {
-                _set.ShowFirstWin();
+                _settingWindow.ShowFirstWin();
                 this.Config.IsFirstStart = false;
                 KTPenEngine.Configs.Config.Save(this.Config, null);
             }

@@ -31,7 +31,7 @@ namespace LeNoteSetting.Views
 
         private void MainWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
-            BanbenTextBlock.Text = "V" + App.g_newbuildnum;
+            VersionRun.Text = "V" + App.g_newbuildnum;
         }
 
 
@@ -47,13 +47,13 @@ namespace LeNoteSetting.Views
         }
 
         //正常升级
-        private void Nowupdata_Mousedown(object sender, RoutedEventArgs e)
+        private void UpdateNowButton_OnClick(object sender, RoutedEventArgs e)
         {
             _action.Invoke();
             Saveconfig();
             Close();
         }
-        private void Quxiao_OnClick_OnClick(object sender, RoutedEventArgs e)
+        private void LaterButton_OnClick(object sender, RoutedEventArgs e)
         {
             Saveconfig();
             Close();

@@ -1,7 +1,7 @@
 /*
  * Download-failed notice placed at the bottom-right of the screen. The constructor positions it
- * and keeps the retry action. While App.g_jiaoyan is false it shows Text2 and sets the flag, so
- * later notices show Text1. ChouseBorW picks text colours for the normal, black high-contrast or
+ * and keeps the retry action. While App.g_verifyPassed is false it shows Text2 and sets the flag, so
+ * later notices show Text1. ApplyContrastColors picks text colours for the normal, black high-contrast or
  * white high-contrast theme. Retry runs the action and closes; the close button only closes.
  */
 using System;
@@ -27,11 +27,11 @@ namespace LeNoteSetting.Views
             _action = action;
             InitializeComponent();
             windowinit();
-            if (!App.g_jiaoyan)
+            if (!App.g_verifyPassed)
             {
                 Text1.Visibility=Visibility.Hidden;
                 Text2.Visibility=Visibility.Visible;
-                App.g_jiaoyan = true;
+                App.g_verifyPassed = true;
             }
             else
             {
@@ -42,7 +42,7 @@ namespace LeNoteSetting.Views
         }
         public void UserPreferenceChanged(object sender, Microsoft.Win32.UserPreferenceChangedEventArgs e)
         {
-            ChouseBorW();
+            ApplyContrastColors();
         }
         /// <summary>
         /// High contrast is read through Windows Forms. A pure black desktop colour sets ColorSetIndex
@@ -50,7 +50,7 @@ namespace LeNoteSetting.Views
         /// high-contrast colour changes neither. Outside high contrast, ColorSetIndex returns to 0 and
         /// the default colours apply.
         /// </summary>
-        public void ChouseBorW()
+        public void ApplyContrastColors()
         {
             var mybool = System.Windows.Forms.SystemInformation.HighContrast;
             if (mybool)
@@ -84,19 +84,19 @@ namespace LeNoteSetting.Views
         {
             var re= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 38, 38, 38));
             TextBlock1.Foreground = re;
-            Xiazaiagain.Foreground = System.Windows.Media.Brushes.White;
+            RetryButton.Foreground = System.Windows.Media.Brushes.White;
             Text1.Foreground = System.Windows.Media.Brushes.Black;
         }
         public void changeBlack()
         {
             TextBlock1.Foreground = System.Windows.Media.Brushes.Black;
-            Xiazaiagain.Foreground = System.Windows.Media.Brushes.Black;
+            RetryButton.Foreground = System.Windows.Media.Brushes.Black;
             Text1.Foreground = System.Windows.Media.Brushes.White;
         }
         public void changeWhite()
         {
             TextBlock1.Foreground = System.Windows.Media.Brushes.White;
-            Xiazaiagain.Foreground = System.Windows.Media.Brushes.White;
+            RetryButton.Foreground = System.Windows.Media.Brushes.White;
             Text1.Foreground = System.Windows.Media.Brushes.Black;
         }
         public void windowinit()
@@ -109,7 +109,7 @@ namespace LeNoteSetting.Views
             this.Left = width-this.Width;
             this.Top = hight- this.Height;
         }
-        private void Xiazaiagain_OnClick(object sender, RoutedEventArgs e)
+        private void RetryButton_OnClick(object sender, RoutedEventArgs e)
         {
             // The retry action runs before the window closes, and the window closes after it in
             // every case.

@@ -33,11 +33,11 @@ namespace LeNoteSetting.Views
 
         public void UserPreferenceChanged(object sender, Microsoft.Win32.UserPreferenceChangedEventArgs e)
         {
-            ChouseBorW();
+            ApplyContrastColors();
         }
 
         //检测黑白主题
-        public void ChouseBorW()
+        public void ApplyContrastColors()
         {
             Boolean highContrast = System.Windows.Forms.SystemInformation.HighContrast;
             if (highContrast == true)
@@ -129,12 +129,12 @@ namespace LeNoteSetting.Views
         }
         private void Rebootnow_Mousedown(object sender, RoutedEventArgs e)
         {
-            if (!RunElevatedInstaller(App.g_newcxfilname))
+            if (!RunElevatedInstaller(App.g_installerPath))
             {
                 try
                 {
-                    File.Delete(App.g_newcxfilname);
-                    Console.WriteLine(App.g_newcxfilname);
+                    File.Delete(App.g_installerPath);
+                    Console.WriteLine(App.g_installerPath);
                 }
                 catch (Exception ex)
                 {

@@ -85,8 +85,8 @@ namespace LeNoteSetting.Views
                 m_wClient.Dispose();
                 try
                 {
-                    Console.WriteLine(App.g_newcxfilnameSave);
-                    File.Delete(App.g_newcxfilnameSave);
+                    Console.WriteLine(App.g_installerDownloadPath);
+                    File.Delete(App.g_installerDownloadPath);
                 }
                 catch (Exception ex)
                 {
@@ -125,7 +125,7 @@ namespace LeNoteSetting.Views
 
         private void UpdatingWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
-            App.g_jiaoyan = true;
+            App.g_verifyPassed = true;
             PercentText.Text = "0%";
             int desc;
             bool state = InternetGetConnectedState(out desc, 0);
@@ -138,10 +138,10 @@ namespace LeNoteSetting.Views
                 m_wClient.DownloadFileCompleted += OnDownloadFileCompleted;
                 m_wClient.DownloadProgressChanged += OnDownloadProgressChanged;
                 Uri uri = null;
-                if (App.g_servefilname != null)
+                if (App.g_installerUrl != null)
                 {
-                    uri = new Uri(App.g_servefilname);
-                    m_wClient.DownloadFileAsync(uri, App.g_newcxfilnameSave);
+                    uri = new Uri(App.g_installerUrl);
+                    m_wClient.DownloadFileAsync(uri, App.g_installerDownloadPath);
                 }
             }
             else
@@ -260,7 +260,7 @@ namespace LeNoteSetting.Views
         internal void OnDownloadCompleted()
         {
             FileValidator.TrustStatus ts = FileValidator.TrustStatus.UntrustedFile;
-            ts = FileValidator.GetTrustStatus(App.g_newcxfilnameSave);
+            ts = FileValidator.GetTrustStatus(App.g_installerDownloadPath);
             if (App.m_useCheck == "false")
             {
                 ts = FileValidator.TrustStatus.FileTrusted;
@@ -276,7 +276,7 @@ namespace LeNoteSetting.Views
                     m_wClient.Dispose();
                     try
                     {
-                        File.Delete(App.g_newcxfilnameSave);
+                        File.Delete(App.g_installerDownloadPath);
                     }
                     catch (Exception ex)
                     {
@@ -285,7 +285,7 @@ namespace LeNoteSetting.Views
                 }
                 if (m_outcomeCount == 0 && !m_cancelledByUser)
                 {
-                    App.g_jiaoyan = false;
+                    App.g_verifyPassed = false;
                     _action.Invoke();
                     m_outcomeCount++;
                 }
@@ -304,9 +304,9 @@ namespace LeNoteSetting.Views
 
                     try
                     {
-                        if (File.Exists(App.g_newcxfilname))
+                        if (File.Exists(App.g_installerPath))
                         {
-                            File.Delete(App.g_newcxfilname);
+                            File.Delete(App.g_installerPath);
                         }
                     }
                     catch (Exception)
@@ -316,14 +316,14 @@ namespace LeNoteSetting.Views
 
                     try
                     {
-                        File.Move(App.g_newcxfilnameSave, App.g_newcxfilname);
+                        File.Move(App.g_installerDownloadPath, App.g_installerPath);
                     }
                     catch (IOException)
                     {
                     }
                     if (m_outcomeCount == 0)
                     {
-                        string checksum256 = App.GetSha256HashFromFile(App.g_newcxfilname);
+                        string checksum256 = App.GetSha256HashFromFile(App.g_installerPath);
                         if (checksum256 == App.g_serverSHA256.ToUpper())
                         {
                             m_installPending = true;
@@ -335,7 +335,7 @@ namespace LeNoteSetting.Views
                         }
                         else
                         {
-                            App.g_jiaoyan = false;
+                            App.g_verifyPassed = false;
                             _action.Invoke();
                             m_outcomeCount++;
                         }
@@ -366,7 +366,7 @@ namespace LeNoteSetting.Views
                 m_wClient.Dispose();
                 try
                 {
-                    File.Delete(App.g_newcxfilnameSave);
+                    File.Delete(App.g_installerDownloadPath);
                 }
                 catch (Exception ex)
                 {

@@ -41,7 +41,7 @@ namespace LeNoteSetting.Views
         /// <summary>
         /// The shownetimeupdata
         /// </summary>
-        private int m_shownetimeupdata = 0;
+        private int m_updatePromptCount = 0;
         /// <summary>
         /// The m unified guide window
         /// </summary>
@@ -67,18 +67,18 @@ namespace LeNoteSetting.Views
             this.DataContext = this.ViewModel;
             this.m_timer = new Timer();
             this.m_timer.Interval = 10000;
-            this.m_timer.Elapsed += new ElapsedEventHandler(this.updatajiance);
+            this.m_timer.Elapsed += new ElapsedEventHandler(this.CheckForUpdateOnTimer);
             this.m_timer.Start();
             this.ShowRealBuildNum(false);
             TaskbarIcon = TaskbarIcon1;
         }
 
         /// <summary>
-        /// Updates the jiance.
+        /// Checks for an update on Friday between 10:00 and 10:10.
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The <see cref="ElapsedEventArgs"/> instance containing the event data.</param>
-        private void updatajiance(object sender, ElapsedEventArgs e)
+        private void CheckForUpdateOnTimer(object sender, ElapsedEventArgs e)
         {
             switch (DateTime.Now.DayOfWeek)
             {
@@ -87,16 +87,16 @@ namespace LeNoteSetting.Views
                     {
                         if (DateTime.Now.Minute >= 0 && DateTime.Now.Minute <= 10)
                         {
-                            if (m_shownetimeupdata == 0)
+                            if (m_updatePromptCount == 0)
                             {
-                                var gisupdata = 0;
+                                var updateFound = 0;
                                 try
                                 {
                                     m_timer.Stop();
-                                    gisupdata = m_app.updataxianshi();
-                                    if (gisupdata == 1)
+                                    updateFound = m_app.CheckForUpdate();
+                                    if (updateFound == 1)
                                     {
-                                        m_shownetimeupdata = m_shownetimeupdata + 1;
+                                        m_updatePromptCount = m_updatePromptCount + 1;
                                         Dispatcher.BeginInvoke(new Action(() =>
                                         {
                                             ShowRealUpdateWin(1);
@@ -113,13 +113,13 @@ namespace LeNoteSetting.Views
                                 }
                                 Dispatcher.BeginInvoke(new Action(() =>
                                 {
-                                    ShowRealBuildNum(!(gisupdata == 0));
+                                    ShowRealBuildNum(!(updateFound == 0));
                                 }));
                             }
                         }
                         else
                         {
-                            this.m_shownetimeupdata = 0;
+                            this.m_updatePromptCount = 0;
                         }
                     }
                     break;
@@ -183,12 +183,12 @@ namespace LeNoteSetting.Views
         }
 
               /// <summary>
-              /// Gets the md5 hash from file.
+              /// Gets the SHA-512 hash of the file.
               /// </summary>
               /// <param name="fileName">Name of the file.</param>
               /// <returns>System.String.</returns>
               /// <exception cref="System.Exception"></exception>
-        private static string GetMD5HashFromFile(string fileName)
+        private static string GetSha512HashFromFile(string fileName)
         {
             try
             {
@@ -216,26 +216,26 @@ namespace LeNoteSetting.Views
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
         /// <exception cref="System.Exception"></exception>
-        private void ButtonBase_OnClick(object sender, RoutedEventArgs e)
+        private void HelpButton_OnClick(object sender, RoutedEventArgs e)
         {
             var patholdr = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-            string md5CN = null;
+            string expectedHash = null;
             if (string.Compare(App.g_LangName, "Zh-cn", true) == 0)
             {
                 patholdr = Path.Combine(patholdr, "CN");
-                md5CN = "15319f01cbcda7386dd2453b2d76b2a500317e0ae083d2e088e8be171c3c9efe6711dfff05a6c0572cdc43d936b0e37ad2d918271a3a16b3ebc72228348a2072";
+                expectedHash = "15319f01cbcda7386dd2453b2d76b2a500317e0ae083d2e088e8be171c3c9efe6711dfff05a6c0572cdc43d936b0e37ad2d918271a3a16b3ebc72228348a2072";
             }
             else
             {
                 patholdr = Path.Combine(patholdr, "EN");
-                md5CN = "aca47a0441629e2dd1cb277e5e5afb6776a1b0d8dfb3c375a17efe18c17d9ee0d7bb86b1c38285929c1dad6bd61bafb5268a5fc5a4de37ec42a00edb356f2103";
+                expectedHash = "aca47a0441629e2dd1cb277e5e5afb6776a1b0d8dfb3c375a17efe18c17d9ee0d7bb86b1c38285929c1dad6bd61bafb5268a5fc5a4de37ec42a00edb356f2103";
             }
             patholdr = Path.Combine(patholdr, "Le-Note Help.htm");
 
             try
             {
-                var md5check = GetMD5HashFromFile(patholdr);
-                if (md5check == md5CN)
+                var actualHash = GetSha512HashFromFile(patholdr);
+                if (actualHash == expectedHash)
                 {
                     Process.Start(new ProcessStartInfo(patholdr) { UseShellExecute = true });//直接使用文档名，系统会去搜注册表
                 }

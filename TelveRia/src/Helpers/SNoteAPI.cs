@@ -1,7 +1,7 @@
 /*
  * Loads picture files as frozen WPF bitmaps and turns them for display. GDI+ first reads the JPEG
  * orientation tag and pixel size from a file stream. The same stream is rewound and decoded by
- * WPF, and the result is rotated by an angle built from the tag, the caller's `ca` mode and the
+ * WPF, and the result is rotated by an angle built from the tag, the caller's `rotationMode` and the
  * display value from GetDisplayAutoRotation. Shared statics hold the last orientation tag read and
  * the last angle applied. Small Win32 wrappers post a message to a window titled "Disconnected",
  * trim the process working set and query the current display settings.
@@ -98,8 +98,8 @@ lpszDeviceName, int iModeNum, ref DEVMODE lpDevMode);
         /// the work area, wrapped in a rotated TransformedBitmap unless the orientation tag read as
         /// 0.
         /// </summary>
-        public static BitmapSource api_PathToImgControlAddPic(string path, int ca,
-            double scm, int nw = 0, int nh = 0)
+        public static BitmapSource api_PathToImgControlAddPic(string path, int rotationMode,
+            double fixedAngle, int nw = 0, int nh = 0)
         {
             if (!System.IO.File.Exists(path))
             {
@@ -225,7 +225,7 @@ lpszDeviceName, int iModeNum, ref DEVMODE lpDevMode);
                     // 3 leaves sm at 0. Mode 1 adds the tag's angle to 0, 270, 180 or 90: for
                     // example, tag 6 with display value 1 gives 270+90=360. A display value
                     // outside 0–3 leaves sm at 0 in modes 1 and 2.
-                    if (ca == 2)
+                    if (rotationMode == 2)
                     {
                         if (orientation != _mode)
                         {
@@ -249,10 +249,10 @@ lpszDeviceName, int iModeNum, ref DEVMODE lpDevMode);
                             sm = 180;
                         }
                     }
-                    else if (ca == 3)
+                    else if (rotationMode == 3)
                     {
                     }
-                    else if (ca == 1)
+                    else if (rotationMode == 1)
                     {
                         if (orientation != _mode)
                         {
@@ -278,9 +278,9 @@ lpszDeviceName, int iModeNum, ref DEVMODE lpDevMode);
                     }
                     else
                     {
-                        // For any other mode the caller's scm angle is used as given.
+                        // For any other mode the caller's fixedAngle is used as given.
                         sm = paddAngle;
-                        sm = scm;
+                        sm = fixedAngle;
                     }
 
                     // The rotated copy wraps the frozen bitmap rather than re-decoding the file,
@@ -312,7 +312,7 @@ lpszDeviceName, int iModeNum, ref DEVMODE lpDevMode);
         /// fit-to-screen shrinking. The image is decoded at nw by nh as passed, and sm_angle is not
         /// recorded.
         /// </summary>
-        public static BitmapSource api_PathToImgControl(string path, int ca, int nw = 0, int nh = 0)
+        public static BitmapSource api_PathToImgControl(string path, int rotationMode, int nw = 0, int nh = 0)
         {
             if (!System.IO.File.Exists(path))
             {
@@ -376,7 +376,7 @@ lpszDeviceName, int iModeNum, ref DEVMODE lpDevMode);
                     orientation = GetDisplayAutoRotation();
 
                     // Mode 2 uses the same 0/180 table as in api_PathToImgControlAddPic.
-                    if (ca == 2)
+                    if (rotationMode == 2)
                     {
                         if (orientation != _mode)
                         {
@@ -404,7 +404,7 @@ lpszDeviceName, int iModeNum, ref DEVMODE lpDevMode);
                     {
                         // Every mode other than 2, including 3 and any unknown value, takes the
                         // table with the tag's angle added. Mode 3 is not left unrotated here, and
-                        // there is no scm fallback.
+                        // there is no fixedAngle fallback.
                         if (orientation != _mode)
                         {
                             _mode = orientation;

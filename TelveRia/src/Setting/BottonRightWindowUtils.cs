@@ -45,16 +45,16 @@ namespace TelveRia.Setting
         {
             if (msg == 0x7e) /*WM_DISPLAYCHANGE*/
             {
-                var length1 = lparam.ToInt32();
-                var width = System.Windows.SystemParameters.PrimaryScreenHeight;
-                var height = System.Windows.SystemParameters.WorkArea.Height;
-                var taskbarheight = width - height;
-                var higthWord = length1 & 0xffff;
-                var lowwWord = (length1 & 0xffff0000) >> 16;
-                higthWord = higthWord * 96 / KTPenEngine.Extension.DP.Dpi;
-                lowwWord = lowwWord * 96 / KTPenEngine.Extension.DP.Dpi;
-                this._win.Left = higthWord - this._win.Width;
-                this._win.Top = lowwWord - this._win.Height - taskbarheight;
+                var lParamValue = lparam.ToInt32();
+                var screenHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
+                var workAreaHeight = System.Windows.SystemParameters.WorkArea.Height;
+                var taskbarheight = screenHeight - workAreaHeight;
+                var newWidth = lParamValue & 0xffff;
+                var newHeight = (lParamValue & 0xffff0000) >> 16;
+                newWidth = newWidth * 96 / KTPenEngine.Extension.DP.Dpi;
+                newHeight = newHeight * 96 / KTPenEngine.Extension.DP.Dpi;
+                this._win.Left = newWidth - this._win.Width;
+                this._win.Top = newHeight - this._win.Height - taskbarheight;
             }
             return System.IntPtr.Zero;
         }

@@ -35,7 +35,7 @@ namespace TelveRia.Setting
         }
         private void MainWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
-            this.BanbenTextBlock.Text = @"V" + App._newBuildVersion;
+            this.VersionRun.Text = @"V" + App._newBuildVersion;
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace TelveRia.Setting
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Nowupdata_Mousedown(object sender, RoutedEventArgs e)  
+        private void UpdateNowButton_OnClick(object sender, RoutedEventArgs e)  
         {
             _action.Invoke();
             Saveconfig();
@@ -76,7 +76,7 @@ namespace TelveRia.Setting
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Quxiao_OnClick_OnClick(object sender, RoutedEventArgs e)  //取消
+        private void LaterButton_OnClick(object sender, RoutedEventArgs e)  //取消
         {
             Saveconfig();
             this.Close();

@@ -35,10 +35,10 @@ namespace TelveRia.Setting
         }
         public void UserPreferenceChanged(object sender, UserPreferenceChangedEventArgs e)
         {
-            this.ChouseBorW();
+            this.ApplyContrastColors();
         }
 
-        public void ChouseBorW()
+        public void ApplyContrastColors()
         {
             if (System.Windows.Forms.SystemInformation.HighContrast)
             {
@@ -68,21 +68,21 @@ namespace TelveRia.Setting
         {
             var solcolor = new SolidColorBrush(Color.FromArgb(255, 38, 38, 38));
             TextBlock1.Foreground = solcolor;
-            Xiazaiagain.Foreground = Brushes.White;
+            RetryButton.Foreground = Brushes.White;
             Text1.Foreground = Brushes.Black;
         }
         //新的高对比度
         public void changeBlack()
         {
             TextBlock1.Foreground = Brushes.Black;
-            Xiazaiagain.Foreground = Brushes.Black;
+            RetryButton.Foreground = Brushes.Black;
             Text1.Foreground = Brushes.White;
         }
         //新的高对比度
         public void changeWhite()
         {
             TextBlock1.Foreground = Brushes.White;
-            Xiazaiagain.Foreground = Brushes.White;
+            RetryButton.Foreground = Brushes.White;
             Text1.Foreground = Brushes.Black;
         }
         public void windowinit()
@@ -93,7 +93,7 @@ namespace TelveRia.Setting
             Top = height - this.Height;
         }
 
-        private void Xiazaiagain_OnClick(object sender, RoutedEventArgs e)
+        private void RetryButton_OnClick(object sender, RoutedEventArgs e)
         {
             _action.Invoke();
             this.Close();

@@ -42,7 +42,7 @@ namespace TelveRia.Setting
         private KTPenEngine.Configs.Config cfg;
         public WinSettingViewModel ViewModel { get; private set; }
         System.Timers.Timer m_timer;
-        int m_shownetimeupdata = 0;
+        int m_updatePromptCount = 0;
 
         private Guide _guideWindow;
         public WinSetting(NotePageModel notepageviewmode = null,int booklx = 0)
@@ -92,7 +92,7 @@ namespace TelveRia.Setting
 
 
         //检测更新
-        private void updatajiance(object sender, ElapsedEventArgs e)
+        private void CheckForUpdateOnTimer(object sender, ElapsedEventArgs e)
         {
             if (DateTime.Now.DayOfWeek == DayOfWeek.Friday &&
                 DateTime.Now.Hour == 10)
@@ -101,17 +101,17 @@ namespace TelveRia.Setting
                     DateTime.Now.Minute <= 10)
                 {
 
-                    if (m_shownetimeupdata == 0)
+                    if (m_updatePromptCount == 0)
                     {
 
-                        int gisupdata = 0;
+                        int updateFound = 0;
                         try
                         {
 
                             m_timer.Stop();
-                            if (gisupdata == 1)
+                            if (updateFound == 1)
                             {
-                                m_shownetimeupdata++;
+                                m_updatePromptCount++;
                                 this.Dispatcher.BeginInvoke(
                                     new Action(() => { ShowRealUpdateWin(1); }));
                             }
@@ -126,7 +126,7 @@ namespace TelveRia.Setting
                             m_timer.Start();
                         }
 
-                        this.Dispatcher.BeginInvoke(new Action(() => { ShowRealBuildNum(gisupdata != 0); }));
+                        this.Dispatcher.BeginInvoke(new Action(() => { ShowRealBuildNum(updateFound != 0); }));
 
 
 
@@ -134,7 +134,7 @@ namespace TelveRia.Setting
                 }
                 else
                 {
-                    m_shownetimeupdata = 0;
+                    m_updatePromptCount = 0;
                 }
             }
 
@@ -184,16 +184,16 @@ namespace TelveRia.Setting
             }
         }
 
-        private static string GetMD5HashFromFile(string fileName)
+        private static string GetSha512HashFromFile(string fileName)
         {
 
             FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
-            SHA512CryptoServiceProvider md5 = new SHA512CryptoServiceProvider();
+            SHA512CryptoServiceProvider sha512 = new SHA512CryptoServiceProvider();
 
 
 
-            byte[] retVal = md5.ComputeHash(file);
+            byte[] retVal = sha512.ComputeHash(file);
 
             file.Close();
 
@@ -213,7 +213,7 @@ namespace TelveRia.Setting
         }
 
 
-        private void ButtonBase_OnClick(object sender, RoutedEventArgs e)
+        private void HelpButton_OnClick(object sender, RoutedEventArgs e)
         {
             string chmPath = System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             if (string.Compare(App.GLangName, "Zh-cn", true) == 0)
@@ -326,22 +326,22 @@ namespace TelveRia.Setting
 
             if (curDisplayMode == 0)
             {
-                LeNoteAdd.Angle = 0;
+                ContentRotation.Angle = 0;
             }
 
             if (curDisplayMode == 1)
             {
-                LeNoteAdd.Angle = 90;
+                ContentRotation.Angle = 90;
             }
 
             if (curDisplayMode == 2)
             {
-                LeNoteAdd.Angle = 0;
+                ContentRotation.Angle = 0;
             }
 
             if (curDisplayMode == 3)
             {
-                LeNoteAdd.Angle = 270;
+                ContentRotation.Angle = 270;
             }
 
         }
@@ -371,7 +371,7 @@ namespace TelveRia.Setting
         {
         }
 
-        private void TextBlock_MouseDown(object sender, MouseButtonEventArgs e)
+        private void PrivacyPolicy_OnMouseUp(object sender, MouseButtonEventArgs e)
         {
             if (App.SLangname == "EN-US")
                 Process.Start(new ProcessStartInfo("http://www.vendor.example/privacy/software/us/en/") { UseShellExecute = true });

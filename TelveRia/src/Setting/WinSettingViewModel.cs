@@ -37,7 +37,7 @@ namespace TelveRia.Setting
         /// Null when the window does not implement ISettingWindow; OnShowGuideCommand checks for
         /// that, OnLoad does not.
         /// </summary>
-        private ISettingWindow _set;
+        private ISettingWindow _settingWindow;
         /// <summary>
         /// May be null; every command that forwards a setting to the note page checks it first.
         /// </summary>
@@ -57,7 +57,7 @@ namespace TelveRia.Setting
         public WinSettingViewModel(Window win, NotePage.NotePageModel notepagemode, int booklx)
         {
             _win = win;
-            _set = win as ISettingWindow;
+            _settingWindow = win as ISettingWindow;
             _win.StateChanged += _win_StateChanged;
 
             _NotePageModel = notepagemode;
@@ -415,9 +415,9 @@ namespace TelveRia.Setting
 
         private void OnShowGuideCommand()
         {
-            if (_set != null)
+            if (_settingWindow != null)
             {
-                _set.ShowGuideWindow();
+                _settingWindow.ShowGuideWindow();
             }
         }
         #endregion
@@ -975,7 +975,7 @@ namespace TelveRia.Setting
 
         /// <summary>
         /// The window is hidden only on the first load and only when ShowFirst is false. The config
-        /// is always reloaded afterwards. A first start opens the first-run window through _set and
+        /// is always reloaded afterwards. A first start opens the first-run window through _settingWindow and
         /// saves the cleared IsFirstStart flag at once so it runs only once. A set ExitSuperNote
         /// flag is likewise cleared and saved immediately.
         /// </summary>
@@ -993,7 +993,7 @@ namespace TelveRia.Setting
             ReloadConfig();
             if (this.Config.IsFirstStart)
             {
-                _set.ShowFirstWin();
+                _settingWindow.ShowFirstWin();
                 this.Config.IsFirstStart = false;
                 KTPenEngine.Configs.Config.Save(this.Config, null);
             }
