@@ -1394,7 +1394,7 @@ namespace TelveRia
 								}
 								else
 								{
-									s_notePageWin._vm._win.CaremPlay_OnClick();
+									s_notePageWin._vm._win.TakePhoto();
 									s_notePageWin._vm._win.Close();
 								}
 							}), null);
@@ -1573,7 +1573,7 @@ namespace TelveRia
                     }
                     else
                     {
-                        s_notePageWin._vm._win.CaremPlay_OnClick();
+                        s_notePageWin._vm._win.TakePhoto();
                         //bug727 投影始终在前置。
                         this.Dispatcher.BeginInvoke((Action)(() =>
                         {
@@ -1600,7 +1600,7 @@ namespace TelveRia
                             {
                                 if (s_notePageWin._vm._IsCameraWin == false)
                                 {
-                                    s_notePageWin.picunactive();
+                                    s_notePageWin.UnactivatePictures();
                                     wmShowWinLock.ForceUnlock();
                                     s_notePageWin._vm.OnCameraCommand();
                                     return IntPtr.Zero;
@@ -1739,7 +1739,7 @@ namespace TelveRia
                     }
 					else
 					{
-						s_notePageWin._vm._win.CaremPlay_OnClick();
+						s_notePageWin._vm._win.TakePhoto();
 						//bug727 投影始终在前置。
 						this.Dispatcher.BeginInvoke((Action)(() =>
 						{

@@ -159,7 +159,7 @@ namespace TelveRia.NotePage
             return null;
         }
 
-        public void CaremPlay_OnClick()
+        public void TakePhoto()
         {
             RenderTargetBitmap bmp = new RenderTargetBitmap((int)vce.ActualWidth, (int)vce.ActualHeight,
     96d, 96d, PixelFormats.Default);
@@ -190,7 +190,7 @@ namespace TelveRia.NotePage
                 {
                     flag = 2;//后置相机
                 }
-                _pagemodel.AddCaremTC(this._savepath, flag);
+                _pagemodel.AddCameraPicture(this._savepath, flag);
             }
 
             vce.Stop();
@@ -685,7 +685,7 @@ namespace TelveRia.NotePage
                     {
                         flag = 2;//后置相机
                     }
-                    _pagemodel.AddCaremTC(this._savepath, flag);
+                    _pagemodel.AddCameraPicture(this._savepath, flag);
                 }
 
                         this._mbmp = null;

@@ -47,17 +47,17 @@ namespace TelveRia.NotePage
                     iw = iw * 3 / 4;
                     ih = ih * 3 / 4;
                 }
-                picnq.pic.Width = iw + 40;
-                picnq.pic.Height = ih + 40;
+                cropBox.pic.Width = iw + 40;
+                cropBox.pic.Height = ih + 40;
             }
             else
             {
-                picnq.pic.Width = default_frame_w;
-                picnq.pic.Height = default_frame_h;
+                cropBox.pic.Width = default_frame_w;
+                cropBox.pic.Height = default_frame_h;
             }
-            this.picnq.pic.Source = imge;
-            this.Width = this.picnq.pic.Width;
-            this.Height = this.picnq.pic.Height + DP.CalcValue(90);
+            this.cropBox.pic.Source = imge;
+            this.Width = this.cropBox.pic.Width;
+            this.Height = this.cropBox.pic.Height + DP.CalcValue(90);
             this.Left = lt;
             this.Top = tp;
             this._Tc = _tc;
@@ -79,21 +79,21 @@ namespace TelveRia.NotePage
 
         private void ImageButton_Click_1(object sender, RoutedEventArgs e)
         {
-            if (!this.picnq.m_SeletSaveRect.IsEmpty)
+            if (!this.cropBox.m_SeletSaveRect.IsEmpty)
             {
-                this._Tc.leimage.Image = cappicture(this.picnq.m_SeletSaveRect);
-                this._Tc.leimage.Width = this.picnq.m_SeletSaveRect.Width;
-                this._Tc.leimage.Height = this.picnq.m_SeletSaveRect.Height;
+                this._Tc.leimage.Image = CropPicture(this.cropBox.m_SeletSaveRect);
+                this._Tc.leimage.Width = this.cropBox.m_SeletSaveRect.Width;
+                this._Tc.leimage.Height = this.cropBox.m_SeletSaveRect.Height;
             }
             Close();
         }
-        public BitmapSource cappicture(Int32Rect region)
+        public BitmapSource CropPicture(Int32Rect region)
         {
-            BitmapSource bmp = this.picnq.pic.Source as BitmapSource;
-            region.X = (int)((double)(region.X * bmp.PixelWidth) / this.picnq.pic.ActualWidth);
-            region.Y = (int)((double)(region.Y * bmp.PixelHeight) / this.picnq.pic.ActualHeight);
-            region.Width = (int)((double)(region.Width * bmp.PixelWidth) / this.picnq.pic.ActualWidth);
-            region.Height = (int)((double)(region.Height * bmp.PixelHeight) / this.picnq.pic.ActualHeight);
+            BitmapSource bmp = this.cropBox.pic.Source as BitmapSource;
+            region.X = (int)((double)(region.X * bmp.PixelWidth) / this.cropBox.pic.ActualWidth);
+            region.Y = (int)((double)(region.Y * bmp.PixelHeight) / this.cropBox.pic.ActualHeight);
+            region.Width = (int)((double)(region.Width * bmp.PixelWidth) / this.cropBox.pic.ActualWidth);
+            region.Height = (int)((double)(region.Height * bmp.PixelHeight) / this.cropBox.pic.ActualHeight);
             if (region.Width + region.X >= bmp.PixelWidth)
             {
                 region.Width = bmp.PixelWidth - region.X;

@@ -30,7 +30,7 @@ namespace TelveRia.NotePage
     {
         private string mPagePath = "";
         NotePageModel _vm;
-        public NotePageModel NotePagePageNumGeneralSound;
+        public NotePageModel PageModel;
         private int _pageBackgd;
 
         public int CurrentClassroomMarkIndex = 0;
@@ -48,21 +48,21 @@ namespace TelveRia.NotePage
         public long Id;
 
         public LeNoteApi.BookClass.PageInfo PageInfo { get; set; }
-        public int Booklx { get; private set; }//本子类型
-        public int Bookcofg { get; private set; }//笔记本背景颜色
+        public int BookType { get; private set; }//本子类型
+        public int BookBackground { get; private set; }//笔记本背景颜色
 
         public int PageBackgd
         {
             get
             {
-                if (this.Booklx == 1 && this.PageInfo != null)
+                if (this.BookType == 1 && this.PageInfo != null)
                 {
 
                     return this.PageInfo.pagebackgound;
                 }
                 else
                 {
-                    return this.Bookcofg;
+                    return this.BookBackground;
                 }
 
             }
@@ -72,10 +72,10 @@ namespace TelveRia.NotePage
                 if (this.PageBackgd != value)
                 {
                     this._pageBackgd = value;
-                    if (this.Booklx == 1 && this.PageInfo != null)
+                    if (this.BookType == 1 && this.PageInfo != null)
                         this.PageInfo.pagebackgound = value;
                     else
-                        this.Bookcofg = value;
+                        this.BookBackground = value;
 
                 }
             }
@@ -107,7 +107,7 @@ namespace TelveRia.NotePage
         private Thread _thread;
         private bool _issaving;
         public bool IsNeedSave;
-        private reciredddd m_p;
+        private PageRecorder _recorder;
 
         // 触摸相关
         private bool _ismouttouch;
@@ -126,13 +126,13 @@ namespace TelveRia.NotePage
         private int _classroomMarkCount;
         private bool _penMoveTimer;
 
-        public NoteBookPage(int nbi, NotePageModel vm, int booklx, long id,reciredddd _p)
+        public NoteBookPage(int nbi, NotePageModel vm, int booklx, long id,PageRecorder recorder)
         {
             InitializeComponent();
-            this.m_p = _p;
-            Bookcofg = nbi;//笔记本背景颜色
+            this._recorder = recorder;
+            BookBackground = nbi;//笔记本背景颜色
             #region 色彩
-            this.ktink.DefaultDrawingAttributes.IgnorePressure = vm.IshavaPress;
+            this.ktink.DefaultDrawingAttributes.IgnorePressure = vm.IgnorePressure;
             this.ktink.EditingMode = vm.EditingMode;
             this.ktink.DefaultDrawingAttributes.Color = KTPenEngine.Configs.Config.PenColors[0];
             this.ktink.DefaultDrawingAttributes.Height = vm.InkSize;
@@ -145,13 +145,13 @@ namespace TelveRia.NotePage
             this.Id = id;
 
             _vm = vm;
-            NotePagePageNumGeneralSound = vm;//录音
+            PageModel = vm;//录音
 
             this.ktink.DataContext = vm;
 
             this.PageInfo = new LeNoteApi.BookClass.PageInfo();
             this.PageInfo.pagebackgound = nbi;//笔记本背景颜色
-            this.Booklx = booklx;//本子类型
+            this.BookType = booklx;//本子类型
             this.GeneralSounder = new GeneralSoundControl(this);
 
             AllSoundList = new List<SoundTc>();
@@ -162,7 +162,7 @@ namespace TelveRia.NotePage
         /// 图片序号加一并返回
         /// </summary>
         /// <returns></returns>
-        public int getpicindex()
+        public int NextPicIndex()
         {
             return ++this.m_picindex;
         }
@@ -252,7 +252,7 @@ namespace TelveRia.NotePage
                 //本页所有音频和课堂标记已保存到“跨音频路径和课堂标记字典”。
                 this.ClassroomMarkList.Clear();
 
-                if (this.Booklx == 2)
+                if (this.BookType == 2)
                 {
                     string path = string.Empty;
                     if (this.PageInfo.pagepath != null)
@@ -278,7 +278,7 @@ namespace TelveRia.NotePage
                         });
                     }
                 }
-                else if (this.Booklx == 1)
+                else if (this.BookType == 1)
                 {
                     this.Dispatcher.Invoke(() =>
                     {
@@ -307,7 +307,7 @@ namespace TelveRia.NotePage
                     {
                         this.Dispatcher.Invoke(() =>
                         {
-                            this.mygrid.Background = new ImageBrush(KTPenEngine.Configs.Config.Backgrounds[this.Bookcofg]) { Stretch = Stretch.UniformToFill };
+                            this.mygrid.Background = new ImageBrush(KTPenEngine.Configs.Config.Backgrounds[this.BookBackground]) { Stretch = Stretch.UniformToFill };
                         });
                     }
                 }
@@ -345,18 +345,18 @@ namespace TelveRia.NotePage
         /// <param name="wt">页面笔记UI宽度</param>
         /// <param name="wh">页面笔记UI高度</param>
         /// <param name="bookcg">本子配置</param>
-        /// <param name="_p"></param>
-        public NoteBookPage(LeNoteApi.BookClass.PageInfo page, int nbi, NotePageModel vm, double wt, double wh, LeNoteApi.BookConfig bookcg,reciredddd _p)
+        /// <param name="recorder"></param>
+        public NoteBookPage(LeNoteApi.BookClass.PageInfo page, int nbi, NotePageModel vm, double wt, double wh, LeNoteApi.BookConfig bookcg,PageRecorder recorder)
         {
             InitializeComponent();
-            this.m_p = _p;
+            this._recorder = recorder;
             this._vm = vm;
-            NotePagePageNumGeneralSound = vm;//录音
+            PageModel = vm;//录音
             this.PageInfo = page;
-            Bookcofg = nbi;//笔记本背景颜色
+            BookBackground = nbi;//笔记本背景颜色
 
             #region 色彩
-            this.ktink.DefaultDrawingAttributes.IgnorePressure = vm.IshavaPress;
+            this.ktink.DefaultDrawingAttributes.IgnorePressure = vm.IgnorePressure;
             this.ktink.EditingMode = vm.EditingMode;
             this.ktink.DefaultDrawingAttributes.Color = KTPenEngine.Configs.Config.PenColors[KTPenEngine.Configs.Config.nDefaultColorIndex];
             this.ktink.DefaultDrawingAttributes.Height = vm.InkSize;
@@ -365,7 +365,7 @@ namespace TelveRia.NotePage
             this.ktink.DefaultDrawingAttributes.StylusTip = StylusTip.Ellipse;
             this.ktink.EraserShape = new RectangleStylusShape(vm.EraseSize, vm.EraseSize);
             #endregion
-            this.Booklx = bookcg.booklx;
+            this.BookType = bookcg.booklx;
             this.Id = bookcg.id;
             this.ktink.DataContext = vm;
             this.mPagePath = page.pagepath;
@@ -383,7 +383,7 @@ namespace TelveRia.NotePage
         /// </summary>
         /// <param name="notebookid"></param>
         /// <param name="pageInfo"></param>
-        public void DeletPageClear(long notebookid, LeNoteApi.BookClass.PageInfo pageInfo)
+        public void ClearPageContent(long notebookid, LeNoteApi.BookClass.PageInfo pageInfo)
         {
             //状态重置
             IsNeedSave = true;
@@ -454,26 +454,26 @@ namespace TelveRia.NotePage
                     File.Delete(picPath);
         }
 
-        private int countm = 0;
-        private long mmmuid = 0;
+        private int _saveCount = 0;
+        private long _lastSavedBookId = 0;
 
         /// <summary>
         /// 页面内容保存，在当前线程中同步执行
         /// </summary>
         /// <param name="param"></param>
-        private void SavepPageWithThread1(object param)
+        private void SaveContentSync(object param)
         {
             MYSaveParam pp = (MYSaveParam)param;
             long notebookid = pp.notebookid;
             string BookTitle = pp.BookTitle;
-            if (this.mmmuid != notebookid)
+            if (this._lastSavedBookId != notebookid)
             {
-                this.mmmuid = notebookid;
-                this.countm = 0;
+                this._lastSavedBookId = notebookid;
+                this._saveCount = 0;
             }
             else
             {
-                this.countm++;
+                this._saveCount++;
             }
             int pagelistindex = pp.pagelistindex;
             LeNoteApi.BookClass.PageInfo pageInfo = pp.pageInfo;
@@ -496,8 +496,8 @@ namespace TelveRia.NotePage
                 string topicname = BookTitle + " " + ((pagelistindex + 1) + " " + savepageInfo.pageid) + ".png";
                 string picpath = System.IO.Path.Combine(KTPenEngine.Consts.SavePictureFolder, topicname);
                 //如果页面内容没有被改变过，就不需要保存预览图
-                if (this.getisnendsave())
-                    this.Savepagetopic(picpath);//保存成功
+                if (this.NeedsSave())
+                    this.SavePagePicture(picpath);//保存成功
 
                 //保存MyTc属性，图片和文本
                 foreach (var item in this.Tc.Children)
@@ -557,19 +557,19 @@ namespace TelveRia.NotePage
         /// 页面内容保存，保存工作交给界面线程执行
         /// </summary>
         /// <param name="param"></param>
-        private void SavepPageWithThread(object param)
+        private void SaveContentOnUiThread(object param)
         {
             MYSaveParam pp = (MYSaveParam)param;
             long notebookid = pp.notebookid;
 
-            if (this.mmmuid != notebookid)
+            if (this._lastSavedBookId != notebookid)
             {
-                this.mmmuid = notebookid;
-                this.countm = 0;
+                this._lastSavedBookId = notebookid;
+                this._saveCount = 0;
             }
             else
             {
-                this.countm++;
+                this._saveCount++;
             }
 
             int pagelistindex = pp.pagelistindex;
@@ -596,8 +596,8 @@ namespace TelveRia.NotePage
                     string topicname = pp.BookTitle + " " + ((pagelistindex + 1) + " " + savepageInfo.pageid) + ".png";
                     string picpath = System.IO.Path.Combine(KTPenEngine.Consts.SavePictureFolder, topicname);
                     // 如果页面内容没有被改变过，就不需要保存预览图
-                    if (this.getisnendsave())
-                        this.Savepagetopic(picpath);//保存成功
+                    if (this.NeedsSave())
+                        this.SavePagePicture(picpath);//保存成功
 
                     // 保存MyTc属性，图片和文本
                     foreach (var item in this.Tc.Children)
@@ -657,7 +657,7 @@ namespace TelveRia.NotePage
         /// 获取此页是否有需要保存的图片、录音、课堂标记、或者画笔
         /// </summary>
         /// <returns></returns>
-        private bool getisnendsave()
+        private bool NeedsSave()
         {
             if (IsNeedSave)
                 return true;
@@ -704,12 +704,12 @@ namespace TelveRia.NotePage
         /// <param name="isclose"></param>
         /// <param name="issave"></param>
         /// <param name="booktitle"></param>
-        public void SavepPage(long notebookid, int pagelistindex, LeNoteApi.BookClass.PageInfo pageInfo, int isclose = 0, bool issave = false, string booktitle = "")
+        public void SavePage(long notebookid, int pagelistindex, LeNoteApi.BookClass.PageInfo pageInfo, int isclose = 0, bool issave = false, string booktitle = "")
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 /* 如果所有的控件都没有改变，也不保存到本子中去*/
-                if (!this.getisnendsave())
+                if (!this.NeedsSave())
                     return;
 
                 this.Id = notebookid;
@@ -732,7 +732,7 @@ namespace TelveRia.NotePage
                     {
                         lock (this)
                         {
-                            this.SavepPageWithThread(pp);
+                            this.SaveContentOnUiThread(pp);
                             this._issaving = false;
                         }
                     }
@@ -758,10 +758,10 @@ namespace TelveRia.NotePage
         /// <param name="isclose"></param>
         /// <param name="issave"></param>
         /// <param name="bookTitle"></param>
-        public void SavepPage1(long notebookid, int pagelistindex, LeNoteApi.BookClass.PageInfo pageInfo, int isclose = 0, bool issave = false, string bookTitle = "")
+        public void SavePageSync(long notebookid, int pagelistindex, LeNoteApi.BookClass.PageInfo pageInfo, int isclose = 0, bool issave = false, string bookTitle = "")
         {
             /* 如果所有的控件都没有改变，也不保存到本子中去*/
-            if (!this.getisnendsave())
+            if (!this.NeedsSave())
                 return;
 
             this.Id = notebookid;
@@ -782,7 +782,7 @@ namespace TelveRia.NotePage
             {
                 lock (this)
                 {
-                    this.SavepPageWithThread1(pp);
+                    this.SaveContentSync(pp);
                     this._issaving = false;
                 }
             }
@@ -797,7 +797,7 @@ namespace TelveRia.NotePage
         /// 保存页面截图
         /// </summary>
         /// <param name="picpath"></param>
-        public void Savepagetopic(string picpath)
+        public void SavePagePicture(string picpath)
         {
             try
             {
@@ -833,9 +833,9 @@ namespace TelveRia.NotePage
         /// <returns>是否有正在录音的控件</returns>
         public bool StopRecording()
         {
-            if (m_p !=null)
+            if (_recorder !=null)
             {
-                m_p.Stop();
+                _recorder.Stop();
             }
 
             // 停止所有录音
@@ -888,8 +888,8 @@ namespace TelveRia.NotePage
         /// <param name="pageid"></param>
         /// <param name="mode"></param>
         /// <param name="bkmode"></param>
-        /// <param name="_p"></param>
-        public void NewRecrdTc(long notebookid, long pageid, int mode, int bkmode, reciredddd _p)
+        /// <param name="recorder"></param>
+        public void NewRecordTc(long notebookid, long pageid, int mode, int bkmode, PageRecorder recorder)
         {
             IsNeedSave = true;//本页面录音控件变动，确保保存
             // 1. 限制录音总数不可超标
@@ -904,7 +904,7 @@ namespace TelveRia.NotePage
                 if (LeNoteApi.RecordTurnPageFlag.IsRecordingFlag && CurrentRecordSound != null)
                 {
                     CurrentRecordSound.CurrentRecording();
-                    this._vm.SetVoiceMainMenu.SetVoiceStatus();
+                    this._vm.PageWindow.SetVoiceStatus();
                     return;
                 }
             }
@@ -968,7 +968,7 @@ namespace TelveRia.NotePage
             this.soundIndex = soundtempindex;
 
 
-            if(m_p.isrecord())
+            if(_recorder.IsRecording())
             {
                 if (mode == 1)
                 {
@@ -981,7 +981,7 @@ namespace TelveRia.NotePage
     				
                     if (dlg1.IsConfirmed)
                     {
-                        m_p.Stop();
+                        _recorder.Stop();
                         if (Window1.s_notePageWin != null)
                             if (_vm.recordtime != null)
                                 _vm.recordtime.Stop();
@@ -993,7 +993,7 @@ namespace TelveRia.NotePage
                 }
                 else
                 {
-                    m_p.Stop();
+                    _recorder.Stop();
                     if (Window1.s_notePageWin != null)
                         if (_vm.recordtime != null)
                             _vm.recordtime.Stop();
@@ -1030,7 +1030,7 @@ namespace TelveRia.NotePage
                     this.m_soundindex++;
 
                 //新建SoundTc
-                var sd = new SoundTc(this.m_soundindex, this, soundtempindex,m_p, pageid);
+                var sd = new SoundTc(this.m_soundindex, this, soundtempindex,_recorder, pageid);
                 LeNoteApi.RecordTurnPageFlag.IsRecordingFlag = true;
 
                 CurrentRecordSound = sd;
@@ -1041,7 +1041,7 @@ namespace TelveRia.NotePage
 
                 sd.NewRecord(pagepath, this.RecordTc, notebookid, pageid, this.Width, this.Height);//录音关键
 
-                this._vm.SetVoiceMainMenu.SetVoiceStatus();
+                this._vm.PageWindow.SetVoiceStatus();
 
                 _createClassroomMarkFlag = true;
                 this.AllSoundList.Add(sd);
@@ -1085,7 +1085,7 @@ namespace TelveRia.NotePage
                         return;
                     }
                     this.m_soundindex = this.m_soundindex + 1;
-                    var sd = new SoundTc(this.m_soundindex, this, conutid, m_p, pageid);
+                    var sd = new SoundTc(this.m_soundindex, this, conutid, _recorder, pageid);
                     if (bkmode == 4)
                     {
                         sd.recordCreateTime.Foreground = Brushes.White;
@@ -1605,7 +1605,7 @@ namespace TelveRia.NotePage
             }
 
             // 记录笔设置弹窗是否打开
-            if (_vm._girdPenPopup != null && _vm._girdPenPopup.Visibility == Visibility.Visible)
+            if (_vm._penPopup != null && _vm._penPopup.Visibility == Visibility.Visible)
             {
                 popupOpenflag = true;
               }

@@ -14,7 +14,7 @@ namespace TelveRia.NotePage
 {
     /// <summary>
     /// 笔记窗口的页面模型：建立本子的各页（NoteBookPage），通过翻页控件切换，离开页面时保存；
-    /// 持有唯一的录音器 reciredddd、相机窗口和笔的设置
+    /// 持有唯一的录音器 PageRecorder、相机窗口和笔的设置
     /// </summary>
     public class NotePageModel
     {
@@ -22,7 +22,7 @@ namespace TelveRia.NotePage
         private readonly int _pagebkid;
         private readonly BookConfig _bookConfig;
         private readonly BookControl _book;
-        private readonly reciredddd _p = new reciredddd();
+        private readonly PageRecorder _recorder = new PageRecorder();
         private readonly List<BookClass.PageInfo> _pageInfos;
         private readonly List<NoteBookPage> _pages = new List<NoteBookPage>();
         private int _penSize = 2;
@@ -30,20 +30,20 @@ namespace TelveRia.NotePage
 
         public NotePageModel(NotePageWin win, long bookId, long pageId, int pagebkid, BookConfig config, int mode)
         {
-            this.SetVoiceMainMenu = win;
+            this.PageWindow = win;
             this._bookId = bookId;
             this._pagebkid = pagebkid;
             this._bookConfig = config;
             this.Config = Config.Load(null);
 
-            this.IshavaPress = true;
+            this.IgnorePressure = true;
             this.PenType = 1;
             this.EditingMode = InkCanvasEditingMode.Ink;
             this.InkSize = _penSize;
             this.EraseSize = 20d;
             this.Selection = Selection.Pen;
             this.PenColor = Config.PenColors[Config.nDefaultColorIndex];
-            this._girdPenPopup = win.girdPenPopup;
+            this._penPopup = win.penPopup;
             this.ClearPageCommand = new DelegateCommand(OnClearPageCommand);
 
             this.recordtime = new DispatcherTimer();
@@ -53,10 +53,10 @@ namespace TelveRia.NotePage
                 BookshelfUtilitis.LoadBooks(Consts.PictureFolder);
 
             this._pageInfos = BookClass.LoadBook(bookId);
-            this._p.m_gpages = this._pageInfos;
+            this._recorder.m_gpages = this._pageInfos;
             foreach (var info in this._pageInfos)
             {
-                this._pages.Add(new NoteBookPage(info, pagebkid, this, win.Width, win.Height, config, this._p));
+                this._pages.Add(new NoteBookPage(info, pagebkid, this, win.Width, win.Height, config, this._recorder));
             }
 
             int index = -1;
@@ -93,7 +93,7 @@ namespace TelveRia.NotePage
         /// <summary>
         /// 笔记窗口，刷新录音按钮状态
         /// </summary>
-        public NotePageWin SetVoiceMainMenu { get; private set; }
+        public NotePageWin PageWindow { get; private set; }
 
         /// <summary>
         /// 录音按钮上的计时
@@ -105,20 +105,20 @@ namespace TelveRia.NotePage
         /// </summary>
         public string RecordTimeText
         {
-            get { return reciredddd.GetAllTime(this._p.geti()); }
+            get { return PageRecorder.FormatTime(this._recorder.GetRecordSeconds()); }
         }
 
         /// <summary>
         /// 笔设置弹窗，打开时误画的小笔画会被擦除
         /// </summary>
-        public FrameworkElement _girdPenPopup;
+        public FrameworkElement _penPopup;
 
         public Selection Selection { get; set; }
 
         /// <summary>
         /// 为真时忽略笔压
         /// </summary>
-        public bool IshavaPress { get; set; }
+        public bool IgnorePressure { get; set; }
 
         public InkCanvasEditingMode EditingMode { get; set; }
 
@@ -204,7 +204,7 @@ namespace TelveRia.NotePage
             info.pagebackgound = nbi;
             BookClass.SavePage(this._bookId, Consts.PictureFolder, 1, info);
 
-            var page = new NoteBookPage(nbi, this, this._bookConfig.booklx, this._bookId, this._p);
+            var page = new NoteBookPage(nbi, this, this._bookConfig.booklx, this._bookId, this._recorder);
             page.PageInfo = info;
             page.ktink.DefaultDrawingAttributes.Color = this.PenColor;
             this._pageInfos.Add(info);
@@ -269,9 +269,9 @@ namespace TelveRia.NotePage
             page.SaveRecordClassroomMark();
             var title = this._bookConfig.title.Replace("\n", string.Empty).Replace("\r", string.Empty);//标题可有换行，文件名不可
             if (isclose)
-                page.SavepPage1(this._bookId, index, page.PageInfo, 1, true, title);
+                page.SavePageSync(this._bookId, index, page.PageInfo, 1, true, title);
             else
-                page.SavepPage(this._bookId, index, page.PageInfo, 0, false, title);
+                page.SavePage(this._bookId, index, page.PageInfo, 0, false, title);
         }
 
         /// <summary>
@@ -303,12 +303,12 @@ namespace TelveRia.NotePage
         #region 工具栏
         public void HideToolbar()
         {
-            this.SetVoiceMainMenu.ShowToolbar(false);
+            this.PageWindow.ShowToolbar(false);
         }
 
         public void OnShowMenuCommand()
         {
-            this.SetVoiceMainMenu.ShowToolbar(true);
+            this.PageWindow.ShowToolbar(true);
         }
 
         /// <summary>
@@ -316,7 +316,7 @@ namespace TelveRia.NotePage
         /// </summary>
         public void OnCloseCommand()
         {
-            this.SetVoiceMainMenu.Close();
+            this.PageWindow.Close();
         }
 
         /// <summary>
@@ -327,7 +327,7 @@ namespace TelveRia.NotePage
             if (this.BookPage != null)
                 this.BookPage.StopRecording();
             else
-                this._p.Stop();
+                this._recorder.Stop();
             this.recordtime.Stop();
             if (this._win != null)
                 this._win.Close();
@@ -349,7 +349,7 @@ namespace TelveRia.NotePage
         /// </summary>
         public void OnClearCommand()
         {
-            new ClearMessBox(this, this.SetVoiceMainMenu).ShowDialog();
+            new ClearMessBox(this, this.PageWindow).ShowDialog();
         }
 
         private void OnClearPageCommand()
@@ -357,7 +357,7 @@ namespace TelveRia.NotePage
             if (this.BookPage == null)
                 return;
             this.BookPage.StopRecording();
-            this.BookPage.DeletPageClear(this._bookId, this.BookPage.PageInfo);
+            this.BookPage.ClearPageContent(this._bookId, this.BookPage.PageInfo);
         }
         #endregion
 
@@ -370,7 +370,7 @@ namespace TelveRia.NotePage
         {
             if (this.BookPage == null)
                 return;
-            this.BookPage.NewRecrdTc(this._bookId, this.BookPage.PageInfo.pageid, mode, this.Config.BackgroundColorIndex, this._p);
+            this.BookPage.NewRecordTc(this._bookId, this.BookPage.PageInfo.pageid, mode, this.Config.BackgroundColorIndex, this._recorder);
         }
         #endregion
 
@@ -390,7 +390,7 @@ namespace TelveRia.NotePage
 
             this._win = new CameraWin(Path.Combine(Consts.PictureFolder, name), name, this);
             this._IsCameraWin = true;
-            this._win.Owner = this.SetVoiceMainMenu;
+            this._win.Owner = this.PageWindow;
             this._win.Closed += (s, e) =>
             {
                 this._win = null;
@@ -404,7 +404,7 @@ namespace TelveRia.NotePage
         /// </summary>
         /// <param name="savepath">笔记文件夹中的照片文件名，复制到页面文件夹</param>
         /// <param name="flag"></param>
-        public void AddCaremTC(string savepath, int flag)
+        public void AddCameraPicture(string savepath, int flag)
         {
             ImageNameFormater.PageNum++;
             if (this.BookPage == null)
@@ -412,7 +412,7 @@ namespace TelveRia.NotePage
             string pagepath = BookClass.GetPagePath(this._bookId, this.BookPage.PageInfo.pageid);
             Directory.CreateDirectory(pagepath);
             File.Copy(Path.Combine(Consts.PictureFolder, savepath), Path.Combine(pagepath, savepath), true);
-            var tc = new PENAPIFUN.MyTC(this.BookPage.getpicindex());
+            var tc = new PENAPIFUN.MyTC(this.BookPage.NextPicIndex());
             tc.NewTC(this.BookPage.Tc, null, null, null, null, savepath, PENAPIFUN.MyTC.tctypeFile, this._bookId, this.BookPage.PageInfo.pageid, flag);
             this.BookPage.IsNeedSave = true;
         }

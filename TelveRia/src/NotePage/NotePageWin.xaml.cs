@@ -74,7 +74,7 @@ namespace TelveRia.NotePage
         /// <summary>
         /// 取消当前页所有图片的选中
         /// </summary>
-        public void picunactive()
+        public void UnactivatePictures()
         {
             if (_vm.BookPage == null)
                 return;
@@ -98,7 +98,7 @@ namespace TelveRia.NotePage
             Toolbar.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
             BtnShowMenu.Visibility = show ? Visibility.Collapsed : Visibility.Visible;
             if (!show)
-                girdPenPopup.Visibility = Visibility.Collapsed;
+                penPopup.Visibility = Visibility.Collapsed;
         }
 
         private void NotePageWin_OnLoaded(object sender, RoutedEventArgs e)
@@ -132,7 +132,7 @@ namespace TelveRia.NotePage
         private void Book_OnStylusUp(object sender, StylusEventArgs e)
         {
             // 页面上抬笔后关闭笔设置弹窗（弹窗打开时误画的小笔画已由页面擦除）
-            girdPenPopup.Visibility = Visibility.Collapsed;
+            penPopup.Visibility = Visibility.Collapsed;
         }
 
         private void BtnClose_OnClick(object sender, RoutedEventArgs e)
@@ -154,7 +154,7 @@ namespace TelveRia.NotePage
         {
             if (_vm.Selection == Selection.Pen)
             {
-                girdPenPopup.Visibility = girdPenPopup.Visibility == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
+                penPopup.Visibility = penPopup.Visibility == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
                 return;
             }
             _vm.SetSelection(Selection.Pen);
@@ -162,7 +162,7 @@ namespace TelveRia.NotePage
 
         private void BtnErase_OnClick(object sender, RoutedEventArgs e)
         {
-            girdPenPopup.Visibility = Visibility.Collapsed;
+            penPopup.Visibility = Visibility.Collapsed;
             _vm.SetSelection(Selection.Erase);
         }
 
@@ -173,13 +173,13 @@ namespace TelveRia.NotePage
 
         private void BtnCamera_OnClick(object sender, RoutedEventArgs e)
         {
-            picunactive();
+            UnactivatePictures();
             _vm.OnCameraCommand();
         }
 
         private void BtnClear_OnClick(object sender, RoutedEventArgs e)
         {
-            girdPenPopup.Visibility = Visibility.Collapsed;
+            penPopup.Visibility = Visibility.Collapsed;
             _vm.OnClearCommand();
         }
 

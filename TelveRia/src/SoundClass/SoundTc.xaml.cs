@@ -39,7 +39,7 @@ namespace TelveRia.SoundClass
 
         private List<ClassroomMark> nonDuplicateMarkList;
 
-        private NotePage.reciredddd m_pageRecorder;
+        private NotePage.PageRecorder m_pageRecorder;
         private Point mouseDownPoint;
         private Point mouseDownCent;
         private bool m_mousedown;
@@ -49,7 +49,7 @@ namespace TelveRia.SoundClass
         private static int g_zIndexCount;
         private bool m_buttonTouched;
 
-        public SoundTc(int recordid, NotePage.NoteBookPage noteBookPage, int countid, NotePage.reciredddd pageRecorder, long pageid)
+        public SoundTc(int recordid, NotePage.NoteBookPage noteBookPage, int countid, NotePage.PageRecorder pageRecorder, long pageid)
         {
             InitializeComponent();
             recordtc.Height = _recht;
@@ -92,7 +92,7 @@ namespace TelveRia.SoundClass
         {
             if (m_pageRecorder != null)
             {
-                TimeTextLength = m_pageRecorder.geti();
+                TimeTextLength = m_pageRecorder.GetRecordSeconds();
             }
             recordtime.Text = GetAllTime(TimeTextLength);
         }
@@ -241,7 +241,7 @@ namespace TelveRia.SoundClass
             }
 
             RecordTurnPageFlag.IsRecordingFlag = false;
-            _noteBookPage.NotePagePageNumGeneralSound.SetVoiceMainMenu.SetVoiceStatus();
+            _noteBookPage.PageModel.PageWindow.SetVoiceStatus();
 
             stopingtext.Visibility = Visibility.Hidden;
             playRecordtext.Visibility = Visibility.Hidden;
@@ -253,7 +253,7 @@ namespace TelveRia.SoundClass
             StopPlaySoundTimer();
             StopRecordTimerText();
 
-            _noteBookPage.NotePagePageNumGeneralSound.Book.Visiblepagemun();
+            _noteBookPage.PageModel.Book.Visiblepagemun();
 
             _noteBookPage.SaveRecordClassroomMark();
         }
@@ -281,7 +281,7 @@ namespace TelveRia.SoundClass
             if (m_pageRecorder != null)
                 m_pageRecorder.StopSelfRecord(this);
             RecordTurnPageFlag.IsRecordingFlag = false;
-            _noteBookPage.NotePagePageNumGeneralSound.SetVoiceMainMenu.SetVoiceStatus();
+            _noteBookPage.PageModel.PageWindow.SetVoiceStatus();
         }
         public void SetNewRecordTcInfo(Grid gd)
         {
@@ -353,8 +353,8 @@ namespace TelveRia.SoundClass
             SetLoadRecordTcInfo(PageRecInfo, gd, wt, wh);
             if (m_pageRecorder != null)
             {
-                TimeTextLength = m_pageRecorder.geti();
-                if (m_pageRecorder.isrec(this.m_pageid,_soundcountid,this))
+                TimeTextLength = m_pageRecorder.GetRecordSeconds();
+                if (m_pageRecorder.IsRecordingOf(this.m_pageid,_soundcountid,this))
                 {
                     if(_recordtimer==null)
                     {
@@ -918,7 +918,7 @@ namespace TelveRia.SoundClass
                 _noteBookPage.GeneralSounder.generalRecordPlayingBtn.Visibility = Visibility.Visible;
                 _noteBookPage.GeneralSounder.LoadAllClassroomMarks();
 
-                _noteBookPage.NotePagePageNumGeneralSound.Book.Hiddenpagemun();
+                _noteBookPage.PageModel.Book.Hiddenpagemun();
 
                 recordingBorder.BorderBrush = new SolidColorBrush(Color.FromRgb(70, 150, 233));
                 Panel.SetZIndex(_noteBookPage.GeneralSounder, 3);

@@ -5,32 +5,30 @@ using System.Collections.Generic;
 
 namespace TelveRia.NotePage
 {
-    public class reciredddd
+    public class PageRecorder
     {
         public List<LeNoteApi.BookClass.PageInfo> m_gpages;
         
         public long MPageid = -1;
         private System.Windows.Threading.DispatcherTimer _recordtimer;
-        private int _mtimetext = 0;
-        private int _m_reid = -1;
+        private int _recordSeconds = 0;
+        private int _recordId = -1;
         private SoundRecord m_record;
         public static SoundTc m_tc;
         public void ClearPage(long pageid)
         {
-            long a = pageid;
-            long b = this.MPageid;
         }
-        public int geti()
+        public int GetRecordSeconds()
         {
-            return _mtimetext;
+            return _recordSeconds;
         }
-        public void StartRecodrTimerText(object sender, EventArgs e)
+        public void OnRecordTimerTick(object sender, EventArgs e)
         {
-            _mtimetext++;
+            _recordSeconds++;
         }
-        public bool isrecord()
+        public bool IsRecording()
         {
-            if (this.MPageid >= 0 && this._m_reid >= 0)
+            if (this.MPageid >= 0 && this._recordId >= 0)
             {
 
                 return true;
@@ -40,9 +38,9 @@ namespace TelveRia.NotePage
                 return false;
             }
         }
-        public bool isrec(long pageid, int recid, SoundTc _tc)
+        public bool IsRecordingOf(long pageid, int recid, SoundTc _tc)
         {
-            if (pageid >= 0 && recid >= 0 && pageid == this.MPageid && recid == this._m_reid)
+            if (pageid >= 0 && recid >= 0 && pageid == this.MPageid && recid == this._recordId)
             {
                 m_tc = _tc;
                 return true;
@@ -57,7 +55,7 @@ namespace TelveRia.NotePage
         {
 
             m_tc = _tc;
-            this._mtimetext = 0;
+            this._recordSeconds = 0;
             try
             {
                 this.m_record = new SoundRecord(recordpath);
@@ -75,7 +73,7 @@ namespace TelveRia.NotePage
                 {
                     this._recordtimer = new System.Windows.Threading.DispatcherTimer();
                     this._recordtimer.Interval = TimeSpan.FromSeconds(1);
-                    this._recordtimer.Tick += new EventHandler(StartRecodrTimerText);
+                    this._recordtimer.Tick += new EventHandler(OnRecordTimerTick);
                 }
                 else
                 {
@@ -83,7 +81,7 @@ namespace TelveRia.NotePage
                 }
                 this._recordtimer.Start();
                 this.MPageid = pageid;
-                this._m_reid = reid;
+                this._recordId = reid;
             }
 
         }
@@ -109,10 +107,10 @@ namespace TelveRia.NotePage
                             BookClass.PageInfo pageinfo = m_gpages[n];
                             for (int j = 0; pageinfo.PRecInfo != null && j < pageinfo.PRecInfo.Count; j++)
                             {
-                                if (pageinfo.PRecInfo[j].RecIndex == this._m_reid)
+                                if (pageinfo.PRecInfo[j].RecIndex == this._recordId)
                                 {
                                     BookClass.PageRecInfo rinfo = pageinfo.PRecInfo[j];
-                                    rinfo.RecLenth = GetAllTime(this._mtimetext);
+                                    rinfo.RecLenth = FormatTime(this._recordSeconds);
                                     pageinfo.PRecInfo[j] = rinfo;
                                     m_gpages[n] = pageinfo;
                                     BookshelfUtilitis.bookshelfInfo.SavePage(pageinfo);
@@ -123,9 +121,9 @@ namespace TelveRia.NotePage
                         }
                     }
                 }
-                _mtimetext = 0;
+                _recordSeconds = 0;
                 this.MPageid = -1;
-                this._m_reid = -1;
+                this._recordId = -1;
                 if (this.m_record != null)
                 {
                     this.m_record.StopRecording();
@@ -168,7 +166,7 @@ namespace TelveRia.NotePage
         /// </summary>
         /// <param name="time"></param>
         /// <returns></returns>
-        public static string GetAllTime(int time)
+        public static string FormatTime(int time)
         {
             string shour, smin, ssec;
             int rtime = time;
