@@ -42,7 +42,7 @@ namespace TelveRia.NotePage
         /// 当前显示相机 红外相机以外的相机
         /// </summary>
         private int cameraid700c = 0;
-        private BitmapSource _mbmp;
+        private BitmapSource _shot;
 
         public CameraWin(String fileName,String savepath, NotePageModel pagemodel)
         {
@@ -54,7 +54,7 @@ namespace TelveRia.NotePage
 
             if (MultimediaUtil.VideoInputNames.Length > 1)
             {
-                rotateca.Visibility = Visibility.Visible;//显示切换按钮
+                switchCameraButton.Visibility = Visibility.Visible;//显示切换按钮
                 for (int i = 0; i < MultimediaUtil.VideoInputNames.Length; i++)
                 {
                     if (MultimediaUtil.VideoInputNames[i] == "Intel(R) RealSense(TM) 3D Camera (R200) RGB")
@@ -62,7 +62,7 @@ namespace TelveRia.NotePage
                         vce.VideoCaptureSource = MultimediaUtil.VideoInputNames[i];
                         cameraid700 = 1;
                         cameraid700c = 1;
-                        c700q = i;
+                        _realSenseIndex = i;
                     }
                 }
                 if (cameraid700 == 0)
@@ -73,12 +73,12 @@ namespace TelveRia.NotePage
             }
             else if (MultimediaUtil.VideoInputNames.Length == 1)
             {
-                rotateca.Visibility = Visibility.Hidden;
+                switchCameraButton.Visibility = Visibility.Hidden;
                 vce.VideoCaptureSource = MultimediaUtil.VideoInputNames[cameraid];
             }
             else
             {
-                rotateca.Visibility = Visibility.Hidden;
+                switchCameraButton.Visibility = Visibility.Hidden;
             }
 
             aTimer.Enabled = true;
@@ -88,7 +88,7 @@ namespace TelveRia.NotePage
 
         public void SetTimerParam()
         {
-            aTimer.Elapsed += new ElapsedEventHandler(Openjudgment);
+            aTimer.Elapsed += new ElapsedEventHandler(OnTimerElapsed);
             //设置时间控件运行的时间单位   毫秒
            aTimer.Interval = 1000;
             //是否重复执行
@@ -216,7 +216,7 @@ namespace TelveRia.NotePage
         private void OnClickShootButton(object sender, RoutedEventArgs e)
         {
             
-            rotateca.Visibility = Visibility.Hidden;
+            switchCameraButton.Visibility = Visibility.Hidden;
 
             var scaleXBackup = FlipTransformer.ScaleX;
             var scaleYBackup = FlipTransformer.ScaleY;
@@ -238,10 +238,10 @@ namespace TelveRia.NotePage
             picture.Height = vce.ActualHeight;
             
             picture.Visibility = Visibility.Visible;
-            quedingtext.Visibility = Visibility.Hidden;
-            careturn.Visibility = Visibility.Hidden;
+            shootButton.Visibility = Visibility.Hidden;
+            closeButton.Visibility = Visibility.Hidden;
             ok.Visibility = Visibility.Visible;
-            quxia.Visibility = Visibility.Visible;
+            cancelButton.Visibility = Visibility.Visible;
             bmp.Render(vce);
 
             BitmapEncoder encoder1 = new PngBitmapEncoder();
@@ -264,7 +264,7 @@ namespace TelveRia.NotePage
 
             ImageSourceConverter converter = new ImageSourceConverter();
             BitmapSource bitmapsource = (BitmapSource)converter.ConvertFrom(st);
-            this._mbmp = bitmapsource;
+            this._shot = bitmapsource;
             picture.Background = null;
             ImageBrush a = new ImageBrush(bitmapsource);
             picture.Background = a;
@@ -274,7 +274,7 @@ namespace TelveRia.NotePage
         }
 
 
-        private void Openjudgment(Object source, ElapsedEventArgs e)
+        private void OnTimerElapsed(Object source, ElapsedEventArgs e)
         {
         }
 
@@ -335,11 +335,11 @@ namespace TelveRia.NotePage
           );
             if (aTimer.Enabled)
                 SetTimerParam();
-            quedingtext.Visibility = Visibility.Visible;
+            shootButton.Visibility = Visibility.Visible;
         }
 
-        private int c700q = -1;
-        private int c700h = -1;
+        private int _realSenseIndex = -1;
+        private int _userFacingIndex = -1;
         #region 左右
         System.Timers.Timer aTimer = new System.Timers.Timer();
         
@@ -488,7 +488,7 @@ namespace TelveRia.NotePage
 
         private void Change_OnClick(object sender, RoutedEventArgs e)
         {
-            quedingtext.Visibility = Visibility.Hidden;
+            shootButton.Visibility = Visibility.Hidden;
             string name = "";
             if (MultimediaUtil.VideoInputNames.Length > 1)
             {
@@ -499,9 +499,9 @@ namespace TelveRia.NotePage
                     switch (cameraid700c)
                     {
                         case 0://后置相机
-                            if (c700q != -1)//真相机不为-1，上次也有过真的
+                            if (_realSenseIndex != -1)//真相机不为-1，上次也有过真的
                             {
-                                name = MultimediaUtil.VideoInputNames[c700q];
+                                name = MultimediaUtil.VideoInputNames[_realSenseIndex];
                                 cameraid700c = 1;
                             }
                             else//真相机为-1，在未找到真相机下一次都找
@@ -518,9 +518,9 @@ namespace TelveRia.NotePage
                             }
                             break;
                         case 1:
-                            if (c700h != -1)//找到假相机
+                            if (_userFacingIndex != -1)//找到假相机
                             {
-                                name = MultimediaUtil.VideoInputNames[c700h];
+                                name = MultimediaUtil.VideoInputNames[_userFacingIndex];
                                 cameraid700c = 0;
                             }
                             for (int i = 0; i < MultimediaUtil.VideoInputNames.Length; i++)
@@ -528,7 +528,7 @@ namespace TelveRia.NotePage
                                 if (MultimediaUtil.VideoInputNames[i] == "User Facing Right")
                                 {
                                     name = MultimediaUtil.VideoInputNames[i];
-                                    c700h = i;
+                                    _userFacingIndex = i;
                                     cameraid700c = 0;
                                     break;
                                 }
@@ -554,7 +554,7 @@ namespace TelveRia.NotePage
                 } 
                 vce.VideoCaptureSource = name;
                 _checkFlip(vce.VideoCaptureSource);
-                quedingtext.Visibility = Visibility.Visible;
+                shootButton.Visibility = Visibility.Visible;
             }
         }
 
@@ -644,25 +644,25 @@ namespace TelveRia.NotePage
 
         private void ImageButton_Click(object sender, RoutedEventArgs e)
         {
-            rotateca.Visibility = Visibility.Visible;
+            switchCameraButton.Visibility = Visibility.Visible;
             picture.Visibility = Visibility.Hidden;
             ok.Visibility = Visibility.Hidden;
-            quxia.Visibility = Visibility.Hidden;
-            quedingtext.Visibility = Visibility.Visible;
-            careturn.Visibility = Visibility.Visible;
+            cancelButton.Visibility = Visibility.Hidden;
+            shootButton.Visibility = Visibility.Visible;
+            closeButton.Visibility = Visibility.Visible;
         }
 
         private void ImageButton_Click_1(object sender, RoutedEventArgs e)
         {
 
-            rotateca.Visibility = Visibility.Visible;
-            if (this._mbmp != null)
+            switchCameraButton.Visibility = Visibility.Visible;
+            if (this._shot != null)
             {
 
 
                 BitmapEncoder encoder = new PngBitmapEncoder();
 
-                encoder.Frames.Add(BitmapFrame.Create(this._mbmp));
+                encoder.Frames.Add(BitmapFrame.Create(this._shot));
                    
 
                     using (MemoryStream stream = new MemoryStream())
@@ -688,7 +688,7 @@ namespace TelveRia.NotePage
                     _pagemodel.AddCameraPicture(this._savepath, flag);
                 }
 
-                        this._mbmp = null;
+                        this._shot = null;
             }
             vce.Stop();
             vce.Close();
