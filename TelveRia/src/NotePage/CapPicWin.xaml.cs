@@ -79,11 +79,11 @@ namespace TelveRia.NotePage
 
         private void ImageButton_Click_1(object sender, RoutedEventArgs e)
         {
-            if (!this.cropBox.m_SeletSaveRect.IsEmpty)
+            if (!this.cropBox.SelectedRect.IsEmpty)
             {
-                this._Tc.leimage.Image = CropPicture(this.cropBox.m_SeletSaveRect);
-                this._Tc.leimage.Width = this.cropBox.m_SeletSaveRect.Width;
-                this._Tc.leimage.Height = this.cropBox.m_SeletSaveRect.Height;
+                this._Tc.leimage.Image = CropPicture(this.cropBox.SelectedRect);
+                this._Tc.leimage.Width = this.cropBox.SelectedRect.Width;
+                this._Tc.leimage.Height = this.cropBox.SelectedRect.Height;
             }
             Close();
         }

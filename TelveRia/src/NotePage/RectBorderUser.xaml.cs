@@ -14,12 +14,12 @@ namespace TelveRia.NotePage
         {
             this.InitializeComponent();
         }
-        private DownOrigin starorigin;
-        private bool _ismousedowm = false;
-        private Point? _zxshipoint = null;
+        private DownOrigin _dragOrigin;
+        private bool _isMouseDown = false;
+        private Point? _firstDownPoint = null;
         private Point _starpot = new Point();
-        private double _sewt = 0;
-        private double _seht = 0;
+        private double _selectionWidth = 0;
+        private double _selectionHeight = 0;
         private double _seletmargleft = 0;
         private double _seletmargtop = 0;
         private double _seletmargright = 0;
@@ -28,7 +28,7 @@ namespace TelveRia.NotePage
         /// <summary>
         /// 用于保存图片的尺寸
         /// </summary>
-        public Int32Rect m_SeletSaveRect;
+        public Int32Rect SelectedRect;
 
         /// <summary>
         /// Mouse下去过
@@ -97,11 +97,11 @@ namespace TelveRia.NotePage
             if (_starpot.Y >= pic.ActualHeight)
                 _starpot.Y = this.pic.ActualHeight;
 
-            if (!_zxshipoint.HasValue)
+            if (!_firstDownPoint.HasValue)
             {
-                _zxshipoint = _starpot;
+                _firstDownPoint = _starpot;
             }
-            _seht = sletrect.Height;
+            _selectionHeight = sletrect.Height;
             this._seletmargleft = sletrect.Margin.Left;
             this._seletmargtop = sletrect.Margin.Top;
             this._seletmargright = sletrect.Margin.Right;
@@ -109,34 +109,34 @@ namespace TelveRia.NotePage
 
 
 
-            _ismousedowm = true;
+            _isMouseDown = true;
             this.pic.CaptureMouse();
 
             switch (ctltag)
             {
                 case "TopLeft":
-                    starorigin = DownOrigin.TopLeft;
+                    _dragOrigin = DownOrigin.TopLeft;
                     break;
                 case "TopCenter":
-                    starorigin = DownOrigin.TopCenter;
+                    _dragOrigin = DownOrigin.TopCenter;
                     break;
                 case "TopRight":
-                    starorigin = DownOrigin.TopRight;
+                    _dragOrigin = DownOrigin.TopRight;
                     break;
                 case "CenterLeft":
-                    starorigin = DownOrigin.CenterLeft;
+                    _dragOrigin = DownOrigin.CenterLeft;
                     break;
                 case "CenterRight":
-                    starorigin = DownOrigin.CenterRight;
+                    _dragOrigin = DownOrigin.CenterRight;
                     break;
                 case "BottomLeft":
-                    starorigin = DownOrigin.BottomLeft;
+                    _dragOrigin = DownOrigin.BottomLeft;
                     break;
                 case "BottomCenter":
-                    starorigin = DownOrigin.BottomCenter;
+                    _dragOrigin = DownOrigin.BottomCenter;
                     break;
                 case "BottomRight":
-                    starorigin = DownOrigin.BottomRight;
+                    _dragOrigin = DownOrigin.BottomRight;
                     break;
             }
         }
@@ -146,7 +146,7 @@ namespace TelveRia.NotePage
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            if (_ismousedowm)
+            if (_isMouseDown)
             {
                 var endPotin = e.GetPosition(this.pic);
                 if (endPotin.X <= 0)
@@ -161,7 +161,7 @@ namespace TelveRia.NotePage
                 if (endPotin.Y >= pic.ActualHeight)
                     endPotin.Y = pic.ActualHeight;
 
-                switch (starorigin)
+                switch (_dragOrigin)
                 {
                     case DownOrigin.TopLeft:
                         this.SetTopLeft(endPotin);
@@ -222,10 +222,10 @@ namespace TelveRia.NotePage
                 this.bottonrect.Height = this.picrq.ActualHeight - p3.Y;
                 this.rightrect.Height = this.picrq.ActualHeight - this.bottonrect.Height;
                 this.rightrect.Width = this.picrq.ActualWidth - this.toprect.Width;
-                this.m_SeletSaveRect.X = (int)sletrect.Margin.Left + 5;
-                this.m_SeletSaveRect.Y = (int)sletrect.Margin.Top + 5;
-                this.m_SeletSaveRect.Width = (int)sletrect.ActualWidth - 10;
-                this.m_SeletSaveRect.Height = (int)sletrect.ActualHeight - 10;
+                this.SelectedRect.X = (int)sletrect.Margin.Left + 5;
+                this.SelectedRect.Y = (int)sletrect.Margin.Top + 5;
+                this.SelectedRect.Width = (int)sletrect.ActualWidth - 10;
+                this.SelectedRect.Height = (int)sletrect.ActualHeight - 10;
             }
         }
 
@@ -235,10 +235,10 @@ namespace TelveRia.NotePage
         protected override void OnMouseUp(MouseButtonEventArgs e)
         {
             base.OnMouseUp(e);
-            if (_ismousedowm)
+            if (_isMouseDown)
             {
-                _ismousedowm = false;
-                starorigin = DownOrigin.None;
+                _isMouseDown = false;
+                _dragOrigin = DownOrigin.None;
             }
             if (_ismovedown)
             {
@@ -633,24 +633,24 @@ namespace TelveRia.NotePage
 
             if (_starpot.Y >= pic.ActualHeight)
                 _starpot.Y = this.pic.ActualHeight;
-            if (!_zxshipoint.HasValue)
+            if (!_firstDownPoint.HasValue)
             {
-                _zxshipoint = _starpot;
+                _firstDownPoint = _starpot;
             }
-            _seht = sletrect.Height;
+            _selectionHeight = sletrect.Height;
             this._seletmargleft = sletrect.Margin.Left;
             this._seletmargtop = sletrect.Margin.Top;
             this._seletmargright = sletrect.Margin.Right;
             this._seletmargbottom = sletrect.Margin.Bottom;
             this.pic.CaptureMouse();
-            _ismousedowm = true;
-            starorigin = DownOrigin.Moveing;
+            _isMouseDown = true;
+            _dragOrigin = DownOrigin.Moveing;
         }
 
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            this.m_SeletSaveRect = new Int32Rect(0, 0, (int)this.pic.ActualWidth, (int)this.pic.ActualHeight);
+            this.SelectedRect = new Int32Rect(0, 0, (int)this.pic.ActualWidth, (int)this.pic.ActualHeight);
         }
 
 
