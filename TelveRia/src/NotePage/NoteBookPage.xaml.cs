@@ -463,7 +463,7 @@ namespace TelveRia.NotePage
         /// <param name="param"></param>
         private void SaveContentSync(object param)
         {
-            MYSaveParam pp = (MYSaveParam)param;
+            PageSaveParam pp = (PageSaveParam)param;
             long notebookid = pp.notebookid;
             string BookTitle = pp.BookTitle;
             if (this._lastSavedBookId != notebookid)
@@ -559,7 +559,7 @@ namespace TelveRia.NotePage
         /// <param name="param"></param>
         private void SaveContentOnUiThread(object param)
         {
-            MYSaveParam pp = (MYSaveParam)param;
+            PageSaveParam pp = (PageSaveParam)param;
             long notebookid = pp.notebookid;
 
             if (this._lastSavedBookId != notebookid)
@@ -714,7 +714,7 @@ namespace TelveRia.NotePage
 
                 this.Id = notebookid;
                 this.PageInfo = pageInfo;
-                MYSaveParam pp = new MYSaveParam();
+                PageSaveParam pp = new PageSaveParam();
                 pp.notebookid = notebookid;
                 pp.pagelistindex = pagelistindex;
                 pp.pageInfo = pageInfo;
@@ -766,7 +766,7 @@ namespace TelveRia.NotePage
 
             this.Id = notebookid;
             this.PageInfo = pageInfo;
-            MYSaveParam pp = new MYSaveParam();
+            PageSaveParam pp = new PageSaveParam();
             pp.notebookid = notebookid;
             pp.pagelistindex = pagelistindex;
             pp.pageInfo = pageInfo;
