@@ -7,16 +7,16 @@ namespace KTPenEngine
     
     public interface IBook
     {
-        void Visiblepagemun();
-        void Hiddenpagemun();
+        void ShowPageNumber();
+        void HidePageNumber();
         event EventHandler CannotTurnPage;//屏蔽翻页回调事件
         event EventHandler AnimationCompleted;
         void RotateTransBook(int mode);
-        void pagetu();
+        void SnapshotPage();
 
-        bool isonetouch{get;set;}
-        void clearstartPage();
-        void statpageindex(int pageindex);
+        bool IsOneTouch{get;set;}
+        void ClearStartPage();
+        void SetStartPage(int pageindex);
 
         void DropPage();
         bool IsPageDragging();

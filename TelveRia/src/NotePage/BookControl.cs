@@ -78,7 +78,7 @@ namespace TelveRia.NotePage
         /// <summary>
         /// 为真时单指滑动翻页，否则需两指
         /// </summary>
-        public bool isonetouch { get; set; }
+        public bool IsOneTouch { get; set; }
 
         public int MaxPageCount
         {
@@ -117,12 +117,12 @@ namespace TelveRia.NotePage
             ShowPage(index);
         }
 
-        public void Visiblepagemun()
+        public void ShowPageNumber()
         {
             _pageNumber.Visibility = Visibility.Visible;
         }
 
-        public void Hiddenpagemun()
+        public void HidePageNumber()
         {
             _pageNumber.Visibility = Visibility.Hidden;
         }
@@ -153,7 +153,7 @@ namespace TelveRia.NotePage
         /// <summary>
         /// 把当前页截图放到翻页层上，翻页动画滑动的是这张截图
         /// </summary>
-        public void pagetu()
+        public void SnapshotPage()
         {
             int w = (int)_pageHost.ActualWidth;
             int h = (int)_pageHost.ActualHeight;
@@ -170,7 +170,7 @@ namespace TelveRia.NotePage
         /// <summary>
         /// 清除起始页：不再显示任何页
         /// </summary>
-        public void clearstartPage()
+        public void ClearStartPage()
         {
             ClearPageStatus();
             _pageHost.Content = null;
@@ -182,7 +182,7 @@ namespace TelveRia.NotePage
         /// 不带动画地显示指定页
         /// </summary>
         /// <param name="pageindex"></param>
-        public void statpageindex(int pageindex)
+        public void SetStartPage(int pageindex)
         {
             if (pageindex < 0 || pageindex >= _items.Count)
                 return;
@@ -237,7 +237,7 @@ namespace TelveRia.NotePage
 
             double from = _dragTransform.X;
             ClearDrag();
-            pagetu();
+            SnapshotPage();
             ShowPage(index);
 
             double width = this.ActualWidth;
@@ -289,7 +289,7 @@ namespace TelveRia.NotePage
             int count = 0;
             foreach (var item in e.Manipulators)
                 count++;
-            return isonetouch ? count == 1 : count == 2;
+            return IsOneTouch ? count == 1 : count == 2;
         }
 
         private void BookControl_ManipulationDelta(object sender, ManipulationDeltaEventArgs e)

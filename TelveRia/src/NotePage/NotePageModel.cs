@@ -73,7 +73,7 @@ namespace TelveRia.NotePage
             this.Book = win.book;
             this._book.AnimationCompleted += Book_AnimationCompleted;
             this._book.ItemsSource = this._pages;
-            this._book.statpageindex(index);
+            this._book.SetStartPage(index);
             this.ShowPage();
         }
 

@@ -168,7 +168,7 @@ namespace TelveRia.SoundClass
                 Visibility = Visibility.Hidden;
                 GeneralOriginSoundTc.StopClassroomMarkFlag = true;
                 GeneralOriginSoundTc.recordstop_Click(null, null);
-                GeneralSoundBookPage.PageModel.Book.Visiblepagemun();
+                GeneralSoundBookPage.PageModel.Book.ShowPageNumber();
             }
 
           

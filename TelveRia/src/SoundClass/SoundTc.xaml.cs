@@ -253,7 +253,7 @@ namespace TelveRia.SoundClass
             StopPlaySoundTimer();
             StopRecordTimerText();
 
-            _noteBookPage.PageModel.Book.Visiblepagemun();
+            _noteBookPage.PageModel.Book.ShowPageNumber();
 
             _noteBookPage.SaveRecordClassroomMark();
         }
@@ -918,7 +918,7 @@ namespace TelveRia.SoundClass
                 _noteBookPage.GeneralSounder.generalRecordPlayingBtn.Visibility = Visibility.Visible;
                 _noteBookPage.GeneralSounder.LoadAllClassroomMarks();
 
-                _noteBookPage.PageModel.Book.Hiddenpagemun();
+                _noteBookPage.PageModel.Book.HidePageNumber();
 
                 recordingBorder.BorderBrush = new SolidColorBrush(Color.FromRgb(70, 150, 233));
                 Panel.SetZIndex(_noteBookPage.GeneralSounder, 3);
