@@ -6,7 +6,7 @@ namespace LeNoteApi
     public static class RecordTurnPageFlag
     {
         public static bool IsRecordingFlag;
-        public static bool HaveRrecordingFlag;
+        public static bool HaveRecordingFlag;
         public static bool DonotRemindCloseRecord;
         public static bool DonotRemindNewRecord;
         public static bool DonotRemindStopRecording;

@@ -951,7 +951,7 @@ namespace TelveRia.NotePage
                 }
             }
 
-            LeNoteApi.RecordTurnPageFlag.HaveRrecordingFlag = true;
+            LeNoteApi.RecordTurnPageFlag.HaveRecordingFlag = true;
 
             // 3. 寻得第一个未占用的录音编号
             int soundindex = 0;

@@ -192,7 +192,7 @@ namespace TelveRia.SoundClass
 
             }
 
-            RecordTurnPageFlag.HaveRrecordingFlag = false;
+            RecordTurnPageFlag.HaveRecordingFlag = false;
             BookPage.ClassroomMarkPlayFlag = true;
             var soundTc = BookPage.AllSoundList.Find(sound => sound.m_RecordPath.Equals(SoundTcPath));
             if (soundTc == null) return;

@@ -171,7 +171,7 @@ namespace TelveRia.SoundClass
             {
 
             }
-            RecordTurnPageFlag.HaveRrecordingFlag = false;
+            RecordTurnPageFlag.HaveRecordingFlag = false;
         }
         public void DeleteSound()
         {
@@ -224,7 +224,7 @@ namespace TelveRia.SoundClass
         {
             recordclose.Visibility = Visibility.Hidden;
             stopingtext.Visibility = Visibility.Hidden;
-            RecordTurnPageFlag.HaveRrecordingFlag = false;
+            RecordTurnPageFlag.HaveRecordingFlag = false;
             StopRecording();
         }
 
@@ -1112,7 +1112,7 @@ namespace TelveRia.SoundClass
                 playRecordtext.Visibility = Visibility.Hidden;
                 if (sender != null)
                 {
-                    RecordTurnPageFlag.HaveRrecordingFlag = false;
+                    RecordTurnPageFlag.HaveRecordingFlag = false;
                 }
 
                 if (this.SoundPlayer != null)
@@ -1373,7 +1373,7 @@ namespace TelveRia.SoundClass
             {
                 _noteBookPage.GeneralSounder.GeneralOriginSoundTc = this;
             }
-            RecordTurnPageFlag.HaveRrecordingFlag = false;
+            RecordTurnPageFlag.HaveRecordingFlag = false;
             StopRecording();
         }
 
