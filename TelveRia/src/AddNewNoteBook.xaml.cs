@@ -148,8 +148,8 @@ namespace TelveRia
         {
             if (this._model._mainModel != null)
             {
-                this._model._mainModel._vieWindow.IsEnabled = true;
-                this._model._mainModel._vieWindow.Activate();
+                this._model._mainModel._viewWindow.IsEnabled = true;
+                this._model._mainModel._viewWindow.Activate();
             }
         }
 

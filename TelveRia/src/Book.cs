@@ -162,16 +162,16 @@ namespace TelveRia
             }
         }
 
-        private bool _isSuoPingBookImage;
-        public bool IsSuoPingBookImage
+        private bool _isLockScreenBookImage;
+        public bool IsLockScreenBookImage
         {
-            get { return _isSuoPingBookImage; }
+            get { return _isLockScreenBookImage; }
             set
             {
-                if (_isSuoPingBookImage != value)
+                if (_isLockScreenBookImage != value)
                 {
-                    _isSuoPingBookImage = value;
-                    this.NotifyPropertyChanged("IsSuoPingBookImage");
+                    _isLockScreenBookImage = value;
+                    this.NotifyPropertyChanged("IsLockScreenBookImage");
                 }
             }
         }
@@ -259,7 +259,7 @@ namespace TelveRia
         /// </summary>
 
         private string _pageMun;
-        public string PageMun
+        public string PageNum
         {
             get { return _pageMun; }
             set
@@ -278,7 +278,7 @@ namespace TelveRia
                         PageMunPageS = false;
                         NPageMunPageS = true;
                     }
-                    this.NotifyPropertyChanged("PageMun");
+                    this.NotifyPropertyChanged("PageNum");
                 }
             }
         }
@@ -359,7 +359,7 @@ namespace TelveRia
             book.editpageid = SelectPageId;
             book.pagebkid = pageBackgrounds;
             book.isdesk = IsDesk;
-            book.pagenum = Convert.ToInt16(this.PageMun);
+            book.pagenum = Convert.ToInt16(this.PageNum);
             book.title = this.Title;
             LeNoteApi.BookshelfUtilitis.SaveBook(NoteBookId, 3, book);
         }

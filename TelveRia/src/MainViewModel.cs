@@ -24,12 +24,12 @@ namespace TelveRia
 
         private readonly MainWindow _win;
         /// <summary>拥有书架的窗口，对话框打开时禁用它</summary>
-        public Window _vieWindow;
+        public Window _viewWindow;
 
         public MainViewModel(MainWindow win)
         {
             _win = win;
-            _vieWindow = win;
+            _viewWindow = win;
             Books = new ObservableCollection<Book>();
             HasUpdate = App.GCanUpdate;
             LoadBooks();
@@ -132,7 +132,7 @@ namespace TelveRia
                     IsBooklx = config.booklx,
                     IsDesk = config.isdesk,
                     SelectPageId = config.editpageid,
-                    PageMun = config.pagenum.ToString(),
+                    PageNum = config.pagenum.ToString(),
                     IsQuckBookTitle = config.booklx == 1
                 };
                 book.ImageSource = book.BookBackground;
@@ -172,7 +172,7 @@ namespace TelveRia
                 _addNewNoteBook._model.NoteBookPageBackgroundIndex = book.pageBackgrounds;
             }
             _addNewNoteBook.Owner = _win;
-            _vieWindow.IsEnabled = false;
+            _viewWindow.IsEnabled = false;
             _addNewNoteBook.Show();
         }
 

@@ -211,7 +211,7 @@ namespace TelveRia
         private void MainWindow_OnClosed(object sender, EventArgs e)
         {
             _lsnCheckClosed = true;
-            _view._vieWindow = this;
+            _view._viewWindow = this;
             _view?.SetLastBook();
             if (Window1.s_mainWindow != null)
             {

@@ -801,7 +801,7 @@ namespace TelveRia
                                 if (bk?.NoteBookId == ps.bookid)
                                 {
                                     var pages = BookClass.LoadBook(ps.bookid);
-                                    bk.PageMun = pages.Count.ToString();
+                                    bk.PageNum = pages.Count.ToString();
                                 }
                             }
                         }

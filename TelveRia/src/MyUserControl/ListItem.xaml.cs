@@ -26,19 +26,19 @@ namespace TelveRia.MyUserControl
         }
 
         /// <summary> 图片属性 </summary>
-        private bool _isSuoPingBookImage;
+        private bool _isLockScreenBookImage;
 
         /// <summary>
         /// 是否是锁屏笔记本
         /// </summary>
-        public bool IsSuoPingBookImage
+        public bool IsLockScreenBookImage
         {
-            get { return _isSuoPingBookImage; }
+            get { return _isLockScreenBookImage; }
             set
             {
-                if (_isSuoPingBookImage != value)
+                if (_isLockScreenBookImage != value)
                 {
-                     _isSuoPingBookImage = value;
+                     _isLockScreenBookImage = value;
                 }
             }
         }
@@ -101,7 +101,7 @@ namespace TelveRia.MyUserControl
         /// </summary>
         private string _pageMun;
 
-        public string PageMun
+        public string PageNum
         {
             get { return _pageMun; }
             set { if (_pageMun != value) { _pageMun = value; } }

@@ -1434,26 +1434,26 @@ namespace TelveRia.NotePage
 
             if (AuotMod == 0)
             {
-                this.GeneralSoundPlayerTcAnngle.Angle = this.RecordTcAnngle.Angle = 0d;
+                this.GeneralSoundPlayerTcAngle.Angle = this.RecordTcAngle.Angle = 0d;
             }
             else if (AuotMod == 1)
             {
-                this.GeneralSoundPlayerTcAnngle.Angle = this.RecordTcAnngle.Angle = 270d;
+                this.GeneralSoundPlayerTcAngle.Angle = this.RecordTcAngle.Angle = 270d;
             }
             else if (AuotMod == 2)
             {
-                this.GeneralSoundPlayerTcAnngle.Angle = this.RecordTcAnngle.Angle = 180d;
+                this.GeneralSoundPlayerTcAngle.Angle = this.RecordTcAngle.Angle = 180d;
             }
             else if (AuotMod == 3)
             {
-                this.GeneralSoundPlayerTcAnngle.Angle = this.RecordTcAnngle.Angle = 90d;
+                this.GeneralSoundPlayerTcAngle.Angle = this.RecordTcAngle.Angle = 90d;
             }
             foreach (var item in this.ClassroomMarkTc.Children)
             {
                 var soundMark = item as ClassroomMark;
                 if (soundMark != null)
                 {
-                    soundMark.ClassroomMarkAngle.Angle = this.RecordTcAnngle.Angle;
+                    soundMark.ClassroomMarkAngle.Angle = this.RecordTcAngle.Angle;
                 }
             }
 

@@ -357,7 +357,7 @@ namespace TelveRia.Setting
             Window1.s_winsetting = null;
             if (Window1.s_mainWindow != null)
             {
-                Window1.s_mainWindow._view._vieWindow.IsEnabled = true;
+                Window1.s_mainWindow._view._viewWindow.IsEnabled = true;
             }
 
             Window1.ClickWinSettingBtn = false;
