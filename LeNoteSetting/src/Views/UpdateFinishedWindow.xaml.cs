@@ -69,21 +69,21 @@ namespace LeNoteSetting.Views
         {
             Brush borderBrush = new SolidColorBrush(Color.FromArgb(255, 38, 38, 38));
             this.TextBlock1.Foreground = borderBrush;
-            this.gengxin.Foreground = Brushes.White;
+            this.RebootNowButton.Foreground = Brushes.White;
             this.TextBlock2.Foreground = Brushes.Black;
         }
         //改变为黑色
         public void changeBlack()
         {
             this.TextBlock1.Foreground = Brushes.Black;
-            this.gengxin.Foreground = Brushes.Black;
+            this.RebootNowButton.Foreground = Brushes.Black;
             this.TextBlock2.Foreground = Brushes.White;
         }
         //改变为白色
         public void changeWhite()
         {
             this.TextBlock1.Foreground = Brushes.White;
-            this.gengxin.Foreground = Brushes.White;
+            this.RebootNowButton.Foreground = Brushes.White;
             this.TextBlock2.Foreground = Brushes.Black;
         }
         private void Close_Mousedown(object sender, RoutedEventArgs e)
