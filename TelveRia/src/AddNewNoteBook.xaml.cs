@@ -51,7 +51,7 @@ namespace TelveRia
                 creatbutton.Visibility = Visibility.Hidden;
                 var bktitle = selectbook.Title.Replace("\n", string.Empty).Replace("\r", string.Empty);
                 NoteBookTitle.Text = bktitle;
-                if (selectbook.IsBooklx == 1)//练习本不能设置页面设置
+                if (selectbook.BookType == 1)//练习本不能设置页面设置
                 {
                     pagestack.IsEnabled = false;
                     NoteBookTitle.IsEnabled = false;

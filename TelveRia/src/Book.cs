@@ -283,7 +283,7 @@ namespace TelveRia
             }
         }
 
-        public int IsBooklx { get; set; }
+        public int BookType { get; set; }
         public int IsDesk { get; set; }
 
 
@@ -353,7 +353,7 @@ namespace TelveRia
 
             LeNoteApi.BookConfig book = new BookConfig();
             book.id = this.NoteBookId;
-            book.booklx = IsBooklx;
+            book.booklx = BookType;
             book.colorid = pagecolorindex;
             book.coverid = BookBackgroundIndex;
             book.editpageid = SelectPageId;

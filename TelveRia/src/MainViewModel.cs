@@ -129,7 +129,7 @@ namespace TelveRia
                     BookBackgroundIndex = config.coverid,
                     pagecolorindex = config.colorid,
                     pageBackgrounds = config.pagebkid,
-                    IsBooklx = config.booklx,
+                    BookType = config.booklx,
                     IsDesk = config.isdesk,
                     SelectPageId = config.editpageid,
                     PageNum = config.pagenum.ToString(),
@@ -206,7 +206,7 @@ namespace TelveRia
                     colorid = book.pagecolorindex,
                     isdesk = book.IsDesk,
                     pagenum = BookClass.LoadBook(book.NoteBookId).Count,
-                    booklx = book.IsBooklx,
+                    booklx = book.BookType,
                     editpageid = book.SelectPageId
                 });
                 Refresh();

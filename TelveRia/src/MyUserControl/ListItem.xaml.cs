@@ -111,7 +111,7 @@ namespace TelveRia.MyUserControl
         /// <summary>
         /// 是否是系统（1、消息中心，2、快捷中心，3、录音中心）
         /// </summary>
-        public int IsBooklx { get; set; }
+        public int BookType { get; set; }
 
         /// <summary>
         /// 是否是桌面插入记录

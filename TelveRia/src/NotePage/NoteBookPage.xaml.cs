@@ -126,7 +126,7 @@ namespace TelveRia.NotePage
         private int _classroomMarkCount;
         private bool _penMoveTimer;
 
-        public NoteBookPage(int nbi, NotePageModel vm, int booklx, long id,PageRecorder recorder)
+        public NoteBookPage(int nbi, NotePageModel vm, int bookType, long id,PageRecorder recorder)
         {
             InitializeComponent();
             this._recorder = recorder;
@@ -151,7 +151,7 @@ namespace TelveRia.NotePage
 
             this.PageInfo = new LeNoteApi.BookClass.PageInfo();
             this.PageInfo.pagebackgound = nbi;//笔记本背景颜色
-            this.BookType = booklx;//本子类型
+            this.BookType = bookType;//本子类型
             this.GeneralSounder = new GeneralSoundControl(this);
 
             AllSoundList = new List<SoundTc>();

@@ -45,12 +45,12 @@ namespace TelveRia.Setting
         int m_updatePromptCount = 0;
 
         private Guide _guideWindow;
-        public WinSetting(NotePageModel notepageviewmode = null,int booklx = 0)
+        public WinSetting(NotePageModel notepageviewmode = null,int bookType = 0)
         {
 
 
             InitializeComponent();
-            ViewModel = new WinSettingViewModel(this, notepageviewmode, booklx)
+            ViewModel = new WinSettingViewModel(this, notepageviewmode, bookType)
             {
                 ShowFirst = true
             };

@@ -46,7 +46,7 @@ namespace TelveRia.Setting
         /// Only the value 1 makes OnBackgroundColorIndexCommand push the new background to the note
         /// page.
         /// </summary>
-        private int _booklx;
+        private int _bookType;
 
         public bool ShowFirst { get; set; }
         /// <summary>
@@ -54,14 +54,14 @@ namespace TelveRia.Setting
         /// outside the commands. The consent checkbox starts from App.UserExpApproved rather than
         /// from the stored config.
         /// </summary>
-        public WinSettingViewModel(Window win, NotePage.NotePageModel notepagemode, int booklx)
+        public WinSettingViewModel(Window win, NotePage.NotePageModel notepagemode, int bookType)
         {
             _win = win;
             _settingWindow = win as ISettingWindow;
             _win.StateChanged += _win_StateChanged;
 
             _NotePageModel = notepagemode;
-            _booklx = booklx;
+            _bookType = bookType;
 
             this.IsUserCheck = App.UserExpApproved;
         }
@@ -303,12 +303,12 @@ namespace TelveRia.Setting
             var tempCongfig = Config.Load(null);
             Config.IsFristSaveToast = tempCongfig.IsFristSaveToast;
 
-            // The setting is saved even when the note page is absent or _booklx is not 1; only the
+            // The setting is saved even when the note page is absent or _bookType is not 1; only the
             // live page update depends on those.
             Config.Save(Config, null);
             if (_NotePageModel != null)
             {
-                if (_booklx == 1)
+                if (_bookType == 1)
                 {
                     _NotePageModel.Config.BackgroundColorIndex = Config.BackgroundColorIndex;
                     _NotePageModel.ChangeLastPageBack();
