@@ -36,7 +36,7 @@ namespace EldeVia.Views
         {
             win._vm.PenType = 1;//书写笔
             win._vm.InkIgnorePress = true;
-            win._vm.IshavaPress = true;
+            win._vm.IgnorePressure = true;
             win.BtnPen.Style = Resources["RadioButtonStyle4"] as Style;
             styluPointSize.Width = (int)penSize_Slider.Value + 6;
             styluPointSize.Height = (int)penSize_Slider.Value + 6;
@@ -58,7 +58,7 @@ namespace EldeVia.Views
             win._vm.InkDrawingAttributes.StylusTip = StylusTip.Ellipse;
             win._vm.PenType = 2;
             win._vm.InkIgnorePress = false;
-            win._vm.IshavaPress = false;
+            win._vm.IgnorePressure = false;
             win.BtnPen.Style = Resources["RadioButtonStyle3"] as Style;
             styluPointSize.Width = (int)penSize_Slider.Value + 6;
             styluPointSize.Height = (int)penSize_Slider.Value + 6;

@@ -19,7 +19,7 @@ namespace EldeVia.ViewModels
             // Starts as the palette shows it: the pen, size 2, black.
             PenType = 1;
             InkIgnorePress = true;
-            IshavaPress = true;
+            IgnorePressure = true;
             PenSize = 2;
             PenColor = new SolidColorBrush(Config.PenColors[0]);
         }
@@ -62,17 +62,17 @@ namespace EldeVia.ViewModels
             }
         }
 
-        private bool _ishavaPress;
+        private bool _ignorePressure;
         /// <summary>
         /// Set together with InkIgnorePress, as the notes program keeps it.
         /// </summary>
-        public bool IshavaPress
+        public bool IgnorePressure
         {
-            get { return _ishavaPress; }
+            get { return _ignorePressure; }
             set
             {
-                _ishavaPress = value;
-                NotifyPropertyChanged("IshavaPress");
+                _ignorePressure = value;
+                NotifyPropertyChanged("IgnorePressure");
             }
         }
 
