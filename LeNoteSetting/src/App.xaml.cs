@@ -29,7 +29,7 @@ namespace LeNoteSetting
         public static string g_installerPath;
         public static string g_installerDownloadPath;
         /// <summary>False after a download failed verification, so UpdateFailedWindow says so.</summary>
-        public static bool g_verifyPassed = true;
+        public static bool g_installerVerified = true;
         /// <summary>The installer's signature is always checked; nothing sets this to "false".</summary>
         public static readonly string m_useCheck = "true";
 

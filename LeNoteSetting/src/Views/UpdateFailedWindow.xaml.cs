@@ -1,6 +1,6 @@
 /*
  * Download-failed notice placed at the bottom-right of the screen. The constructor positions it
- * and keeps the retry action. While App.g_verifyPassed is false it shows Text2 and sets the flag, so
+ * and keeps the retry action. While App.g_installerVerified is false it shows Text2 and sets the flag, so
  * later notices show Text1. ApplyContrastColors picks text colours for the normal, black high-contrast or
  * white high-contrast theme. Retry runs the action and closes; the close button only closes.
  */
@@ -27,11 +27,11 @@ namespace LeNoteSetting.Views
             _action = action;
             InitializeComponent();
             windowinit();
-            if (!App.g_verifyPassed)
+            if (!App.g_installerVerified)
             {
                 Text1.Visibility=Visibility.Hidden;
                 Text2.Visibility=Visibility.Visible;
-                App.g_verifyPassed = true;
+                App.g_installerVerified = true;
             }
             else
             {

@@ -125,7 +125,7 @@ namespace LeNoteSetting.Views
 
         private void UpdatingWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
-            App.g_verifyPassed = true;
+            App.g_installerVerified = true;
             PercentText.Text = "0%";
             int desc;
             bool state = InternetGetConnectedState(out desc, 0);
@@ -285,7 +285,7 @@ namespace LeNoteSetting.Views
                 }
                 if (m_outcomeCount == 0 && !m_cancelledByUser)
                 {
-                    App.g_verifyPassed = false;
+                    App.g_installerVerified = false;
                     _action.Invoke();
                     m_outcomeCount++;
                 }
@@ -335,7 +335,7 @@ namespace LeNoteSetting.Views
                         }
                         else
                         {
-                            App.g_verifyPassed = false;
+                            App.g_installerVerified = false;
                             _action.Invoke();
                             m_outcomeCount++;
                         }
